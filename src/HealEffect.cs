@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class HealEffect : MonoBehaviour {
+  [SerializeField] private float speed;
+
+  private void Update() {
+    transform.localPosition = new Vector3(transform.localPosition.x, Mathf.Sin(Time.time * speed) / 2f, transform.localPosition.z);
+  }
+}

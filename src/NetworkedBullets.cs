@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Both Unity callbacks are empty, so this component does nothing at runtime.
+/// </summary>
+public class NetworkedBullets : MonoBehaviour
+{
+    private void Start()
+    {
+    }
+
+    private void Update()
+    {
+
+    }
+}

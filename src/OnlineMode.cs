@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class OnlineMode : MonoBehaviour {
+    void OnEnable()
+    {
+        NetworkManagerWiz.Instance().ExitOfflineMode();
+    }
+}
