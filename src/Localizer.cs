@@ -76,7 +76,7 @@ public class Localizer : MonoBehaviour
 	/// Unlike Translate, an empty translation is returned as is, not replaced by English. With
 	/// several matching ids the last one wins, and an unknown id yields an empty string.
 	/// </summary>
-	public static string String(string id, bool allcaps, params string[] replacements)
+	public static string String(string id, bool allcaps = false, params string[] replacements)
 	{
         SystemLanguage cur = CurrentSystemLanguage();
 

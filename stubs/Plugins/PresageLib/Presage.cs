@@ -1,0 +1,152 @@
+// Stand-in for the Presage (Ogury) ads SDK: an ad is always loaded; showing it completes at once and calls the callbacks.
+using UnityEngine;
+
+namespace PresageLib
+{
+	public static class Presage
+	{
+		private static string apiKey;
+
+		public static void Initialize(string apiKey)
+		{
+			Presage.apiKey = apiKey;
+		}
+	}
+
+	public class PresageOptinVideo
+	{
+		public interface PresageOptinVideoCallback
+		{
+			void OnAdAvailable();
+			void OnAdNotAvailable();
+			void OnAdLoaded();
+			void OnAdNotLoaded();
+			void OnAdDisplayed();
+			void OnAdClosed();
+			void OnAdError(int code);
+			void OnAdRewarded(RewardItem rewardItem);
+		}
+
+		public class RewardItem
+		{
+			private string type;
+			private string amount;
+
+			public RewardItem(string type, string amount)
+			{
+				this.type = type;
+				this.amount = amount;
+			}
+
+			public override string ToString()
+			{
+				return amount + " " + type;
+			}
+		}
+
+		private string adUnitId;
+		private PresageOptinVideoCallback callback;
+		private bool loaded;
+
+		public PresageOptinVideo(string adUnitId)
+		{
+			this.adUnitId = adUnitId;
+		}
+
+		public void SetPresageOptinVideoCallback(PresageOptinVideoCallback callback)
+		{
+			this.callback = callback;
+		}
+
+		public void Load()
+		{
+			loaded = true;
+			if (callback != null)
+			{
+				callback.OnAdAvailable();
+				callback.OnAdLoaded();
+			}
+		}
+
+		public bool IsLoaded()
+		{
+			return loaded;
+		}
+
+		public void Show()
+		{
+			if (!loaded)
+			{
+				if (callback != null)
+				{
+					callback.OnAdNotLoaded();
+				}
+				return;
+			}
+			loaded = false;
+			Debug.Log("Ad: rewarded video " + adUnitId + " shown");
+			if (callback != null)
+			{
+				callback.OnAdDisplayed();
+				callback.OnAdRewarded(new RewardItem("reward", "1"));
+				callback.OnAdClosed();
+			}
+		}
+	}
+
+	public class PresageInterstitial
+	{
+		public interface PresageInterstitialCallback
+		{
+			void OnAdAvailable();
+			void OnAdNotAvailable();
+			void OnAdLoaded();
+			void OnAdNotLoaded();
+			void OnAdDisplayed();
+			void OnAdClosed();
+			void OnAdError(int code);
+		}
+
+		private PresageInterstitialCallback callback;
+		private bool loaded;
+
+		public void SetPresageInterstitialCallback(PresageInterstitialCallback callback)
+		{
+			this.callback = callback;
+		}
+
+		public void Load()
+		{
+			loaded = true;
+			if (callback != null)
+			{
+				callback.OnAdAvailable();
+				callback.OnAdLoaded();
+			}
+		}
+
+		public bool IsLoaded()
+		{
+			return loaded;
+		}
+
+		public void Show()
+		{
+			if (!loaded)
+			{
+				if (callback != null)
+				{
+					callback.OnAdNotLoaded();
+				}
+				return;
+			}
+			loaded = false;
+			Debug.Log("Ad: interstitial shown");
+			if (callback != null)
+			{
+				callback.OnAdDisplayed();
+				callback.OnAdClosed();
+			}
+		}
+	}
+}

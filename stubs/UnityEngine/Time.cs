@@ -1,0 +1,34 @@
+// Stand-in for UnityEngine.Time: a simulated clock that the frame loop advances.
+namespace UnityEngine
+{
+	public static class Time
+	{
+		static float scale = 1f;
+
+		public static float time { get; private set; }
+		public static float deltaTime { get; private set; }
+		public static float unscaledTime { get; private set; }
+		public static float unscaledDeltaTime { get; private set; }
+		public static float fixedTime { get; internal set; }
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float realtimeSinceStartup { get { return unscaledTime; } }
+		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
+		public static int frameCount { get; private set; }
+		internal static float levelLoadTime;
+
+		public static float timeScale
+		{
+			get { return scale; }
+			set { scale = Mathf.Max(0f, value); }
+		}
+
+		internal static void Advance(float seconds)
+		{
+			frameCount++;
+			unscaledDeltaTime = seconds;
+			unscaledTime += seconds;
+			deltaTime = seconds * scale;
+			time += deltaTime;
+		}
+	}
+}
