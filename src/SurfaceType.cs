@@ -1,0 +1,22 @@
+/// <summary>
+/// What the ground is made of where a character steps; it picks the footstep sounds.
+/// </summary>
+public enum SurfaceType
+{
+	Grass,
+	Snow,
+	Sand,
+	Tile,
+	Wood,
+	Stone,
+	Marsh,
+	Dock,
+	Ice,
+	Metal,
+	CARPET
+}
+
+// FootstepZone.cs reads its surface types through "using AI;"; the types themselves are global.
+namespace AI
+{
+}
