@@ -381,7 +381,7 @@ public class AIController : SimpleFSM
 
             // In a standard match, a bot that aiPlayer reports as not near real people retreats
             // instead of attacking.
-            if (MatchManager.Instance().gameType == GameType.STANDARD && aiPlayer != null && (!aiPlayer.nearRealPeople))
+            if (MatchManager.Instance().gameType == GameType.SOLO && aiPlayer != null && (!aiPlayer.nearRealPeople))
             {
                 state = retreatState;
             }
@@ -1105,7 +1105,7 @@ public class AIController : SimpleFSM
                     foreach (WorldPickup pickup in ((CratePickup)targetPickup).contents)
                     {
                         GunPickup gunPickup = pickup as GunPickup;
-                        if (gunPickup != null && gunPickup.gunDescriptor != null && gunPickup.gunDescriptor.type != GunType.NOTHING)
+                        if (gunPickup != null && gunPickup.gunDescriptor != null && gunPickup.gunDescriptor.type != Gun.Type.NONE)
                         {
                             pickup.photonView.RPC("PickUp", PhotonTargets.MasterClient, new object[]
                             {

@@ -1037,7 +1037,7 @@ public class AIPlayer : NetworkedPlayer
 		}
 	}
 
-	public virtual void InformOfAttackingTeammate(NetworkedPlayer target)
+	public override void InformOfAttackingTeammate(NetworkedPlayer target)
 	{
 		if(aiController != null)
 		{

@@ -674,6 +674,16 @@ public class Body : BodyPart {
 		}
 	}
 
+	/// <summary>
+	/// Menu and snapshot form: rigs outside a match, so a starter hat stays a hat. first or
+	/// dropCurrent purges items of the same type first; no foliage penetrator exists, so
+	/// addFoliagePenetrator changes nothing.
+	/// </summary>
+	public void RigClothing(Clothing clothing, bool first = false, bool addFoliagePenetrator = false, bool dropCurrent = false)
+	{
+		RigClothing(clothing, first || dropCurrent, false);
+	}
+
 	IEnumerator WaitForHeadThenRigClothing(Clothing clothing, bool purgeExistingItems, bool inGame)
 	{
 		while(head == null)

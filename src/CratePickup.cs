@@ -129,7 +129,7 @@ public class CratePickup : WorldPickup
     {
         foreach(var item in contents)
         {
-            if(item is GunPickup && ((GunPickup)item).gunDescriptor != null && ((GunPickup)item).gunDescriptor.type != GunTypes.None)
+            if(item is GunPickup && ((GunPickup)item).gunDescriptor != null && ((GunPickup)item).gunDescriptor.type != Gun.Type.NONE)
             {
                 return true;
             }

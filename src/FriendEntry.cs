@@ -15,9 +15,9 @@ public class FriendEntry : MonoBehaviour
 	[SerializeField]
 	Text buttonText;
 
-	NetworkManagerTorrinex.FriendStatus friendStatus;
+	NetworkManagerWiz.FriendStatus friendStatus;
 
-	public void Populate(NetworkManagerTorrinex.FriendStatus status)
+	public void Populate(NetworkManagerWiz.FriendStatus status)
 	{
 		gameObject.SetActive(true);
 		friendStatus = status;

@@ -278,7 +278,7 @@ public class HealthBar : Photon.PunBehaviour
             if (this.showAll)
                 return;
 
-            if(MatchManager.Instance().gameType == MatchManager.GameType.TDM)
+            if(MatchManager.Instance().gameType != GameType.SOLO)
             {
                 // In team deathmatch, a local player who has spawned and then died sees every bar
                 // at full alpha.

@@ -1,4 +1,3 @@
-using Photon;
 using System;
 using UnityEngine;
 using System.Linq;

@@ -657,7 +657,7 @@ public class MenuMatchOverMP : Menu {
     dmAnimator.SetTrigger("Dismiss");
 
     // Give 5 GEMS
-    CurrencyUI.Instance().GiveRewardedGems(5, paidSource: 1);
+    CurrencyUI.Instance().GiveRewardedGems(5, originIndx: 1);
   }
 
   public void ClearDonePopulate()

@@ -535,7 +535,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
                     MatchManager.Instance().CloseRoom();
                 }
                 UIManager.Instance().CoverScreen();
-                if (MatchManager.Instance().gameType == MatchManager.GameType.FREE_FOR_ALL)
+                if (MatchManager.Instance().gameType == GameType.SOLO)
                 {
                     MenuMatchOverMP.Instance().Populate(MatchManager.Instance().RemainingPlayers(), MatchManager.Instance().TotalPlayers());
                 }
@@ -1671,7 +1671,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
 
         SlowRunSpeed();
 
-        if (this is AIPlayer && shooterAiPhotonViewId < 0 && GameController.difficulty < GameController.Difficulty.Pro)
+        if (this is AIPlayer && shooterAiPhotonViewId < 0 && GameController.difficulty < Difficulty.PRO)
         {
             damage *= 1.5f;
         }
@@ -1711,7 +1711,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
 
             }
         }
-        else if (MatchManager.Instance().gameType != MatchManager.GameType.FREE_FOR_ALL)
+        else if (MatchManager.Instance().gameType != GameType.SOLO)
         {
             ReportHit(shooterId);
         }
@@ -1916,7 +1916,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
 
             if ((photonView != null && photonView.isMine && AiPhotonViewId() < 0) || (myPlayer != null && this == myPlayer))
             {
-                if (MatchManager.Instance().gameType == MatchManager.GameType.FREE_FOR_ALL)
+                if (MatchManager.Instance().gameType == GameType.SOLO)
                 {
                     UIManager.Instance().CoverScreen();
                     MenuMatchOverMP.Instance().Populate(MatchManager.Instance().RemainingPlayers(), MatchManager.Instance().TotalPlayers());

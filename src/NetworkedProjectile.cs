@@ -5,6 +5,7 @@ using UnityEngine;
 public class NetworkedProjectile : Photon.MonoBehaviour
 {
     [SerializeField] private float speed = 3f;
+    [SerializeField] private float damage = 0.1f;
     public SphereCollider sphereCollider;
 
     private Rigidbody rb;
@@ -103,7 +104,7 @@ public class NetworkedProjectile : Photon.MonoBehaviour
         {
             // The target's owner confirms the hit. A player without an owner falls back to the
             // master client.
-            p.photonView.RPC("HitCheck", p.photonView.owner ?? PhotonNetwork.masterClient, transform.position, photonView.viewID, 0d, PhotonNetwork.time);
+            p.photonView.RPC("HitCheck", p.photonView.owner ?? PhotonNetwork.masterClient, damage, transform.position, transform.forward, photonView.viewID, -1, 0d, PhotonNetwork.time);
             // This stops the same player from triggering repeated hit checks from this projectile.
             Physics.IgnoreCollision(this.sphereCollider, c, true);
         }

@@ -125,7 +125,7 @@ public class ServerSideSettings : MonoBehaviour
 			{
 				// Stealth mode is on only when the running game version string equals one listed
 				// in sms exactly.
-				string currentVersion = NetworkManagerTorrinex.Instance ().GameVersion ();
+				string currentVersion = NetworkManagerWiz.Instance ().GameVersion ();
 				foreach (string v in sms)
 				{
 					if (string.Equals (v, currentVersion))
@@ -450,7 +450,7 @@ public class ServerSideSettings : MonoBehaviour
 	            {
 	                ServerSideSettings.settings = newSettings;
 					// Cross-play on means the split is off, hence the negation.
-					NetworkManagerTorrinex.Instance ().SplitPlay (!ServerSideSettings.settings.crossPlay);
+					NetworkManagerWiz.Instance ().SplitPlay (!ServerSideSettings.settings.crossPlay);
 	            }
 	            www.Dispose();
 	        }
@@ -519,7 +519,7 @@ public class ServerSideSettings : MonoBehaviour
 			if (!string.IsNullOrEmpty (nuUpdatePrompt.version) &&
 			   nuUpdatePrompt.title != null &&
 			   nuUpdatePrompt.body != null &&
-			   float.TryParse (NetworkManagerTorrinex.Instance().GameVersion().TrimStart (new char[]{'g', 'r'}), out gameVersion) &&
+			   float.TryParse (NetworkManagerWiz.Instance().GameVersion().TrimStart (new char[]{'g', 'r'}), out gameVersion) &&
 			   float.TryParse (nuUpdatePrompt.version.TrimStart (new char[]{'g', 'r'}), out serverVersion) &&
 			   serverVersion > gameVersion)
 			{

@@ -264,7 +264,7 @@ public class UIManager : Photon.PunBehaviour {
 	List<NetworkedPlayer> livingTeammates = new List<NetworkedPlayer>();
 
 	public void PopulateTeammateUI(List<NetworkedPlayer> teammates) {
-		if (MatchManager.Instance().gameType == MatchManager.GameType.HUNT) {
+		if (MatchManager.Instance().gameType == GameType.SOLO) {
 			return;
 		}
 
@@ -431,12 +431,12 @@ public class UIManager : Photon.PunBehaviour {
 		playerCountRemaining.text = Localizer.String("gr_53", true, scoreCount.ToString());
 
 		if (MatchManager.Instance().MatchStarted()) {
-			if (MatchManager.Instance().gameType == MatchManager.GameType.HUNT) {
+			if (MatchManager.Instance().gameType == GameType.SOLO) {
 				if (MatchManager.Instance().MatchStarted() && scoreCount <= 1) {
 					if (scores.Count == 1) {
 						ScoreboardEntry onlyOne = scores[0];
 						if (onlyOne.player == PhotonNetwork.player) {
-							// In HUNT, a win (1) needs the last entry to belong to the local
+							// In a solo match, a win (1) needs the last entry to belong to the local
 							// player and to have no AI view id (a negative value). If an AI is
 							// what remains on the local client, the result is a loss (2).
 							if (scores[0].aiPhotonViewId < 0) {
@@ -523,7 +523,7 @@ public class UIManager : Photon.PunBehaviour {
 		}
 
 		CoverScreen();
-		if (MatchManager.Instance().gameType == MatchManager.GameType.HUNT) {
+		if (MatchManager.Instance().gameType == GameType.SOLO) {
 			MenuMatchOverMP.Instance().Populate(MatchManager.Instance().RemainingPlayers(), MatchManager.Instance().TotalPlayers());
 		} else {
 			MenuMatchOverMP.Instance().Populate(MatchManager.Instance().RemainingTeams(), MatchManager.Instance().Totalteams());

@@ -32,7 +32,7 @@ public class Util
 	/// Weights {1, 3} give a total of 4. A roll of 2.5 passes 1 and stops at 4, returning
 	/// choices[1]. choices must be at least as long as weights.
 	/// </summary>
-	public static T WeightedChoice<T>(float[] weights, T[] choices)
+	public static T WeightedChoice<T>(float[] weights, params T[] choices)
 	{
 		float weightTotal = 0.0f;
 		foreach (float i in weights)

@@ -693,6 +693,41 @@ namespace UnityEngine
 
 		static bool IsEngineType(Type t) { return t.Assembly == typeof(Engine).Assembly; }
 
+		// As the engine's serializer does for a script it creates, serialized fields left null become an
+		// empty string, an empty array or list, or a new instance of a serializable class.
+		internal static void ApplySerializedDefaults(object target, int depth)
+		{
+			for (Type t = target.GetType(); t != null && !IsEngineType(t) && t != typeof(object); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type ft = f.FieldType;
+					if (f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !IsSerializable(ft) || f.GetValue(target) != null)
+					{
+						continue;
+					}
+					if (ft == typeof(string))
+					{
+						f.SetValue(target, "");
+					}
+					else if (ft.IsArray)
+					{
+						f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+					}
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+					{
+						f.SetValue(target, Activator.CreateInstance(ft));
+					}
+					else if (!ft.IsValueType && !typeof(Object).IsAssignableFrom(ft) && depth < 7 && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object value = Activator.CreateInstance(ft);
+						ApplySerializedDefaults(value, depth + 1);
+						f.SetValue(target, value);
+					}
+				}
+			}
+		}
+
 		static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth)
 		{
 			for (Type t = from.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
@@ -778,6 +813,25 @@ namespace UnityEngine
 			object copy = RuntimeHelpers.GetUninitializedObject(v.GetType());
 			CopyFields(v, copy, map, depth);
 			return copy;
+		}
+
+		// Starts the player afresh, as a new run of the game: every object is destroyed, the clock and the
+		// queues start again and PlayerPrefs are read back from their file.
+		public static void Reset()
+		{
+			foreach (GameObject go in LiveObjects())
+			{
+				if (go.IsAlive() && go.transform.parent == null)
+				{
+					DestroyNow(go);
+				}
+			}
+			coroutines.Clear();
+			invokes.Clear();
+			destroyQueue.Clear();
+			deferred.Clear();
+			Time.Reset();
+			PlayerPrefs.Reload();
 		}
 
 		// Sends the application's quit message to every script and saves the PlayerPrefs, as the player does on exit.

@@ -97,6 +97,7 @@ namespace UnityEngine
 				return transformRef;
 			}
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Engine.ApplySerializedDefaults(c, 0);
 			c.gameObjectRef = this;
 			components.Add(c);
 			Engine.ComponentAdded(c);

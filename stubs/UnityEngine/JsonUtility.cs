@@ -35,7 +35,7 @@ namespace UnityEngine
 
 		public static object FromJson(string json, Type type)
 		{
-			object target = type.IsValueType ? Activator.CreateInstance(type) : Activator.CreateInstance(type, true);
+			object target = New(type);
 			FromJsonOverwrite(json, target);
 			return target;
 		}
@@ -158,7 +158,7 @@ namespace UnityEngine
 			}
 			else if (depth < 10)
 			{
-				WriteObject(w, v ?? Activator.CreateInstance(type, true), depth + 1);
+				WriteObject(w, v ?? New(type), depth + 1);
 			}
 			else
 			{
@@ -255,7 +255,7 @@ namespace UnityEngine
 				{
 					return false;
 				}
-				value = existing ?? Activator.CreateInstance(type, true);
+				value = existing ?? New(type);
 				ReadObject(e, value, depth + 1);
 				return true;
 			}
@@ -270,5 +270,16 @@ namespace UnityEngine
 		}
 
 		static object Default(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : null; }
+
+		// As Unity's serializer, a type needs no parameterless constructor: without one the object is
+		// made with its fields at their defaults.
+		static object New(Type type)
+		{
+			if (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+			{
+				return Activator.CreateInstance(type, true);
+			}
+			return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+		}
 	}
 }

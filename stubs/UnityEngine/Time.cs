@@ -22,6 +22,13 @@ namespace UnityEngine
 			set { scale = Mathf.Max(0f, value); }
 		}
 
+		internal static void Reset()
+		{
+			time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = levelLoadTime = 0f;
+			frameCount = 0;
+			scale = 1f;
+		}
+
 		internal static void Advance(float seconds)
 		{
 			frameCount++;
