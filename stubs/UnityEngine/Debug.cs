@@ -16,7 +16,12 @@ namespace UnityEngine
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-		public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
+		public static void LogException(Exception exception)
+		{
+			string trace = exception.StackTrace ?? "";
+			int end = trace.IndexOf('\n');
+			Console.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message + " " + (end < 0 ? trace : trace.Substring(0, end)).Trim());
+		}
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }

@@ -830,6 +830,7 @@ namespace UnityEngine
 			invokes.Clear();
 			destroyQueue.Clear();
 			deferred.Clear();
+			ExceptionCount = 0;
 			Time.Reset();
 			PlayerPrefs.Reload();
 		}
