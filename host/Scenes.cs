@@ -112,6 +112,7 @@ public static partial class Scenes
 		WireMissions(game, canvas);
 		WireSettings(game, canvas);
 		WireLobby(game, canvas);
+		WireMatch(game, canvas);
 		Wiring.Fill(game);
 	}
 

@@ -35,8 +35,13 @@ public class Job
 		coroutine = runner.StartCoroutine(Run());
 	}
 
+	/// <summary>
+	/// The routine's first step waits for the next frame, so a job handed to State.AddJob is
+	/// listed there before it can change the state that started it.
+	/// </summary>
 	private IEnumerator Run()
 	{
+		yield return null;
 		while (running && routine.MoveNext())
 		{
 			yield return routine.Current;

@@ -25,7 +25,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
-		static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
 		internal static int buildingPrefab;
 		static int deferDepth;
 
@@ -233,7 +233,7 @@ namespace UnityEngine
 
 		static MethodInfo FindMethod(Type type, string name)
 		{
-			string key = type.FullName + ":" + name;
+			(Type, string) key = (type, name);
 			MethodInfo found;
 			if (!methodCache.TryGetValue(key, out found))
 			{

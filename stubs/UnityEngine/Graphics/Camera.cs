@@ -11,13 +11,19 @@ namespace UnityEngine
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 
+		// The enabled cameras of active objects, in the order they came on, as Unity keeps them.
+		static readonly System.Collections.Generic.List<Camera> cameras = new System.Collections.Generic.List<Camera>();
+
+		void OnEnable() { Physics.Track(cameras, this, true); }
+		void OnDisable() { Physics.Track(cameras, this, false); }
+
 		public static Camera main
 		{
 			get
 			{
-				foreach (Camera c in FindObjectsOfType<Camera>())
+				foreach (Camera c in cameras)
 				{
-					if (c.enabled && c.CompareTag("MainCamera"))
+					if (c.CompareTag("MainCamera"))
 					{
 						return c;
 					}

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Rigidbody: each fixed step a non-kinematic body falls with gravity, takes its
-// forces and moves by its velocity; Physics then pushes it out of the solid colliders it hits.
+// forces and moves by its velocity; Physics then pushes it out of the solid colliders it hits. A body
+// that lies still for a few steps sleeps until a force, a new velocity or a move of its transform wakes it.
 namespace UnityEngine
 {
 	public class Rigidbody : Behaviour
@@ -11,6 +12,8 @@ namespace UnityEngine
 		Vector3 force;
 		Vector3 torque;
 		bool asleep;
+		int stillSteps;
+		Vector3 restAt;
 
 		public Vector3 velocity { get { return linear; } set { linear = value; asleep = false; } }
 
@@ -21,6 +24,7 @@ namespace UnityEngine
 		{
 			asleep = true;
 			linear = angularVelocity = Vector3.zero;
+			restAt = transform.position;
 		}
 
 		internal bool Moving { get { return !isKinematic && !asleep; } }
@@ -31,6 +35,16 @@ namespace UnityEngine
 		// Forces act on a unit mass over one step.
 		internal void Integrate(float dt)
 		{
+			if (asleep && transform.position != restAt)
+			{
+				asleep = false;
+			}
+			stillSteps = Moving && linear.sqrMagnitude < 0.01f && angularVelocity.sqrMagnitude < 0.01f ? stillSteps + 1 : 0;
+			if (stillSteps >= 10)
+			{
+				stillSteps = 0;
+				Sleep();
+			}
 			if (Moving)
 			{
 				linear += ((useGravity ? Physics.gravity : Vector3.zero) + force) * dt;
