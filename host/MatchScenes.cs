@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -23,16 +24,32 @@ public static partial class Scenes
 
 	/// <summary>
 	/// What the Menu scene holds for the match: the collider lookup that outlives the match scenes
-	/// (it clears itself on "Empty"), the results texts on the results panel, and the clips of the
-	/// bodies' pick-up animations.
+	/// (it clears itself on "Empty"), the results texts on the results panel, the origins of the
+	/// coins the results give, and the clips of the bodies' pick-up animations.
 	/// </summary>
 	static void WireMatch(GameObject game, GameObject canvas)
 	{
 		Wiring.Child("ColliderDictionaryManager", game.transform).AddComponent<ColliderDictionaryManager>();
 		MenuMatchOverMP results = canvas.GetComponentInChildren<MenuMatchOverMP>(true);
-		foreach (string text in new[] { "killsLabelText", "rankValueText", "killCountValueText", "gearValueText", "scoreValueText", "coinsValueText", "coinsCalcText" })
+		foreach (string text in new[] { "killsLabelText", "rankValueText", "killCountValueText", "gearValueText", "scoreValueText", "coinsValueText", "coinsCalcText", "trophyKills", "getCoinsText" })
 		{
 			Wiring.Set(results, text, Wiring.Add<Text>(text, results.menuObj.transform));
+		}
+		// The results give their coins from the third origin the coins fly from; the flying coins
+		// are copies of hidden coins on the kept canvas, so a scene load does not take them.
+		CurrencyUI currency = canvas.GetComponentInChildren<CurrencyUI>(true);
+		if (Wiring.Get<RectTransform[]>(currency, "dingerOrigin").Length < 3)
+		{
+			Wiring.Set(currency, "dingerOrigin", new[] { "menu", "prize", "results" }.Select(o => Wiring.Add<RectTransform>(o + "CoinsOrigin", currency.transform)).ToArray());
+		}
+		foreach (string dinger in new[] { "coinDingerObj", "gemDingerObj" })
+		{
+			if (Wiring.Get<CoinDinger>(currency, dinger) == null)
+			{
+				CoinDinger coin = Wiring.Child(dinger, currency.transform, false).AddComponent<CoinDinger>();
+				coin.isPremium = dinger == "gemDingerObj";
+				Wiring.Set(currency, dinger, coin);
+			}
 		}
 		PrefabFactory factory = game.GetComponentInChildren<PrefabFactory>(true);
 		foreach (string body in new[] { "maleBodyPrefab", "femaleBodyPrefab" })

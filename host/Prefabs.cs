@@ -58,9 +58,11 @@ public static partial class Scenes
 		Wiring.Set(fire, "tracer_standard", Engine.BuildPrefab(() => new GameObject("BulletTracer", typeof(BulletTracer))).GetComponent<BulletTracer>());
 		Wiring.Set(player, "fireEffect", fire);
 
-		// The name tag: the proximity fade holds the tag that hides with its player.
+		// The name tag: the proximity fade (a bot's starts faded out) holds the tag that hides with
+		// its player.
 		HealthBar bar = Wiring.Add<HealthBar>("HealthBar", root.transform);
 		CanvasGroup fade = bar.gameObject.AddComponent<CanvasGroup>();
+		fade.alpha = player is AIPlayer ? 0f : 1f;
 		CanvasGroup tag = Wiring.Add<CanvasGroup>("NameTag", bar.transform);
 		Wiring.Set(bar, "healthCanvasGroup", fade);
 		Wiring.Set(bar, "canvasGroup", tag);

@@ -1,0 +1,207 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The solo offline match against bots: from the start menu through play to the results.
+/// </summary>
+public class MatchTests
+{
+	static string Scene()
+	{
+		return SceneManager.GetActiveScene().name;
+	}
+
+	/// <summary>
+	/// Picks the difficulty, lands on the given pixel of the landing map and waits for the spawn.
+	/// </summary>
+	static Game StartMatch(int difficulty, string landing = "540 960")
+	{
+		Random.InitState(7);
+		Game game = new Game();
+		game.Run("wait 3", "TutBut.OnPressed false", "GameModeSelect.SelectGameMode 0", "DifficultySelect.SelectDifficulty " + difficulty,
+			"wait 1", "touch start " + landing, "touch up " + landing, "wait 9");
+		Assert.True(NetworkedPlayer.myPlayer.IsAlive());
+		return game;
+	}
+
+	static T Field<T>(object target, string name)
+	{
+		return Wiring.Get<T>(target, name);
+	}
+
+	static AIPlayer Bot()
+	{
+		return Object.FindObjectsOfType<AIPlayer>().First(a => a.IsAlive());
+	}
+
+	[Fact]
+	public void IdleMatchEndsWithResultsThatMatchThePlaceAndTheSavedStats()
+	{
+		// Landing in a corner puts the idle player outside the zone.
+		Game game = StartMatch(1, "95 515");
+		NetworkedPlayer me = NetworkedPlayer.myPlayer;
+		int before = 16, after = 0;
+		for (int i = 0; i < 4500 && me.IsAlive(); i++)
+		{
+			before = MatchManager.Instance().RemainingPlayers();
+			game.Run("wait 0.1");
+		}
+		after = MatchManager.Instance().RemainingPlayers();
+		ScoreboardEntry mine;
+		Assert.True(MatchManager.Instance().MyScore(out mine));
+		game.Run("wait 8");
+		string screen = game.Run("screen");
+
+		Assert.Equal("Empty", Scene());
+		Assert.Contains("panel: MenuMatchOverMP", screen);
+		int place = int.Parse(Text(screen, "rankValueText").Split('/')[0]);
+		Assert.Equal("16", Text(screen, "rankValueText").Split('/')[1]);
+		Assert.InRange(place, after + 1, before);
+		Assert.Equal(mine.kills.ToString(), Text(screen, "killCountValueText"));
+		int xp = int.Parse(Text(screen, "scoreValueText").Split(' ')[1]);
+		GameController.Stats stats = JsonUtility.FromJson<GameController.Stats>(PlayerPrefs.GetString("playerStats"));
+		Assert.Equal(1, stats.offlineMatches);
+		Assert.Equal(mine.kills, stats.offlineKills);
+		Assert.Equal(place == 1 ? 1 : 0, stats.offlineMediumWins);
+		Assert.Equal(xp, PlayerPrefs.GetInt("highScore"));
+		Assert.Equal((xp / 10).ToString(), Text(screen, "coinsValueText"));
+		Assert.Equal(40 + xp / 10, GameController.numCoins);
+		Assert.Equal(1, PlayerPrefs.GetInt("matchesRun"));
+		Assert.Empty(Object.FindObjectsOfType<NetworkedPlayer>());
+		Assert.Empty(Object.FindObjectsOfType<WorldPickup>());
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
+	static string Text(string screen, string name)
+	{
+		return screen.Split('\n').First(l => l.StartsWith("text " + name + ": ")).Substring(name.Length + 7).Trim();
+	}
+
+	[Fact]
+	public void ShotsHurtThroughArmourAndAKillCountsForTheShooter()
+	{
+		Game game = StartMatch(2);
+		NetworkedPlayer me = NetworkedPlayer.myPlayer;
+		AIPlayer bot = Bot();
+		Clothing vest = PrefabFactory.Instance().CreateClothingPrefab("armor_vest_02").GetComponent<Clothing>();
+		vest.Generate(Rarity.RARE);
+		bot.photonView.RPC("EquipClothingWithDescriptor", PhotonTargets.All, JsonUtility.ToJson(vest.comboDescriptor));
+		game.Run("wait 0.1");
+		float resistance = Field<float>(bot, "damageResistance");
+		Assert.InRange(resistance, 0.01f, 0.6f);
+
+		// A human's shot hurts a bot half as much again below PRO; the armour takes its share.
+		float health = bot.health;
+		bot.photonView.RPC("HitCheck", PhotonNetwork.masterClient, 0.2f, bot.transform.position, Vector3.forward, me.photonView.viewID, -1, 0.0, PhotonNetwork.time);
+		Assert.Equal(health - 0.2f * 1.5f * (1f - resistance), bot.health, 4);
+
+		int remaining = MatchManager.Instance().RemainingPlayers();
+		Vector3 deathPlace = bot.transform.position;
+		bot.photonView.RPC("HitCheck", PhotonNetwork.masterClient, 2f, bot.transform.position, Vector3.forward, me.photonView.viewID, -1, 0.0, PhotonNetwork.time);
+		string screen = game.Run("wait 0.2", "screen");
+		Assert.True(bot.isDead);
+		Assert.Equal(remaining - 1, MatchManager.Instance().RemainingPlayers());
+		ScoreboardEntry mine;
+		Assert.True(MatchManager.Instance().MyScore(out mine));
+		Assert.Equal(1, mine.kills);
+		Assert.Contains("text killerText:  " + me.name, screen);
+		Assert.Contains("text killeeText: " + bot.name, screen);
+		Assert.Contains(Object.FindObjectsOfType<CratePickup>(), c => !c.IsHidden() && Vector3.Distance(c.transform.position, deathPlace) < 2f);
+	}
+
+	[Fact]
+	public void TheZoneHurtsOnlyOutsideAndKillsThere()
+	{
+		Game game = StartMatch(1);
+		Assert.True(PlayAreaWall.playZoneActive);
+		float damage, volume;
+		PlayAreaWall.DamageAndVolume(PlayAreaWall.playZoneCenter, out damage, out volume);
+		Assert.Equal(0f, damage);
+		Vector3 outside = PlayAreaWall.playZoneCenter + Vector3.right * (PlayAreaWall.playZoneRadius + 20f);
+		PlayAreaWall.DamageAndVolume(outside, out damage, out volume);
+		Assert.Equal(ServerSideSettings.CurrentSettings().zoneDamages[0], damage);
+		Assert.Equal(1f, volume);
+
+		AIPlayer bot = Bot();
+		int remaining = MatchManager.Instance().RemainingPlayers();
+		bot.navAgent.Warp(outside);
+		bot.health = bot.healthTarget = 0.009f;
+		string screen = game.Run("wait 1.2", "screen");
+		Assert.True(bot.isDead);
+		Assert.Equal(remaining - 1, MatchManager.Instance().RemainingPlayers());
+		Assert.Contains("text killerText:  非安全区", screen);
+		Assert.Contains("text killeeText: " + bot.name, screen);
+	}
+
+	[Fact]
+	public void APickupIsTakenFromItsSlotAndAmmoKeepsToCapacityAndDryFires()
+	{
+		Game game = StartMatch(0);
+		NetworkedPlayer me = NetworkedPlayer.myPlayer;
+		GunPickup smg = GunPickup.CreateSMG();
+		smg.Drop(me.transform.position + new Vector3(0.5f, 0.5f, 0f), Quaternion.identity);
+		string pressed = game.Run("wait 0.5", "WeaponComparisonButton.OnPress", "wait 1");
+		Assert.Contains("pressed WeaponComparisonButton.OnPress", pressed);
+		Gun.GunDescriptor taken = me.GunDescriptors()[1];
+		Assert.NotNull(taken);
+		Assert.Equal(smg.photonView.viewID, taken.worldCounterpartId);
+		Assert.True(smg.IsHidden());
+
+		int capacity = Field<int>(me, "smgCapacity") + Field<int>(me, "smgBonusCapacity");
+		me.photonView.RPC("GiveAmmo", PhotonNetwork.player, (int)Gun.Type.SMG, 1000, me.transform.position, -1);
+		Assert.Equal(capacity, Field<int>(me, "smgAmmo"));
+
+		// Out of ammo the gun clicks without shooting, then gives way to the pistol.
+		Wiring.Set(me, "smgAmmo", 0);
+		game.Run("UIManager.GunButtonPressed 1", "touch start 800 960", "touch move 800 1100", "wait 0.5");
+		Assert.Equal(Gun.Type.SMG, Field<Gun.GunDescriptor>(me, "currentGunDescriptor").type);
+		Assert.Equal(0, Field<int>(me, "smgAmmo"));
+		game.Run("wait 3", "touch up 800 1100");
+		Assert.Equal(Gun.Type.PISTOL, Field<Gun.GunDescriptor>(me, "currentGunDescriptor").type);
+	}
+
+	[Fact]
+	public void ResultsScorePlaceKillsAndGearByTheDifficulty()
+	{
+		Game game = StartMatch(2);
+		NetworkedPlayer me = NetworkedPlayer.myPlayer;
+		foreach (AIPlayer bot in Object.FindObjectsOfType<AIPlayer>().Take(2))
+		{
+			MatchManager.Instance().photonView.RPC("ReportKill", PhotonTargets.All, PhotonNetwork.player, -1, PhotonNetwork.masterClient, bot.AiPhotonViewId(), 0);
+		}
+		MenuMatchOverMP results = MenuMatchOverMP.Instance();
+		results.Populate(3, 16);
+		results.OpenMenu();
+		string screen = game.Run("screen");
+
+		// 100 x place (13 of 15 steps) + 150 (HARD) x 2 of 15 kills + 50 x gear (a common pistol of
+		// nine slots): 86.7 + 20 + 1.9 = 109, and a tenth of it in coins.
+		Assert.Equal("3/16", Text(screen, "rankValueText"));
+		Assert.Equal("2", Text(screen, "killCountValueText"));
+		Assert.Equal("SCORE: 109", Text(screen, "scoreValueText"));
+		Assert.Equal("10", Text(screen, "coinsValueText"));
+		Assert.Equal(109, PlayerPrefs.GetInt("highScore"));
+		GameController.Stats stats = JsonUtility.FromJson<GameController.Stats>(PlayerPrefs.GetString("playerStats"));
+		Assert.Equal(2, stats.offlineKills);
+		Assert.Equal(0, stats.offlineHardWins);
+		Assert.True(me.IsAlive());
+	}
+
+	[Fact]
+	public void LeavingDuringTheCountdownGoesBackToTheStartWithoutResults()
+	{
+		Game game = new Game();
+		game.Run("wait 3", "TutBut.OnPressed false", "GameModeSelect.SelectGameMode 0", "DifficultySelect.SelectDifficulty 1", "wait 3");
+		Assert.False(MatchManager.Instance().MatchStarted());
+		string screen = game.Run("UIManager.EndGameButtonClicked", "wait 1", "screen");
+
+		Assert.Contains("menu: START", screen);
+		Assert.DoesNotContain("MenuMatchOverMP", screen);
+		Assert.False(PlayerPrefs.HasKey("playerStats"));
+		Assert.Equal(0, PlayerPrefs.GetInt("matchesRun"));
+		Assert.False(PhotonNetwork.inRoom);
+		Assert.Empty(Object.FindObjectsOfType<NetworkedPlayer>());
+	}
+}
