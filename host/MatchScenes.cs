@@ -23,13 +23,20 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// What the Menu scene holds for the match: the collider lookup that outlives the match scenes
-	/// (it clears itself on "Empty"), the results texts on the results panel, the origins of the
-	/// coins the results give, and the clips of the bodies' pick-up animations.
+	/// What the Menu scene holds for the match: the pickers on the canvas, the collider lookup that
+	/// outlives the match scenes (it clears itself on "Empty"), the results texts on the results
+	/// panel, the origins of the coins the results give, and the clips of the bodies' pick-up
+	/// animations.
 	/// </summary>
 	static void WireMatch(GameObject game, GameObject canvas)
 	{
 		Wiring.Child("ColliderDictionaryManager", game.transform).AddComponent<ColliderDictionaryManager>();
+		// The bonus offer and the mode and difficulty pickers are kept overlays that the results
+		// use again to play on, so they sit on the canvas beside the menus, not in the start menu.
+		foreach (Type picker in new[] { typeof(PerkPrompt), typeof(GameModeSelect), typeof(DifficultySelect) })
+		{
+			canvas.GetComponentsInChildren<MonoBehaviour>(true).First(picker.IsInstanceOfType).transform.SetParent(canvas.transform, false);
+		}
 		MenuMatchOverMP results = canvas.GetComponentInChildren<MenuMatchOverMP>(true);
 		foreach (string text in new[] { "killsLabelText", "rankValueText", "killCountValueText", "gearValueText", "scoreValueText", "coinsValueText", "coinsCalcText", "trophyKills", "getCoinsText" })
 		{
