@@ -145,6 +145,7 @@ public static partial class Scenes
 		Transform canvas = Wiring.Add<Canvas>("Canvas", root.transform).transform;
 
 		GameObject start = Wiring.Child("StartPanel", canvas);
+		start.AddComponent<CanvasGroup>();
 		Wiring.Set(ui, "startPanel", start);
 		Wiring.Set(ui, "startProgressBar", Wiring.Add<Image>("startProgressBar", start.transform));
 		BuildLandingMap(start.transform);
