@@ -121,6 +121,7 @@ public static partial class Scenes
 		uiCamera.tag = "UICamera";
 
 		GameObject hud = BuildHud();
+		WireTeamHud(hud);
 		GameObject input = new GameObject("InputManager");
 		input.AddComponent<InputManager>();
 		Wiring.Fill(match, arenaObject, zone, rig, hud, input);

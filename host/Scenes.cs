@@ -113,6 +113,7 @@ public static partial class Scenes
 		WireSettings(game, canvas);
 		WireLobby(game, canvas);
 		WireMatch(game, canvas);
+		WireOnline(game, canvas);
 		Wiring.Fill(game);
 	}
 
@@ -122,6 +123,7 @@ public static partial class Scenes
 	static partial void WireMissions(GameObject game, GameObject canvas);
 	static partial void WireSettings(GameObject game, GameObject canvas);
 	static partial void WireLobby(GameObject game, GameObject canvas);
+	static partial void WireOnline(GameObject game, GameObject canvas);
 
 	static Menu MakeMenu<T>(GameObject canvas, MenuType type) where T : Menu
 	{
