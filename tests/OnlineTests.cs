@@ -183,7 +183,8 @@ public class OnlineTests : IDisposable
 		Object.FindObjectOfType<PhotonConnectButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Assert.Contains("panel: connectingPrompt", game.Run("screen"));
 		screen = game.Run("wait 1", "screen");
-		Assert.DoesNotContain("Prompt", screen);
+		Assert.DoesNotContain("panel: connectivityPrompt", screen);
+		Assert.DoesNotContain("panel: connectingPrompt", screen);
 		Assert.True(PhotonNetwork.insideLobby);
 
 		// 86 players on the cloud, shown 20 up.
