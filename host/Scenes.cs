@@ -105,8 +105,24 @@ public static partial class Scenes
 		}
 		RateUsPrompt rateUs = start.GetComponentInChildren<RateUsPrompt>(true);
 		GameObject ratePrompt = Wiring.Child("ratePrompt", rateUs.transform, false);
+		ratePrompt.AddComponent<CanvasGroup>();
 		Wiring.Set(rateUs, "prompt", ratePrompt);
 		Wiring.Set(titleAnim, "ratePrompt", ratePrompt);
+		// The back key presses the dismiss button of the window on top (the windows over the prompt).
+		DismissButton(ratePrompt.transform, 1, rateUs.PressedNo);
+		DismissButton(canvas.transform.Find("updateWindow"), 2, () => settings.DismissUpdatePrompt(false));
+		DismissButton(canvas.transform.Find("alertWindow"), 2, settings.DismissAlert);
+
+		// The news board on the start menu with its unread badge, and the matchmaking panel that
+		// MenusManager.OpenMatchmakingMenu opens over it.
+		GameObject badge = Wiring.Child("newsNotification", start, false);
+		Wiring.Set(settings, "newsNotification", badge);
+		Wiring.Set(settings, "notificationCount", Wiring.Add<Text>("notificationCount", badge.transform));
+		Wiring.Set(settings, "newsBody", Wiring.Add<Text>("newsBody", start));
+		GameObject matchmaking = start.Find("MatchmakingPanel").gameObject;
+		matchmaking.SetActive(false);
+		matchmaking.AddComponent<CanvasGroup>();
+		Wiring.Set(menus, "matchmakingPanelObj", matchmaking);
 		WireCharacter(game, canvas);
 		WireShop(game, canvas);
 		WireMissions(game, canvas);
@@ -121,6 +137,26 @@ public static partial class Scenes
 	static partial void WireMissions(GameObject game, GameObject canvas);
 	static partial void WireSettings(GameObject game, GameObject canvas);
 	static partial void WireLobby(GameObject game, GameObject canvas);
+
+	/// <summary>
+	/// The launch as the player sees it: the "Menu" scene loaded, its first frame run, then the
+	/// application gaining focus, which Unity sends to every script at launch.
+	/// </summary>
+	public static void Launch()
+	{
+		Register();
+		SceneManager.LoadNow("Menu");
+		Engine.Frame();
+		Engine.Broadcast("OnApplicationFocus", true);
+	}
+
+	// A window's dismiss button; the back key presses it while the window is shown.
+	static void DismissButton(Transform window, int priority, UnityEngine.Events.UnityAction press)
+	{
+		Button button = Wiring.Add<Button>("dismissButton", window);
+		button.onClick.AddListener(press);
+		button.gameObject.AddComponent<BackButton>().priority = priority;
+	}
 
 	static Menu MakeMenu<T>(GameObject canvas, MenuType type) where T : Menu
 	{

@@ -591,6 +591,8 @@ public class ServerSideSettings : MonoBehaviour
 
 	public void DismissAlert()
 	{
+		alertWindow.SetActive (false);
+
 		// The stored id only ever rises, so dismissing an older alert never brings newer ones
 		// back.
 		if (currentAlertId > PlayerPrefs.GetInt ("dismissedAlertId", -1))
