@@ -1,6 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using System.Collections;
+using System.Text;
 using UnityEngine.Networking;
 using System.Collections.Generic;
 using AppAdvisory.social;
@@ -51,24 +53,41 @@ public class GameController : MonoBehaviour
 
 	private Action cloudPromptAcceptAction;
 
+	// The game's backup service: the record of each signed-in account is kept at this URL + its id.
+	const string backupUrl = "https://backup.example/saves/";
+
 	[SerializeField] private Material _arStencilMaterial;
 	public static Material arStencilMaterial;
 
 	public void OnBackupUnlockablesPressed()
 	{
 		SoundManager.PlaySound2D(GameSound.Menu_Forward, 1f);
+		AuthenticateForBackup();
 	}
 	public void OnRestoreUnlockablesPressed()
 	{
 		SoundManager.PlaySound2D(GameSound.Menu_Forward, 1f);
+		AuthenticateForRestore();
 	}
 
 	public void AuthenticateForBackup()
 	{
+		Social.localUser.Authenticate(success => {
+			if(success)
+				OnAuthenticatedForBackup();
+			else
+				ShowCloudMessage(Localizer.String("gr_212"));
+		});
 	}
 
 	public void AuthenticateForRestore()
 	{
+		Social.localUser.Authenticate(success => {
+			if(success)
+				OnAuthenticatedForRestore();
+			else
+				ShowCloudMessage(Localizer.String("gr_215"));
+		});
 	}
 
 	public void OnAuthenticatedForBackup()
@@ -130,12 +149,36 @@ public class GameController : MonoBehaviour
 		cloudMessage.SetActive(false);
 	}
 
+	/// <summary>
+	/// Posts the backup record, in the shape DBRestoreResponse reads back, under the account's id.
+	/// </summary>
 	public void StoreSaveState()
 	{
+		DBRestoreResponse.i item = new DBRestoreResponse.i();
+		item.clothingList = new DBRestoreResponse.i.StringSet { SS = Array.FindAll(PrefabFactory.Instance().ClothingIds(), Clothing.IsIdUnlocked) };
+		item.friendsList = new DBRestoreResponse.i.StringSet { SS = PlayerPrefs.GetString("friends").Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries) };
+		item.ammoLevel = new DBRestoreResponse.i.Integer { N = ammoLevel.ToString() };
+		item.armorLevel = new DBRestoreResponse.i.Integer { N = armorLevel.ToString() };
+		item.coinMultLevel = new DBRestoreResponse.i.Integer { N = coinMultLevel.ToString() };
+		item.speedLevel = new DBRestoreResponse.i.Integer { N = speedLevel.ToString() };
+		item.coins = new DBRestoreResponse.i.Integer { N = numCoins.ToString() };
+		item.gems = new DBRestoreResponse.i.Integer { N = numGems.ToString() };
+		item.xp = new DBRestoreResponse.i.Integer { N = PlayerPrefs.GetInt("highScore").ToString() };
+		item.trophyUnlocked = new DBRestoreResponse.i.Integer { N = TrophiesManager.trophyUnlocked.ToString() };
+		item.friendId = new DBRestoreResponse.i.String { S = PlayerPrefs.GetString("friendId") };
+		string record = JsonUtility.ToJson(new DBRestoreResponse { Item = item });
+		StartCoroutine(AwaitSaveState(new WWW(backupUrl + Social.localUser.id, Encoding.UTF8.GetBytes(record)), OnSaveStateStored));
 	}
 
 	public void RestoreSaveState()
 	{
+		StartCoroutine(AwaitSaveState(new WWW(backupUrl + Social.localUser.id), OnSaveStateRestored));
+	}
+
+	IEnumerator AwaitSaveState(WWW request, Action<WWW> done)
+	{
+		yield return request;
+		done(request);
 	}
 
 	void OnSaveStateStored(WWW response)

@@ -21,6 +21,7 @@ public class SettingsMenu : MonoBehaviour
 	{
 		if (PlayerPrefs.GetInt ("sound", 1) == 0)
 		{
+			AudioListener.volume = 0f;
 			soundToggleAnim.Play ("toggleSlideOff");
 		}
 
@@ -65,6 +66,33 @@ public class SettingsMenu : MonoBehaviour
 			settingsBG.SetActive(false);
 			SoundManager.PlaySound2D(GameSound.Menu_Back, 1f);
 		}
+	}
+
+	/// <summary>
+	/// The switches' handlers: each flips its setting, saves it and slides its toggle to match.
+	/// </summary>
+	public void ToggleSound()
+	{
+		int sound = 1 - PlayerPrefs.GetInt ("sound", 1);
+		PlayerPrefs.SetInt ("sound", sound);
+		AudioListener.volume = sound;
+		Slide (soundToggleAnim, sound == 1);
+	}
+
+	public void ToggleAimAssist()
+	{
+		Slide (aimAssistToggleAnim, GameController.ToggleAimAssist ());
+	}
+
+	public void ToggleInvites()
+	{
+		Slide (inviteToggleAnim, GameController.ToggleInvites ());
+	}
+
+	void Slide(Animation toggleAnim, bool on)
+	{
+		GameController.Save ();
+		toggleAnim.Play (on ? "toggleSlideOn" : "toggleSlideOff");
 	}
 
 	public void MenuForward()

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AudioSource, AudioClip and ParticleSystem: clips, volume and playing state on the simulated clock; no sound, no particles.
+// Stand-in for UnityEngine.AudioSource, AudioClip, AudioListener (the master volume) and ParticleSystem: clips, volume and playing state on the simulated clock; no sound, no particles.
 namespace UnityEngine
 {
 	public class AudioClip : Object
@@ -58,6 +58,11 @@ namespace UnityEngine
 				Destroy(go, clip.length);
 			}
 		}
+	}
+
+	public class AudioListener : Behaviour
+	{
+		public static float volume = 1f;
 	}
 
 	public class ParticleSystem : Component
