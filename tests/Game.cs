@@ -14,9 +14,7 @@ public class Game
 	public Game()
 	{
 		Engine.Reset();
-		Scenes.Register();
-		SceneManager.LoadNow("Menu");
-		Engine.Frame();
+		Scenes.Launch();
 	}
 
 	/// <summary>

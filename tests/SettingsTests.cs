@@ -70,7 +70,7 @@ public class SettingsTests
 			GameController.GetGems(7);
 			Assert.Contains("text cloudPromptText: This will replace", game.Run("GameController.OnBackupUnlockablesPressed", "screen"));
 			Assert.Contains("text cloudMessageText: Your progress was backed up.", game.Run("GameController.OnCloudPromptAccept", "screen"));
-			Assert.True(File.Exists(Path.Combine(server, "saves", "local-player")));
+			Assert.True(File.Exists(Path.Combine(server, "local-player")));
 
 			GameController.GetCoins(-80);
 			GameController.GetGems(-7);
@@ -98,8 +98,8 @@ public class SettingsTests
 			string restore = "GameController.OnRestoreUnlockablesPressed";
 			Assert.Contains("text cloudMessageText: Restore failed.", game.Run(restore, "GameController.OnCloudPromptAccept", "screen"));
 
-			Directory.CreateDirectory(Path.Combine(server, "saves"));
-			File.WriteAllText(Path.Combine(server, "saves", "local-player"), "{\"Item\":{\"coins\":{\"N\":\"999\"},\"clothingList\":{\"SS\":[]}}}");
+			Directory.CreateDirectory(server);
+			File.WriteAllText(Path.Combine(server, "local-player"), "{\"Item\":{\"coins\":{\"N\":\"999\"},\"clothingList\":{\"SS\":[]}}}");
 			Assert.Contains("text cloudMessageText: No backup was found.", game.Run(restore, "GameController.OnCloudPromptAccept", "screen"));
 			Assert.Equal(40, GameController.numCoins);
 			Assert.True(Clothing.IsIdUnlocked("clothing_shirt_01"));

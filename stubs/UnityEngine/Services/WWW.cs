@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.WWW and the game's web server: a URL's path names a file under GAME_SERVER_DIR (default stubs/server).
+// Stand-in for UnityEngine.WWW and the game's web server: a URL's file name (the last part of its path) names a file under GAME_SERVER_DIR (default stubs/server).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,7 +28,7 @@ namespace UnityEngine.Networking
 			}
 		}
 
-		// The file for a URL: its path part (no scheme, host, query or fragment) under Folder; null if it leaves Folder.
+		// The file for a URL: the last part of its path (no scheme, host, query or fragment) under Folder; null if there is none.
 		public static string FileFor(string url)
 		{
 			string path = url.Split('?', '#')[0];
@@ -39,7 +39,8 @@ namespace UnityEngine.Networking
 				path = slash < 0 ? "" : path.Substring(slash);
 			}
 			path = Uri.UnescapeDataString(path).Replace('\\', '/').Trim('/');
-			if (path.Length == 0 || Array.IndexOf(path.Split('/'), "..") >= 0)
+			path = path.Substring(path.LastIndexOf('/') + 1);
+			if (path.Length == 0 || path == "..")
 			{
 				return null;
 			}
