@@ -1,4 +1,4 @@
-// Stand-in for the Presage (Ogury) ads SDK: an ad is always loaded; showing it completes at once and calls the callbacks.
+// Stand-in for the Presage (Ogury) ads SDK: an ad is always loaded (unless a test's own SetNoFill(true) says the network has none); showing it completes at once and calls the callbacks.
 using UnityEngine;
 
 namespace PresageLib
@@ -44,9 +44,17 @@ namespace PresageLib
 			}
 		}
 
+		private static bool noFill;
+
 		private string adUnitId;
 		private PresageOptinVideoCallback callback;
 		private bool loaded;
+
+		// Test hook: while on, a load finds no video to show.
+		public static void SetNoFill(bool none)
+		{
+			noFill = none;
+		}
 
 		public PresageOptinVideo(string adUnitId)
 		{
@@ -60,9 +68,15 @@ namespace PresageLib
 
 		public void Load()
 		{
-			loaded = true;
+			loaded = !noFill;
 			if (callback != null)
 			{
+				if (noFill)
+				{
+					callback.OnAdNotAvailable();
+					callback.OnAdNotLoaded();
+					return;
+				}
 				callback.OnAdAvailable();
 				callback.OnAdLoaded();
 			}
