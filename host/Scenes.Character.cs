@@ -54,10 +54,6 @@ public static partial class Scenes
 		Wiring.Set(shareCamera.AddComponent<SnapshotShareCamera>(), "shareSnapshot", share);
 		Wiring.Set(share, "snapshotRenderTexture", new RenderTexture(512, 512, 16));
 
-		ConfirmationWindow confirm = Add<ConfirmationWindow>(Wiring.Child("ConfirmationWindow", canvas.transform));
-		Wiring.Set(confirm, "window", Wiring.Child("window", confirm.transform, false));
-		Wiring.Set(confirm, "text", Wiring.Add<Text>("confirmText", Wiring.Get<GameObject>(confirm, "window").transform));
-
 		JsonUtility.FromJsonOverwrite(Data("SocialPrize.json"), game.GetComponentInChildren<SocialPrize>(true));
 	}
 

@@ -38,14 +38,5 @@ public static partial class Scenes
 			}
 			Wiring.Set(currency, "dingerOrigin", origins);
 		}
-
-		// The window that confirms a reward (the coins video's "+20").
-		if (canvas.GetComponentInChildren<ConfirmationWindow>(true) == null)
-		{
-			ConfirmationWindow confirmation = Wiring.Add<ConfirmationWindow>("ConfirmationWindow", canvas.transform);
-			GameObject window = Wiring.Child("window", confirmation.transform, false);
-			Wiring.Set(confirmation, "window", window);
-			Wiring.Set(confirmation, "text", Wiring.Add<Text>("confirmationText", window.transform));
-		}
 	}
 }

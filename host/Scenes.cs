@@ -123,6 +123,12 @@ public static partial class Scenes
 		matchmaking.SetActive(false);
 		matchmaking.AddComponent<CanvasGroup>();
 		Wiring.Set(menus, "matchmakingPanelObj", matchmaking);
+		// The window that confirms a reward or an unlock.
+		ConfirmationWindow confirmation = Wiring.Add<ConfirmationWindow>("ConfirmationWindow", canvas.transform);
+		GameObject confirmWindow = Wiring.Child("window", confirmation.transform, false);
+		Wiring.Set(confirmation, "window", confirmWindow);
+		Wiring.Set(confirmation, "text", Wiring.Add<Text>("confirmationText", confirmWindow.transform));
+
 		WireCharacter(game, canvas);
 		WireShop(game, canvas);
 		WireMissions(game, canvas);
