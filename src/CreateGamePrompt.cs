@@ -91,5 +91,6 @@ public class CreateGamePrompt : MonoBehaviour
 
     public void Launch()
     {
+        NetworkManagerWiz.Instance().CreateGame(!isPublic, null, gameName);
     }
 }

@@ -47,6 +47,7 @@ public class MenuFriends : Menu
     {
         base.OpenMenu();
         JoinGamePromptController.Instance().SwitchDisplayMode(JoinGamePromptController.DisplayMode.BOTTOM);
+        NetworkManagerWiz.Instance().ForceFriendStatusesUpdate();
 
 
         // A friend request that came in while the menu was hidden is prompted for now.
@@ -128,7 +129,7 @@ public class MenuFriends : Menu
             return;
         }
 
-        Prompt(Localizer.String("gr_265", false), delegate ()
+        Prompt(Localizer.String("gr_265", false, friendStatus.displayName), delegate ()
         {
             NetworkManagerWiz.Instance().RemoveFriend(friendStatus.friendId);
         },

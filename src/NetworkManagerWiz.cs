@@ -510,14 +510,14 @@ public class NetworkManagerWiz : Photon.PunBehaviour, IChatClientListener
 
 	/// <summary>
 	/// Creates a room on the next map in turn; a private one is left out of the lobby list and
-	/// random matchmaking.
+	/// random matchmaking. A custom game passes its name for the room.
 	/// </summary>
-	public void CreateGame(bool privateGame, LobbyManager.GameLobby lobby)
+	public void CreateGame(bool privateGame, LobbyManager.GameLobby lobby, string roomName = null)
 	{
 		WhenReady(delegate
 		{
 			PrepareRequest(lobby, false);
-			CreateRoom(null, privateGame, (Level)LevelManager.HostLevel(), GameController.SelectedGameType);
+			CreateRoom(roomName, privateGame, (Level)LevelManager.HostLevel(), GameController.SelectedGameType);
 		});
 	}
 

@@ -87,6 +87,8 @@ public class Room : RoomInfo
 	internal readonly List<string> expectedUsers = new List<string>();
 	internal int others;
 
+	public string[] ExpectedUsers { get { return expectedUsers.ToArray(); } }
+
 	internal Room(string roomName, RoomOptions options, string lobbyKey) : base(roomName)
 	{
 		options = options ?? new RoomOptions();
