@@ -14,10 +14,8 @@ public static partial class Scenes
 		MenusManager menus = canvas.GetComponentInChildren<MenusManager>(true);
 		Transform start = menus.menus[0].menuObj.transform;
 
-		// The matchmaking panel is shown by MenusManager.OpenMatchmakingMenu or by a lobby shown in it.
+		// The matchmaking panel (shown by MenusManager.OpenMatchmakingMenu or by a lobby shown in it).
 		MatchmakingPanel matchmaking = start.GetComponentInChildren<MatchmakingPanel>(true);
-		matchmaking.gameObject.SetActive(false);
-		Wiring.Set(menus, "matchmakingPanelObj", matchmaking.gameObject);
 		Transform friendList = Wiring.Child("contents", matchmaking.transform).transform;
 		Wiring.Set(matchmaking, "contents", friendList);
 		Wiring.Set(matchmaking, "prototypeEntry", LobbyFriendEntry(friendList));
