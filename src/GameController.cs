@@ -405,7 +405,7 @@ public class GameController : MonoBehaviour
 
 	/// <summary>
 	/// Reads levelXpTotals, so this fails before Awake has run. Level 0 starts at 0 xp, level 1 at
-	/// 100, level 2 at 205. Above the last total (9850 xp, level 17), for example 13850 xp gives 17
+	/// 100, level 2 at 205. Above the last total (9450 xp, level 17), for example 13450 xp gives 17
 	/// + 4000/2000 = level 19.
 	/// </summary>
 	public static int XpToLevel(int xp)
@@ -428,7 +428,7 @@ public class GameController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Inverse of XpToLevel: level 2 gives 205, level 19 gives 9850 + 2*2000 = 13850. A negative
+	/// Inverse of XpToLevel: level 2 gives 205, level 19 gives 9450 + 2*2000 = 13450. A negative
 	/// level throws.
 	/// </summary>
 	public static int LevelToXp(int level)

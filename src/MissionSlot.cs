@@ -42,11 +42,6 @@ public class MissionSlot : MonoBehaviour
 		StartMission(m);
 
 		descriptionText.text = m.Stringify();
-		progressText.text = string.Format("{0}/{1}", m.goalProgress, m.goalAmount);
-		if (progressFill != null)
-		{
-			progressFill.fillAmount = m.goalAmount > 0 ? Mathf.Clamp01((float)m.goalProgress / m.goalAmount) : 1f;
-		}
 		rewardText.text = m.rewardValue.ToString();
 		if (coinIcon != null)
 		{
@@ -56,7 +51,6 @@ public class MissionSlot : MonoBehaviour
 		{
 			gemIcon.SetActive(m.isRewardGems);
 		}
-		claimButton.SetActive(m.IsCompleted() && !m.claimed);
 		if (claimedMark != null)
 		{
 			claimedMark.SetActive(m.claimed);
@@ -65,7 +59,22 @@ public class MissionSlot : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows the time left; when it has run out, the mission is replaced and the new one shown.
+	/// Progress made while the row is shown (coins earned in the menu) shows with the timer, and
+	/// so does the claim button of a mission completed then.
+	/// </summary>
+	private void ShowProgress(MissionsManager.Mission m)
+	{
+		progressText.text = string.Format("{0}/{1}", m.goalProgress, m.goalAmount);
+		if (progressFill != null)
+		{
+			progressFill.fillAmount = m.goalAmount > 0 ? Mathf.Clamp01((float)m.goalProgress / m.goalAmount) : 1f;
+		}
+		claimButton.SetActive(m.IsCompleted() && !m.claimed);
+	}
+
+	/// <summary>
+	/// Shows the progress and the time left; when it has run out, the mission is replaced and the
+	/// new one shown.
 	/// </summary>
 	public void UpdateTimer()
 	{
@@ -83,6 +92,7 @@ public class MissionSlot : MonoBehaviour
 			Populate(replaced);
 			return;
 		}
+		ShowProgress(mission);
 		TimeSpan left = mission._endDate.Subtract(UnbiasedTime.Instance.Now());
 		timerText.text = Util.TimeToString((float)left.TotalSeconds);
 	}
