@@ -74,6 +74,22 @@ public class MatchTests
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
+	/// <summary>
+	/// The kill feed shows one entry at a time, so an entry may wait for the ones before it.
+	/// </summary>
+	static bool FeedShows(Game game, string killer, string killee)
+	{
+		for (int i = 0; i < 20; i++)
+		{
+			string screen = game.Run("screen", "wait 0.5");
+			if (screen.Contains("text killerText:  " + killer) && screen.Contains("text killeeText: " + killee))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
 	static string Text(string screen, string name)
 	{
 		return screen.Split('\n').First(l => l.StartsWith("text " + name + ": ")).Substring(name.Length + 7).Trim();
@@ -100,15 +116,14 @@ public class MatchTests
 		int remaining = MatchManager.Instance().RemainingPlayers();
 		Vector3 deathPlace = bot.transform.position;
 		bot.photonView.RPC("HitCheck", PhotonNetwork.masterClient, 2f, bot.transform.position, Vector3.forward, me.photonView.viewID, -1, 0.0, PhotonNetwork.time);
-		string screen = game.Run("wait 0.2", "screen");
+		game.Run("wait 0.2");
 		Assert.True(bot.isDead);
 		Assert.Equal(remaining - 1, MatchManager.Instance().RemainingPlayers());
 		ScoreboardEntry mine;
 		Assert.True(MatchManager.Instance().MyScore(out mine));
 		Assert.Equal(1, mine.kills);
-		Assert.Contains("text killerText:  " + me.name, screen);
-		Assert.Contains("text killeeText: " + bot.name, screen);
 		Assert.Contains(Object.FindObjectsOfType<CratePickup>(), c => !c.IsHidden() && Vector3.Distance(c.transform.position, deathPlace) < 2f);
+		Assert.True(FeedShows(game, me.name, bot.name));
 	}
 
 	[Fact]
@@ -128,11 +143,10 @@ public class MatchTests
 		int remaining = MatchManager.Instance().RemainingPlayers();
 		bot.navAgent.Warp(outside);
 		bot.health = bot.healthTarget = 0.009f;
-		string screen = game.Run("wait 1.2", "screen");
+		game.Run("wait 1.2");
 		Assert.True(bot.isDead);
 		Assert.Equal(remaining - 1, MatchManager.Instance().RemainingPlayers());
-		Assert.Contains("text killerText:  非安全区", screen);
-		Assert.Contains("text killeeText: " + bot.name, screen);
+		Assert.True(FeedShows(game, "非安全区", bot.name));
 	}
 
 	[Fact]
