@@ -19,7 +19,7 @@ public static partial class Scenes
 		{
 			SceneManager.Register("battleMap" + i, () => BuildMatch(typeof(MatchManager), typeof(Arena)));
 		}
-		SceneManager.Register("Tutorial", () => BuildMatch(typeof(TutorialManager), typeof(TutorialArena)));
+		SceneManager.Register("Tutorial", BuildTutorial);
 	}
 
 	/// <summary>
