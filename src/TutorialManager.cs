@@ -502,12 +502,14 @@ public class TutorialManager : MatchManager
 	}
 
 	/// <summary>
-	/// Leaves the Photon room and clears pooled and networked objects before the next scene, either
-	/// back to the start menu or into matchmaking.
+	/// Leaves the Photon room, unfreezes input and clears pooled and networked objects before the
+	/// next scene, either back to the start menu or into matchmaking.
 	/// </summary>
 	public void QuitTutorial(bool goPlay)
 	{
 		PhotonNetwork.LeaveRoom();
+
+		InputManager.Unfreeze();
 
 		ObjectPoolManager.Instance.Purge();
 

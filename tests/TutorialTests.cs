@@ -151,6 +151,13 @@ public class TutorialTests
 		Assert.False(PhotonNetwork.inRoom);
 		Assert.Empty(Object.FindObjectsOfType<NetworkedPlayer>());
 		Assert.Empty(Object.FindObjectsOfType<WorldPickup>());
+
+		// The prompts froze the sticks; the next match gets them back.
+		game.Run("TutBut.OnPressed false", "GameModeSelect.SelectGameMode 0", "DifficultySelect.SelectDifficulty 0", "wait 1",
+			"touch start 540 960", "touch up 540 960", "wait 9");
+		start = Me();
+		game.Run("touch start 200 960", "touch move 200 1300", "wait 1", "touch up 200 1300");
+		Assert.True(Vector3.Distance(start, Me()) > 2f);
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
