@@ -29,22 +29,18 @@ public class OnlineTests : IDisposable
 		Engine.Frame();
 	}
 
-	// The player switches the start menu to online play (the host's `hide OfflineMode`, `show OnlineMode`).
+	// The player switches the start menu to online play.
 	void GoOnline()
 	{
-		game.Run("wait 3");
-		Transform start = MenusManager.Instance().menus[0].menuObj.transform;
-		start.Find("OfflineMode").gameObject.SetActive(false);
-		start.Find("OnlineMode").gameObject.SetActive(true);
-		game.Run("wait 1");
+		game.Run("wait 3", "hide OfflineMode", "show OnlineMode", "wait 1");
 		Assert.True(PhotonNetwork.insideLobby);
 	}
 
 	// A room that other players hold, listed as the game lists its own rooms.
-	Room OthersRoom(string name, GameType type, int players)
+	Room OthersRoom(string name, GameType type, int players, string creatorFriendId = "")
 	{
-		Hashtable properties = new Hashtable { { "gameType", (int)type }, { "level", 1 }, { "platform", "android" }, { "creator", "someone" } };
-		rooms.Add(PhotonCloud.AddRoom(name, new RoomOptions { MaxPlayers = 16, CustomRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "creator", "gameType", "platform" } }, players));
+		Hashtable properties = new Hashtable { { "gameType", (int)type }, { "level", 1 }, { "platform", "android" }, { "creator", "someone" }, { "creatorFriendId", creatorFriendId } };
+		rooms.Add(PhotonCloud.AddRoom(name, new RoomOptions { MaxPlayers = 16, CustomRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "creator", "creatorFriendId", "gameType", "platform" } }, players));
 		return rooms.Last();
 	}
 
@@ -137,8 +133,7 @@ public class OnlineTests : IDisposable
 	public void JoiningAMissingRoomShowsTheJoinFailedPromptOnTheMenu()
 	{
 		GoOnline();
-		NetworkManagerWiz.Instance().JoinGame("nosuchroom", false, false);
-		string screen = game.Run("wait 1", "screen");
+		string screen = game.Run("NetworkManagerWiz.JoinGame nosuchroom false false", "wait 1", "screen");
 		Assert.Contains("menu: START", screen);
 		Assert.Contains("panel: joinFailPrompt", screen);
 		Assert.DoesNotContain("panel: connectingPrompt", screen);
@@ -146,8 +141,7 @@ public class OnlineTests : IDisposable
 		Assert.True(PhotonNetwork.insideLobby);
 
 		game.Run("ConnectionOverlay.OnJoinFailPromptClosed");
-		NetworkManagerWiz.Instance().JoinGame("nosuchroom", false, true);
-		Assert.Contains("text joinFailText: Could not join your friend's match.", game.Run("wait 1", "screen"));
+		Assert.Contains("text joinFailText: Could not join your friend's match.", game.Run("NetworkManagerWiz.JoinGame nosuchroom false true", "wait 1", "screen"));
 		Assert.Equal("Menu", Scene());
 	}
 
@@ -159,6 +153,7 @@ public class OnlineTests : IDisposable
 		NetworkedPlayer me = NetworkedPlayer.myPlayer;
 		AIPlayer[] bots = Object.FindObjectsOfType<AIPlayer>();
 		AIPlayer mate = bots.Single(b => b.IsTeammate(me));
+		Assert.Contains("text nameText: " + mate.name + "\n", game.Run("screen"));
 		Assert.InRange(Vector3.Distance(mate.nextSpawnPosition, me.nextSpawnPosition), 1.4f, 3.1f);
 		Assert.Contains(bots, b => Vector3.Distance(b.nextSpawnPosition, me.nextSpawnPosition) > 10f);
 
@@ -180,6 +175,7 @@ public class OnlineTests : IDisposable
 		PhotonNetwork.Disconnect();
 		string screen = game.Run("wait 1", "screen");
 		Assert.Contains("panel: connectivityPrompt", screen);
+		// The cloud answers on the press's frame, so the connecting prompt is up only until then.
 		Object.FindObjectOfType<PhotonConnectButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Assert.Contains("panel: connectingPrompt", game.Run("screen"));
 		screen = game.Run("wait 1", "screen");
@@ -189,5 +185,25 @@ public class OnlineTests : IDisposable
 
 		// 86 players on the cloud, shown 20 up.
 		Assert.Contains("text text: 106 PLAYERS ONLINE", game.Run("wait 20", "screen"));
+	}
+
+	[Fact]
+	public void AFriendsNewRoomIsOfferedAndJoined()
+	{
+		GoOnline();
+		const string bob = "b0b0b0b0b0b0b0b0b0b0b0b0b0b0b0b0";
+		NetworkManagerWiz.Instance().AddFriend(bob, "Bob");
+		OthersRoom("bobs room", GameType.SQUAD, 1, bob);
+		game.Run("wait 1");
+		// Bob's chat status says he is in his room.
+		NetworkManagerWiz.FriendStatus status = new NetworkManagerWiz.FriendStatus(true, bob, "Bob", NetworkManagerWiz.Instance().GameVersion(), null, true, "bobs room");
+		NetworkManagerWiz.Instance().OnStatusUpdate(bob, ExitGames.Client.Photon.Chat.ChatUserStatus.Playing, true, JsonUtility.ToJson(status));
+		string screen = game.Run("wait 1.5", "screen");
+		Assert.Contains("text playerName: Bob", screen);
+		Assert.Contains("text messageText: Started a new match", screen);
+
+		game.Run("JoinGamePrompt.Join", "wait 1");
+		Assert.Equal("bobs room", PhotonNetwork.room.Name);
+		Assert.Equal("battleMap2", Scene());
 	}
 }

@@ -22,6 +22,13 @@ public static class PhotonCloud
 		queue.Add(answer);
 	}
 
+	// Answers still on their way to a client that is gone.
+	internal static void DropAnswers()
+	{
+		queue.Clear();
+		listPending = false;
+	}
+
 	static void Pump()
 	{
 		if (queue.Count == 0)

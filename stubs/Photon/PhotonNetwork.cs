@@ -93,6 +93,24 @@ public static class PhotonNetwork
 	public static int countOfPlayers { get { return offline || !connected ? 0 : PhotonCloud.CountOfPlayers(); } }
 	public static double time { get { return offline ? Time.time : Time.realtimeSinceStartup; } }
 
+	// A new run of the game starts disconnected, as a new process does; a cloud room it was in loses it.
+	static PhotonNetwork()
+	{
+		Engine.Resetting += () =>
+		{
+			if (currentRoom != null && !offline)
+			{
+				PhotonCloud.RemovePlayer(currentRoom);
+			}
+			PhotonCloud.DropAnswers();
+			currentRoom = null;
+			instantiated.Clear();
+			roomList.Clear();
+			offline = false;
+			state = ClientState.PeerCreated;
+		};
+	}
+
 	public static bool offlineMode
 	{
 		get { return offline; }

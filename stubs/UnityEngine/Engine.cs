@@ -14,6 +14,8 @@ namespace UnityEngine
 
 		// Raised at the start of each frame, before the Update messages.
 		public static event Action FrameStart;
+		// Raised by Reset once the old run's objects are gone, for the stand-ins that keep a run's state.
+		public static event Action Resetting;
 		// Raised once per fixed step, after the FixedUpdate messages.
 		public static event Action FixedStep;
 		public static int ExceptionCount { get; private set; }
@@ -833,6 +835,10 @@ namespace UnityEngine
 			ExceptionCount = 0;
 			Time.Reset();
 			PlayerPrefs.Reload();
+			if (Resetting != null)
+			{
+				Resetting();
+			}
 		}
 
 		// Sends the application's quit message to every script and saves the PlayerPrefs, as the player does on exit.
