@@ -69,6 +69,7 @@ public class OnlineTests : IDisposable
 		Assert.Equal(PhotonNetwork.playerName, room.CustomProperties["creator"]);
 		Assert.Equal(PlayerPrefs.GetString("friendId"), room.CustomProperties["creatorFriendId"]);
 		Assert.Equal((int)GameType.SQUAD, room.CustomProperties["gameType"]);
+		Assert.Equal(JsonUtility.ToJson(ServerSideSettings.settings), room.CustomProperties["settings"]);
 		Assert.Equal(ServerSideSettings.CurrentSettings().MaxPlayers(level, GameType.SQUAD), room.MaxPlayers);
 
 		// Landing in a corner puts the idle player outside the zone.
