@@ -176,6 +176,8 @@ public class TutorialTests
 		// The prompt freezes the sticks until it is closed.
 		game.Run("touch start 200 960", "touch move 200 1300", "wait 1", "touch up 200 1300");
 		Assert.Equal(start, Me());
+		// Quitting lets the sticks go again (the freeze is a static that outlives this run).
+		game.Run("UIManager.EndGameButtonClicked", "wait 1");
 	}
 
 	[Fact]

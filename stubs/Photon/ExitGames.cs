@@ -33,6 +33,12 @@ namespace ExitGames.Client.Photon
 		// Each call holds its id with its own token, so a stopped call never runs under a reused id.
 		static readonly Dictionary<byte, object> running = new Dictionary<byte, object>();
 
+		// A fresh run (Engine.Reset) stops the calls the old run left going.
+		static SupportClass()
+		{
+			Engine.Resetting += () => { lock (running) { running.Clear(); } };
+		}
+
 		// Calls myThread every interval on a background thread until it returns false or is stopped.
 		public static byte StartBackgroundCalls(Func<bool> myThread, int millisecondsInterval = 100, string taskName = "")
 		{
