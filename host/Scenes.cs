@@ -61,7 +61,7 @@ public static partial class Scenes
 		Localizer localizer = Add<Localizer>(Wiring.Child("Localizer", game.transform));
 		JsonUtility.FromJsonOverwrite(Data("Strings.json"), localizer);
 		PrefabFactory factory = Add<PrefabFactory>(Wiring.Child("PrefabFactory", game.transform));
-		factory.LoadCatalogue(Data("PrefabCatalogue.json"), Engine.BuildPrefab);
+		PrefabCatalogue.Load(factory, Data("PrefabCatalogue.json"));
 		foreach (Type t in new[] { typeof(SoundManager), typeof(ServerSideSettings), typeof(MissionsManager), typeof(TrophiesManager),
 			typeof(NetworkManagerWiz), typeof(LobbyManager), typeof(ConnectionOverlay), typeof(JoinGamePromptController), typeof(AdController),
 			typeof(Ogury), typeof(Purchaser), typeof(WizTimer), typeof(SocialPrize), typeof(ArSupportWrapper), typeof(MenuArena), typeof(SoldierStand),

@@ -55,23 +55,6 @@ public class PrefabFactory : MonoBehaviour
 		DontDestroyOnLoad(gameObject);
 	}
 
-	/// <summary>
-	/// Fills the entries and prefabs from the catalogue JSON (src/Data/PrefabCatalogue.json), as
-	/// the editor would have set them on this scene object. buildPrefab makes one prefab from its
-	/// builder, outside the scene (Engine.BuildPrefab in the headless host).
-	/// </summary>
-	public void LoadCatalogue(string json, Func<Func<GameObject>, GameObject> buildPrefab)
-	{
-		PrefabCatalogue catalogue = PrefabCatalogue.Parse(json);
-		headEntries = catalogue.MakeHeadEntries(buildPrefab);
-		clothingEntries = catalogue.MakeClothingEntries(buildPrefab);
-		gunEntries = catalogue.MakeGunEntries(buildPrefab);
-		maleBodyPrefab = buildPrefab(() => PrefabCatalogue.MakeBody(true));
-		femaleBodyPrefab = buildPrefab(() => PrefabCatalogue.MakeBody(false));
-		ragdollPrefab = buildPrefab(PrefabCatalogue.MakeRagdoll);
-		pickupUIPrefab = buildPrefab(PrefabCatalogue.MakePickupUI);
-	}
-
 	#region Creation
 
 	/// <summary>

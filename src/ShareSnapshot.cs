@@ -216,16 +216,8 @@ public class ShareSnapshot : MonoBehaviour
 		{
 			return;
 		}
-		if (prizeEntry != null)
-		{
-			prizeEntry.Unlock();
-		}
-		else
-		{
-			Clothing.UnlockId(prizeId);
-		}
+		SocialPrize.Unlock(prizeEntry, prizeId);
 		prizeEntry = null;
 		prizeId = null;
-		ConfirmationWindow.Instance().Open(Localizer.String("gr_1"));
 	}
 }

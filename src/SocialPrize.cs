@@ -93,8 +93,7 @@ public class SocialPrize : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs when the app is back in front; the stored item is unlocked once and then forgotten. If
-	/// its entry was rebuilt meanwhile, the id is unlocked directly.
+	/// Runs when the app is back in front; the stored item is unlocked once and then forgotten.
 	/// </summary>
 	private void GivePrize()
 	{
@@ -102,16 +101,25 @@ public class SocialPrize : MonoBehaviour
 		{
 			return;
 		}
-		if (prizeEntry != null)
+		Unlock(prizeEntry, prizeId);
+		prizeEntry = null;
+		prizeId = null;
+	}
+
+	/// <summary>
+	/// Unlocks a social prize and confirms it; if its entry was rebuilt meanwhile, the id is
+	/// unlocked directly. ShareSnapshot gives its prize the same way.
+	/// </summary>
+	public static void Unlock(ClothingPanelEntry entry, string id)
+	{
+		if (entry != null)
 		{
-			prizeEntry.Unlock();
+			entry.Unlock();
 		}
 		else
 		{
-			Clothing.UnlockId(prizeId);
+			Clothing.UnlockId(id);
 		}
-		prizeEntry = null;
-		prizeId = null;
 		ConfirmationWindow.Instance().Open(Localizer.String("gr_1"));
 	}
 }

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
 /// The catalogue of heads, clothing and guns (src/Data/PrefabCatalogue.json) and the placeholder
 /// models made from it for PrefabFactory: blank objects that carry the components and serialized
-/// fields the game's code looks up, set the way the editor would have set them. Enum values are
-/// written by name in the JSON.
+/// fields the game's code looks up, set the way the editor would have set them on the Menu scene's
+/// PrefabFactory. Enum values are written by name in the JSON.
 /// </summary>
 [Serializable]
 public class PrefabCatalogue
@@ -76,7 +75,24 @@ public class PrefabCatalogue
 
 	private static Material plainMaterial;
 
-	public static PrefabCatalogue Parse(string json)
+	/// <summary>
+	/// Fills the factory's entries and prefabs from the catalogue JSON; the prefabs are built outside
+	/// the scene.
+	/// </summary>
+	public static void Load(PrefabFactory factory, string json)
+	{
+		PrefabCatalogue catalogue = Parse(json);
+		Func<Func<GameObject>, GameObject> buildPrefab = Engine.BuildPrefab;
+		factory.headEntries = catalogue.MakeHeadEntries(buildPrefab);
+		Wiring.Set(factory, "clothingEntries", catalogue.MakeClothingEntries(buildPrefab));
+		Wiring.Set(factory, "gunEntries", catalogue.MakeGunEntries(buildPrefab));
+		Wiring.Set(factory, "maleBodyPrefab", buildPrefab(() => MakeBody(true)));
+		Wiring.Set(factory, "femaleBodyPrefab", buildPrefab(() => MakeBody(false)));
+		Wiring.Set(factory, "ragdollPrefab", buildPrefab(MakeRagdoll));
+		Wiring.Set(factory, "pickupUIPrefab", buildPrefab(MakePickupUI));
+	}
+
+	private static PrefabCatalogue Parse(string json)
 	{
 		PrefabCatalogue catalogue = JsonUtility.FromJson<PrefabCatalogue>(json);
 		if (catalogue.heads == null)
@@ -94,7 +110,7 @@ public class PrefabCatalogue
 		return catalogue;
 	}
 
-	public PrefabFactory.PrefabEntry[] MakeHeadEntries(Func<Func<GameObject>, GameObject> buildPrefab)
+	private PrefabFactory.PrefabEntry[] MakeHeadEntries(Func<Func<GameObject>, GameObject> buildPrefab)
 	{
 		List<PrefabFactory.PrefabEntry> entries = new List<PrefabFactory.PrefabEntry>();
 		foreach (HeadData data in heads)
@@ -105,7 +121,7 @@ public class PrefabCatalogue
 		return entries.ToArray();
 	}
 
-	public PrefabFactory.PrefabEntry[] MakeClothingEntries(Func<Func<GameObject>, GameObject> buildPrefab)
+	private PrefabFactory.PrefabEntry[] MakeClothingEntries(Func<Func<GameObject>, GameObject> buildPrefab)
 	{
 		List<PrefabFactory.PrefabEntry> entries = new List<PrefabFactory.PrefabEntry>();
 		foreach (ClothingData data in clothing)
@@ -117,7 +133,7 @@ public class PrefabCatalogue
 		return entries.ToArray();
 	}
 
-	public PrefabFactory.PrefabEntry[] MakeGunEntries(Func<Func<GameObject>, GameObject> buildPrefab)
+	private PrefabFactory.PrefabEntry[] MakeGunEntries(Func<Func<GameObject>, GameObject> buildPrefab)
 	{
 		List<PrefabFactory.PrefabEntry> entries = new List<PrefabFactory.PrefabEntry>();
 		foreach (GunData data in guns)
@@ -132,11 +148,11 @@ public class PrefabCatalogue
 	/// A head with its normal and shooting models; both carry a SkinPart so the body tints them
 	/// with the head's skin colour.
 	/// </summary>
-	public static GameObject MakeHead(HeadData data)
+	private static GameObject MakeHead(HeadData data)
 	{
 		GameObject root = new GameObject(data.id);
 		Head head = root.AddComponent<Head>();
-		SetSerialized(head, "id", data.id);
+		Wiring.Set(head, "id", data.id);
 		head.male = data.male;
 		head.skinColor = data.skin != null && data.skin.Length >= 3 ? new Color(data.skin[0], data.skin[1], data.skin[2], 1f) : Color.white;
 		GameObject normal = MakeModel("head_normal", new Vector3(0.3f, 0.35f, 0.3f));
@@ -146,8 +162,8 @@ public class PrefabCatalogue
 		shooting.AddComponent<SkinPart>();
 		shooting.transform.SetParent(root.transform, false);
 		shooting.SetActive(false);
-		SetSerialized(head, "headModel_normal", normal);
-		SetSerialized(head, "headModel_shooting", shooting);
+		Wiring.Set(head, "headModel_normal", normal);
+		Wiring.Set(head, "headModel_shooting", shooting);
 		return root;
 	}
 
@@ -156,12 +172,12 @@ public class PrefabCatalogue
 	/// slot, the others on the body. The world model (shown on the ground and in menus) is a
 	/// separate prefab.
 	/// </summary>
-	public static GameObject MakeClothing(ClothingData data, GameObject worldModel)
+	private static GameObject MakeClothing(ClothingData data, GameObject worldModel)
 	{
 		Clothing.Type type = (Clothing.Type)Enum.Parse(typeof(Clothing.Type), data.type);
 		GameObject root = new GameObject(data.id);
 		Clothing item = root.AddComponent<Clothing>();
-		SetSerialized(item, "id", data.id);
+		Wiring.Set(item, "id", data.id);
 		item.type = type;
 		item.rarity = (Rarity)Enum.Parse(typeof(Rarity), data.rarity);
 		item.isStarterItem = data.starter;
@@ -169,12 +185,12 @@ public class PrefabCatalogue
 		item.doNotUse = data.doNotUse;
 		item.unlockType = string.IsNullOrEmpty(data.unlock) ? Clothing.UnlockType.NONE : (Clothing.UnlockType)Enum.Parse(typeof(Clothing.UnlockType), data.unlock);
 		item.worldModel = worldModel;
-		SetSerialized(item, "baseArmorStat", data.armor);
-		SetSerialized(item, "baseSpeedStat", data.speed);
-		SetSerialized(item, "baseVisiblityStat", data.visibility);
-		SetSerialized(item, "baseCapacityStat", data.capacity);
-		SetSerialized(item, "baseHealthStat", data.health);
-		SetSerialized(item, "baseGrenadeStat", data.grenade);
+		Wiring.Set(item, "baseArmorStat", data.armor);
+		Wiring.Set(item, "baseSpeedStat", data.speed);
+		Wiring.Set(item, "baseVisiblityStat", data.visibility);
+		Wiring.Set(item, "baseCapacityStat", data.capacity);
+		Wiring.Set(item, "baseHealthStat", data.health);
+		Wiring.Set(item, "baseGrenadeStat", data.grenade);
 
 		ClothingPart[] parts = new ClothingPart[2];
 		for (int i = 0; i < parts.Length; i++)
@@ -187,7 +203,7 @@ public class PrefabCatalogue
 			parts[i].male = male;
 		}
 		bool onHead = type == Clothing.Type.HAT || type == Clothing.Type.MASK || type == Clothing.Type.HEAD_ARMOR;
-		SetSerialized(item, onHead ? "headParts_A" : "bodyParts", parts);
+		Wiring.Set(item, onHead ? "headParts_A" : "bodyParts", parts);
 		return root;
 	}
 
@@ -195,14 +211,14 @@ public class PrefabCatalogue
 	/// A gun: body, muzzle (attack point and flash), a default magazine, and the larger magazine
 	/// and silencer when the model has them (hidden until a descriptor calls for them).
 	/// </summary>
-	public static GameObject MakeGun(GunData data)
+	private static GameObject MakeGun(GunData data)
 	{
 		GameObject root = new GameObject(data.id);
 		Gun gun = root.AddComponent<Gun>();
 		gun.type = (Gun.Type)Enum.Parse(typeof(Gun.Type), data.type);
-		SetSerialized(gun, "id", data.id);
-		SetSerialized(gun, "bursts", Mathf.Max(1, data.bursts));
-		SetSerialized(gun, "silenced", data.silenced);
+		Wiring.Set(gun, "id", data.id);
+		Wiring.Set(gun, "bursts", Mathf.Max(1, data.bursts));
+		Wiring.Set(gun, "silenced", data.silenced);
 
 		MakeModel("body", new Vector3(0.08f, 0.15f, 0.5f)).transform.SetParent(root.transform, false);
 
@@ -212,7 +228,7 @@ public class PrefabCatalogue
 		muzzle.AddComponent<AttackTransform>().priority = 1;
 		GameObject flash = new GameObject("muzzle_flash");
 		flash.transform.SetParent(root.transform, false);
-		SetSerialized(gun, "muzzleFlash", flash.AddComponent<ParticleSystem>());
+		Wiring.Set(gun, "muzzleFlash", flash.AddComponent<ParticleSystem>());
 
 		AddAttachment(root, "magazine", GunAttachment.Type.MAGAZINE, true);
 		if (data.extendedMagazine)
@@ -230,13 +246,13 @@ public class PrefabCatalogue
 	/// A body with the pivots Body and NetworkedPlayer look up by field or by name, an Animator and
 	/// a skin-tinted torso. The female body has the arm_right_female pivot its gun hangs from.
 	/// </summary>
-	public static GameObject MakeBody(bool male)
+	private static GameObject MakeBody(bool male)
 	{
 		GameObject root = new GameObject(male ? "Body_Male" : "Body_Female");
 		Body body = root.AddComponent<Body>();
 		root.AddComponent<Animator>();
-		SetSerialized(body, "id", male ? "body_male" : "body_female");
-		SetSerialized(body, "male", male);
+		Wiring.Set(body, "id", male ? "body_male" : "body_female");
+		Wiring.Set(body, "male", male);
 
 		Transform legs = Pivot("legs_pivot", root.transform, Vector3.zero);
 		Transform leftLeg = Pivot("leg_left_pivot", legs, new Vector3(-0.1f, 0.45f, 0f));
@@ -256,17 +272,17 @@ public class PrefabCatalogue
 		body.headPivot = head;
 		body.bodyPivot = torso;
 		body.legsPivot = legs;
-		SetSerialized(body, "rightArmPivot", rightArm);
-		SetSerialized(body, "leftArmPivot", leftArm);
-		SetSerialized(body, "rightLegPivot", rightLeg);
-		SetSerialized(body, "leftLegPivot", leftLeg);
+		Wiring.Set(body, "rightArmPivot", rightArm);
+		Wiring.Set(body, "leftArmPivot", leftArm);
+		Wiring.Set(body, "rightLegPivot", rightLeg);
+		Wiring.Set(body, "leftLegPivot", leftLeg);
 		return root;
 	}
 
 	/// <summary>
 	/// The pivots Body.Ragdollify moves the limbs onto, each with the Rigidbody it pushes.
 	/// </summary>
-	public static GameObject MakeRagdoll()
+	private static GameObject MakeRagdoll()
 	{
 		GameObject root = new GameObject("Ragdoll");
 		string[] pivots = { "body_pivot", "head_pivot_anim", "arm_left_pivot", "arm_right_pivot", "leg_left_pivot", "leg_right_pivot" };
@@ -281,7 +297,7 @@ public class PrefabCatalogue
 	/// <summary>
 	/// The "+amount" indicator: one hidden icon per indicator type, an Animator and the text.
 	/// </summary>
-	public static GameObject MakePickupUI()
+	private static GameObject MakePickupUI()
 	{
 		GameObject root = new GameObject("PickupUI");
 		AmmoPickupUI indicator = root.AddComponent<AmmoPickupUI>();
@@ -292,7 +308,7 @@ public class PrefabCatalogue
 			GameObject icon = new GameObject(name);
 			icon.transform.SetParent(root.transform, false);
 			icon.SetActive(false);
-			SetSerialized(indicator, name, icon);
+			Wiring.Set(indicator, name, icon);
 		}
 		GameObject amount = new GameObject("amount");
 		amount.transform.SetParent(root.transform, false);
@@ -341,23 +357,5 @@ public class PrefabCatalogue
 		entry.id = id;
 		entry.prefab = prefab;
 		return entry;
-	}
-
-	/// <summary>
-	/// Sets a serialized field by name, private ones included, as the editor does when a prefab is
-	/// authored.
-	/// </summary>
-	private static void SetSerialized(object target, string field, object value)
-	{
-		for (Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null)
-			{
-				f.SetValue(target, value);
-				return;
-			}
-		}
-		throw new ArgumentException(string.Format("{0} has no field {1}", target.GetType().Name, field));
 	}
 }
