@@ -56,7 +56,6 @@ public class MatchManager : Photon.PunBehaviour
 	private bool gameEnded;
 	private float fillStartTime;
 	private float fillLength;
-	private int nextTeamSeat;
 	private float nextLootRecovery;
 	private byte keepAliveId;
 
@@ -65,6 +64,9 @@ public class MatchManager : Photon.PunBehaviour
 	private List<ScoreboardEntry> scoreboard = new List<ScoreboardEntry>();
 	private List<KeyValuePair<NetworkedPlayer, ScoreboardEntry>> playerEntries = new List<KeyValuePair<NetworkedPlayer, ScoreboardEntry>>();
 	private List<NetworkedPlayer> teamed = new List<NetworkedPlayer>();
+	private List<int> takenSeats = new List<int>();
+	private List<string> party = new List<string>();
+	private Dictionary<string, int> keptSeats = new Dictionary<string, int>();
 
 	/// <summary>
 	/// The last match's manager. It is kept after its scene is gone, so players destroyed later and
@@ -397,13 +399,71 @@ public class MatchManager : Photon.PunBehaviour
 		}
 		teamed.Add(player);
 
-		int team = nextTeamSeat / TeamSize();
-		nextTeamSeat++;
+		int team = TakeSeat(player) / TeamSize();
 
 		player.photonView.RPC("AssignTeam", PhotonTargets.AllBuffered, team);
 
 		ScoreboardEntry entry = FindOrAddEntry(PlayerOf(player), player.AiPhotonViewId());
 		photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All, entry.score, PlayerOf(player), player.AiPhotonViewId(), entry.kills, entry.deaths, team);
+	}
+
+	/// <summary>
+	/// A party's members (the room's expected users, and the master when it was alone in the room
+	/// with them: it brought them) keep seats side by side from the first free team when the first
+	/// of them is seated; a party larger than a team fills teams in order. Everyone else takes the
+	/// first seat that is neither taken nor kept.
+	/// </summary>
+	private int TakeSeat(NetworkedPlayer player)
+	{
+		foreach (string expected in PhotonNetwork.room.ExpectedUsers)
+		{
+			if (party.Count == 0 && PhotonNetwork.room.PlayerCount == 1)
+			{
+				party.Add(PhotonNetwork.player.UserId);
+			}
+			if (!party.Contains(expected))
+			{
+				party.Add(expected);
+			}
+		}
+
+		string userId = (player is AIPlayer) ? null : PlayerOf(player).UserId;
+		if (userId != null && party.Contains(userId) && !keptSeats.ContainsKey(userId))
+		{
+			List<string> unseated = party.FindAll(id => !keptSeats.ContainsKey(id));
+			int start = 0;
+			while (!SeatsFree(start, unseated.Count))
+			{
+				start += TeamSize();
+			}
+			for (int i = 0; i < unseated.Count; i++)
+			{
+				keptSeats[unseated[i]] = start + i;
+			}
+		}
+
+		int seat = 0;
+		if (userId == null || !keptSeats.TryGetValue(userId, out seat))
+		{
+			while (!SeatsFree(seat, 1))
+			{
+				seat++;
+			}
+		}
+		takenSeats.Add(seat);
+		return seat;
+	}
+
+	private bool SeatsFree(int start, int count)
+	{
+		for (int seat = start; seat < start + count; seat++)
+		{
+			if (takenSeats.Contains(seat) || keptSeats.ContainsValue(seat))
+			{
+				return false;
+			}
+		}
+		return true;
 	}
 
 	/// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -166,6 +167,24 @@ public class OnlineTests : IDisposable
 		}
 		Assert.InRange(Vector3.Distance(mate.transform.position, me.transform.position), 1.4f, 3.5f);
 		Assert.All(Object.FindObjectsOfType<NetworkedPlayer>().GroupBy(p => p.teamId), team => Assert.Equal(2, team.Count()));
+	}
+
+	[Fact]
+	public void ADuoPartysFriendWhoArrivesAfterABotIsSeatedOnTheLeadersTeam()
+	{
+		GoOnline();
+		LobbyManager.SetExpectedUsers(new[] { "friend" });
+		game.Run("TutBut.OnPressed false", "GameModeSelect.SelectGameMode 1", "wait 2");
+		NetworkedPlayer me = NetworkedPlayer.myPlayer;
+		AIPlayer bot = Object.FindObjectsOfType<AIPlayer>().First();
+
+		// The friend's player arrives, owned by a second player of the room.
+		PhotonPlayer friend = (PhotonPlayer)Activator.CreateInstance(typeof(PhotonPlayer), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { 2 }, null);
+		typeof(PhotonPlayer).GetProperty("UserId").SetValue(friend, "friend");
+		GameObject arrived = (GameObject)typeof(PhotonNetwork).GetMethod("Spawn", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "Prefabs/NetworkedPlayer", Vector3.zero, Quaternion.identity, 2, null });
+		game.Run("wait 1");
+		Assert.Equal(me.teamId, arrived.GetComponent<NetworkedPlayer>().teamId);
+		Assert.NotEqual(me.teamId, bot.teamId);
 	}
 
 	[Fact]

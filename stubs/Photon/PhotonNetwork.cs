@@ -40,12 +40,22 @@ public class AuthenticationValues
 
 public class PhotonPlayer
 {
+	// Every player made, by id: the local one, and the others that own views in a room.
+	static readonly Dictionary<int, PhotonPlayer> players = new Dictionary<int, PhotonPlayer>();
+
 	internal readonly int ID;
 
 	internal PhotonPlayer(int id)
 	{
 		ID = id;
 		NickName = string.Empty;
+		players[id] = this;
+	}
+
+	internal static PhotonPlayer Find(int id)
+	{
+		PhotonPlayer player;
+		return players.TryGetValue(id, out player) ? player : null;
 	}
 
 	public string NickName { get; set; }

@@ -76,7 +76,7 @@ public class PhotonView : Photon.MonoBehaviour
 		}
 	}
 
-	public PhotonPlayer owner { get { return ownerId != 0 && ownerId == PhotonNetwork.player.ID ? PhotonNetwork.player : null; } }
+	public PhotonPlayer owner { get { return ownerId != 0 ? PhotonPlayer.Find(ownerId) : null; } }
 
 	public bool isMine { get { return ownerId == PhotonNetwork.player.ID || (ownerId == 0 && PhotonNetwork.isMasterClient); } }
 
