@@ -41,6 +41,7 @@ public static partial class Scenes
 		}
 		Wiring.Set(lootBox, "rarityBanners", banners);
 		Wiring.Set(character, "lootBox", lootBox);
+		DismissButton(lootBox.transform, 2, lootBox.Close);
 
 		PrizePanel prize = Add<PrizePanel>(Wiring.Child("PrizePanel", panel));
 		Wiring.Set(prize, "lootBox", lootBox);

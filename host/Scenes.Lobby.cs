@@ -38,6 +38,8 @@ public static partial class Scenes
 		Wiring.Set(lobbyMenu, "readyButton", readyButton);
 		Wiring.Set(lobbyMenu, "readyButtonImage", readyButton.AddComponent<Image>());
 		Wiring.Set(lobbyMenu, "readyButtonText", Wiring.Add<Text>("readyButtonText", readyButton.transform));
+		// The lobby's back button leaves it for the matchmaking panel.
+		DismissButton(lobby, 2, () => lobbyManager.LeaveGameLobby(false));
 		Transform players = Wiring.Child("contents", lobby).transform;
 		Wiring.Set(lobbyMenu, "contents", players);
 		GameLobbyPlayerEntry playerEntry = Wiring.Child("prototypeEntry", players, false).AddComponent<GameLobbyPlayerEntry>();
@@ -99,8 +101,10 @@ public static partial class Scenes
 		codeInput.onEndEdit.AddListener(codePanel.OnEndEdit);
 		Wiring.Set(codePanel, "input", codeInput);
 
-		// The custom game prompt, opened over the start menu.
+		// The custom game prompt, opened over the start menu; launching or cancelling closes it.
 		CreateGamePrompt createGame = Wiring.Child("CreateGamePrompt", start, false).AddComponent<CreateGamePrompt>();
+		PressButton("launchButton", createGame.transform, createGame.Launch, () => createGame.gameObject.SetActive(false));
+		DismissButton(createGame.transform, 2, () => createGame.gameObject.SetActive(false));
 		Wiring.Set(createGame, "promptText", Wiring.Add<Text>("promptText", createGame.transform));
 		Toggle publicToggle = Wiring.Add<Toggle>("publicPrivateToggle", createGame.transform);
 		publicToggle.onValueChanged.AddListener(createGame.SetPublicPrivate);
@@ -117,7 +121,8 @@ public static partial class Scenes
 		Wiring.Set(friends, "instructionsText", Wiring.Child("instructionsText", friends.menuObj.transform, false));
 
 		// The join offers: one prompt per display mode, under their controller; only the death menu's
-		// prompt joins through that menu.
+		// prompt joins through that menu. An offer slides in and out of a shown prompt, so its dismiss
+		// button is not one the back key presses.
 		JoinGamePromptController prompts = game.GetComponentInChildren<JoinGamePromptController>(true);
 		foreach (string name in new[] { "startPrompt", "bottomPrompt", "deathPrompt" })
 		{
@@ -129,6 +134,7 @@ public static partial class Scenes
 			message.gameObject.AddComponent<Outline>();
 			Wiring.Set(p, "messageText", message);
 			Wiring.Set(p, "hideObjs", new GameObject[0]);
+			PressButton("dismissButton", p.transform, p.Dismiss);
 			if (name != "deathPrompt")
 			{
 				Wiring.SetNone(p, "deathMenu");

@@ -40,10 +40,13 @@ public static partial class Scenes
 		}
 		Wiring.Set(missionsUI, "missions", slots);
 
-		// The prompt that asks to allow the return notifications.
+		// The prompt that asks to allow the return notifications; accepting or declining closes it.
 		GameObject prompt = Wiring.Child("notificationPrompt", canvas.transform, false);
 		prompt.AddComponent<CanvasGroup>();
-		Wiring.Set(game.GetComponentInChildren<MissionsManager>(true), "notificationPrompt", prompt);
+		MissionsManager missions = game.GetComponentInChildren<MissionsManager>(true);
+		Wiring.Set(missions, "notificationPrompt", prompt);
+		PressButton("acceptNotificationsButton", prompt.transform, missions.AcceptNotifications, () => prompt.SetActive(false));
+		DismissButton(prompt.transform, 2, () => prompt.SetActive(false));
 
 		// Rewards fly from an origin to the totals: 0 the menus, 1 the trophy prize, 2 the results.
 		CurrencyUI currency = canvas.GetComponentInChildren<CurrencyUI>(true);

@@ -4,8 +4,8 @@ using UnityEngine.UI;
 /// <summary>
 /// The settings area of the Menu scene: the settings panel under the start menu (its main frame,
 /// info and help panels and the three switches), the store page and leaderboards buttons, and the
-/// cloud backup prompt and message of GameController. Panels carry a CanvasGroup so that the
-/// host's screen lists them while they are shown.
+/// cloud backup prompt and message of GameController, and the sign-in window. Panels carry a
+/// CanvasGroup so that the host's screen lists them while they are shown.
 /// </summary>
 public static partial class Scenes
 {
@@ -19,6 +19,7 @@ public static partial class Scenes
 		Wiring.Set(settings, "mainFrame", mainFrame);
 		Wiring.Set(settings, "info", SettingsPanel("info", background.transform, false));
 		Wiring.Set(settings, "help", SettingsPanel("help", background.transform, false));
+		DismissButton(background.transform, 2, settings.Dismiss);
 		foreach (string toggle in new[] { "soundToggle", "aimAssistToggle", "inviteToggle" })
 		{
 			Wiring.Set(settings, toggle + "Anim", Wiring.Add<Animation>(toggle, mainFrame.transform));
@@ -33,6 +34,8 @@ public static partial class Scenes
 			Wiring.Set(controller, cloud, panel);
 			Wiring.Set(controller, cloud + "Text", Wiring.Add<Text>(cloud + "Text", panel.transform));
 		}
+		SignInBG signIn = SettingsPanel("SignInBG", canvas.transform, false).AddComponent<SignInBG>();
+		DismissButton(signIn.transform, 2, signIn.Dismiss);
 	}
 
 	static GameObject SettingsPanel(string name, Transform parent, bool active)

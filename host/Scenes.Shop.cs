@@ -22,7 +22,7 @@ public static partial class Scenes
 		GameObject bg = Wiring.Child("watchAgainBG", watchAgain.transform, false);
 		Wiring.Set(watchAgain, "watchAgainBG", bg);
 		Wiring.Set(watchAgain, "frameEarned", Wiring.Add<RectTransform>("frameEarned", bg.transform));
-		Wiring.Set(watchAgain, "closeButton", Wiring.Child("closeButton", bg.transform));
+		Wiring.Set(watchAgain, "closeButton", DismissButton(bg.transform, 2, watchAgain.Dismiss).gameObject);
 		Wiring.Set(watchAgain, "priceText", Wiring.Add<Text>("priceText", bg.transform));
 		Wiring.Set(watchAgain, "freeGemsButtons", new[] { Wiring.Child("freeGemsButton", start) });
 

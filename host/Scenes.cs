@@ -110,8 +110,24 @@ public static partial class Scenes
 		Wiring.Set(titleAnim, "ratePrompt", ratePrompt);
 		// The back key presses the dismiss button of the window on top (the windows over the prompt).
 		DismissButton(ratePrompt.transform, 1, rateUs.PressedNo);
-		DismissButton(canvas.transform.Find("updateWindow"), 2, () => settings.DismissUpdatePrompt(false));
-		DismissButton(canvas.transform.Find("alertWindow"), 2, settings.DismissAlert);
+		DismissButton(canvas.transform.Find("updateWindow"), 3, () => settings.DismissUpdatePrompt(false));
+		DismissButton(canvas.transform.Find("alertWindow"), 3, settings.DismissAlert);
+
+		// The character and friends menus' back buttons switch to the start menu; the AR setup's
+		// cancels it. The start menu's AR button opens the AR setup, and the launch hides it without AR.
+		foreach (Menu menu in new[] { menus.menus[2], menus.menus[4] })
+		{
+			Button back = DismissButton(menu.menuObj.transform, 0);
+			back.onClick.AddListener(SwitchButton(back, MenuType.START).OnClick);
+		}
+		MenuArSetup arSetup = (MenuArSetup)menus.menus[6];
+		Wiring.Set(arSetup, "dismissButton", DismissButton(arSetup.menuObj.transform, 0, arSetup.Cancel).gameObject);
+		Button arButton = PressButton("arModeButton", start);
+		SwitchButton(arButton, MenuType.EULA);
+		ArModeButton arMode = arButton.gameObject.AddComponent<ArModeButton>();
+		arButton.onClick.AddListener(arMode.OnPressed);
+		Wiring.Set(arSetup, "arModeButton", arMode);
+		Wiring.Set(game.GetComponent<GameController>(), "arModeButton", arButton.gameObject);
 
 		// The news board on the start menu with its unread badge, and the matchmaking panel that
 		// MenusManager.OpenMatchmakingMenu opens over it.
@@ -159,12 +175,32 @@ public static partial class Scenes
 		Engine.Broadcast("OnApplicationFocus", true);
 	}
 
-	// A window's dismiss button; the back key presses it while the window is shown.
-	static void DismissButton(Transform window, int priority, UnityEngine.Events.UnityAction press)
+	// A window's dismiss button; the back key presses the shown one of highest priority: a menu's (0),
+	// the rate-us prompt's (1), a window's over a menu (2), the update and alert windows' (3).
+	static Button DismissButton(Transform window, int priority, params UnityEngine.Events.UnityAction[] presses)
 	{
-		Button button = Wiring.Add<Button>("dismissButton", window);
-		button.onClick.AddListener(press);
+		Button button = PressButton("dismissButton", window, presses);
 		button.gameObject.AddComponent<BackButton>().priority = priority;
+		return button;
+	}
+
+	// A button whose click makes the presses in turn.
+	static Button PressButton(string name, Transform parent, params UnityEngine.Events.UnityAction[] presses)
+	{
+		Button button = Wiring.Add<Button>(name, parent);
+		foreach (UnityEngine.Events.UnityAction press in presses)
+		{
+			button.onClick.AddListener(press);
+		}
+		return button;
+	}
+
+	// A MenuSwitchButton on the button, set to open the menu of that type.
+	static MenuSwitchButton SwitchButton(Button button, MenuType type)
+	{
+		MenuSwitchButton menuSwitch = button.gameObject.AddComponent<MenuSwitchButton>();
+		Wiring.Set(menuSwitch, "menuType", type);
+		return menuSwitch;
 	}
 
 	static Menu MakeMenu<T>(GameObject canvas, MenuType type) where T : Menu

@@ -80,6 +80,18 @@ public class CharacterTests
 	}
 
 	[Fact]
+	public void TheBackKeyClosesTheLootBoxThenGoesBackToTheStartMenu()
+	{
+		Game game = CharacterMenu();
+		// The served update window is put away, so that the loot box is the window on top.
+		string screen = game.Run("hide updateWindow", "show LootBoxMenu", "key Escape", "screen");
+		Assert.False(Wiring.Get<LootBoxMenuController>(MenuCharacter.Instance(), "lootBox").gameObject.activeSelf);
+		Assert.Contains("menu: CHARACTER", screen);
+		Assert.Contains("menu: START", game.Run("key Escape", "screen"));
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
+	[Fact]
 	public void LootBoxSpendsGemsAndUnlocksAnItem()
 	{
 		Game game = CharacterMenu();

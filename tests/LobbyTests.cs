@@ -113,7 +113,8 @@ public class LobbyTests : IDisposable
 		string name = Regex.Match(Wiring.Get<Text>(prompt, "promptText").text, "^Launch game \"<color=#35FAD8FF>(my_\\*\\*\\*\\*_game[1-9][0-9][0-9])</color>\"\\?$").Groups[1].Value;
 		Assert.NotEmpty(name);
 		Assert.True(Wiring.Get<GameObject>(prompt, "privateGameMessage").activeSelf);
-		RunIntoLevel("CreateGamePrompt.Launch", "wait 1");
+		RunIntoLevel("press launchButton", "wait 1");
+		Assert.False(prompt.gameObject.activeSelf);
 		Assert.Equal(name, PhotonNetwork.room.Name);
 		Assert.False(PhotonNetwork.room.IsVisible);
 	}

@@ -97,7 +97,7 @@ public class MissionsTests
 		Assert.Contains("panel: notificationPrompt", screen);
 		Assert.Empty(NotificationManager.Pending);
 
-		Run("MissionsManager.AcceptNotifications");
+		Assert.DoesNotContain("panel: notificationPrompt", Run("press acceptNotificationsButton", "screen"));
 		Assert.Equal(1, PlayerPrefs.GetInt("notificationsAccepted"));
 		Assert.Equal(new[] { 10080.0, 43200.0 }, NotificationManager.Pending.Take(2).Select(n => n.delay.TotalMinutes));
 		// One reminder, at the soonest mission end (slot 0, about 6 hours on).
