@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -24,9 +25,9 @@ public static partial class Scenes
 
 	/// <summary>
 	/// What the Menu scene holds for the match: the pickers on the canvas, the collider lookup that
-	/// outlives the match scenes (it clears itself on "Empty"), the results texts on the results
-	/// panel, the origins of the coins the results give, and the clips of the bodies' pick-up
-	/// animations.
+	/// outlives the match scenes (it clears itself on "Empty"), the results texts and animator on
+	/// the results panel, the origins of the coins the results give, and the clips of the bodies'
+	/// pick-up animations.
 	/// </summary>
 	static void WireMatch(GameObject game, GameObject canvas)
 	{
@@ -42,6 +43,11 @@ public static partial class Scenes
 		{
 			Wiring.Set(results, text, Wiring.Add<Text>(text, results.menuObj.transform));
 		}
+		// The results animator: when a trophy was won, the clip that dismisses it ends in the event
+		// that goes on to the results' coins, buttons and sound.
+		Clip dismiss = Clip.Add(Wiring.Child("dmAnimator", results.menuObj.transform), "Dismiss", 1f, "DoResults");
+		Wiring.Set(dismiss.gameObject.AddComponent<DoResultsShim>(), "menu", results);
+		Wiring.Set(results, "dmAnimator", dismiss.GetComponent<Animator>());
 		// The results give their coins from the third origin the coins fly from; the flying coins
 		// are copies of hidden coins on the kept canvas, so a scene load does not take them.
 		CurrencyUI currency = canvas.GetComponentInChildren<CurrencyUI>(true);
@@ -81,13 +87,15 @@ public static partial class Scenes
 		Wiring.Set(arena, "origin", Point("origin", arenaObject.transform, -ArenaHalf, -ArenaHalf));
 		Wiring.Set(arena, "right", Point("right", arenaObject.transform, ArenaHalf, -ArenaHalf));
 		Wiring.Set(arena, "forward", Point("forward", arenaObject.transform, -ArenaHalf, ArenaHalf));
+		// The wander loop winds in from near the edge to near the centre, 16 units between nodes
+		// and between turns, so every ring of the zone down to 12 units holds a node.
 		AIWanderLoop loop = Wiring.Add<AIWanderLoop>("WanderLoop", arenaObject.transform);
-		loop.nodes = new Transform[8];
-		for (int i = 0; i < loop.nodes.Length; i++)
+		List<Transform> nodes = new List<Transform>();
+		for (float r = 110f, angle = 0f; r > 4f; angle += 16f / r, r -= 16f * 16f / (2f * Mathf.PI * r))
 		{
-			float angle = i * Mathf.PI * 2f / loop.nodes.Length;
-			loop.nodes[i] = Point("node" + i, loop.transform, Mathf.Cos(angle) * 60f, Mathf.Sin(angle) * 60f);
+			nodes.Add(Point("node" + nodes.Count, loop.transform, Mathf.Cos(angle) * r, Mathf.Sin(angle) * r));
 		}
+		loop.nodes = nodes.ToArray();
 		Wiring.Set(arena, "aiWanderLoop", loop);
 		arena.lootAreas = new LootArea[25];
 		for (int i = 0; i < arena.lootAreas.Length; i++)

@@ -204,6 +204,22 @@ public class MatchTests
 	}
 
 	[Fact]
+	public void AWinWithANewTrophyPaysTheResultsCoinsOnceThePrizeIsAccepted()
+	{
+		Game game = StartMatch(1);
+		PlayerPrefs.SetInt("highScore", TrophiesManager.Instance().GetTargetXP(0) - 1);
+		MenuMatchOverMP results = MenuMatchOverMP.Instance();
+		results.Populate(1, 16);
+		results.OpenMenu();
+		int coins = GameController.numCoins + int.Parse(Text(game.Run("screen"), "coinsValueText"));
+		Assert.Equal(0, PlayerPrefs.GetInt("matchesRun"));
+
+		game.Run("MenuMatchOverMP.TrophyPrizeAccepted", "wait 5");
+		Assert.Equal(coins, GameController.numCoins);
+		Assert.Equal(1, PlayerPrefs.GetInt("matchesRun"));
+	}
+
+	[Fact]
 	public void LeavingDuringTheCountdownGoesBackToTheStartWithoutResults()
 	{
 		Game game = new Game();
