@@ -87,11 +87,12 @@ public static partial class Scenes
 		Wiring.Set(arena, "origin", Point("origin", arenaObject.transform, -ArenaHalf, -ArenaHalf));
 		Wiring.Set(arena, "right", Point("right", arenaObject.transform, ArenaHalf, -ArenaHalf));
 		Wiring.Set(arena, "forward", Point("forward", arenaObject.transform, -ArenaHalf, ArenaHalf));
-		// The wander loop winds in from near the edge to near the centre, 16 units between nodes
-		// and between turns, so every ring of the zone down to 12 units holds a node.
+		// The wander loop winds in from near the edge to the centre, 5 units between nodes and 3
+		// between turns, so every ring of the zone but the last (a point) holds a node wherever
+		// its centre falls.
 		AIWanderLoop loop = Wiring.Add<AIWanderLoop>("WanderLoop", arenaObject.transform);
 		List<Transform> nodes = new List<Transform>();
-		for (float r = 110f, angle = 0f; r > 4f; angle += 16f / r, r -= 16f * 16f / (2f * Mathf.PI * r))
+		for (float r = 118f, angle = 0f; r > 1f; angle += 5f / r, r -= 3f * 5f / (2f * Mathf.PI * r))
 		{
 			nodes.Add(Point("node" + nodes.Count, loop.transform, Mathf.Cos(angle) * r, Mathf.Sin(angle) * r));
 		}
