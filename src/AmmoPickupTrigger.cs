@@ -33,8 +33,15 @@ public class AmmoPickupTrigger : WorldPickupTrigger
         NetworkedPlayer player;
         if (ColliderDictionaryManager.Instance.TryGet<NetworkedPlayer>(other, out player) && player != null && player.photonView.isMine)
         {
-            // Any exit clears the entry whatever the count, so the next enter asks again.
-            playerContacts.Remove(player);
+            // The entry is cleared when the last contact leaves, so the next enter asks again.
+            if (playerContacts.ContainsKey(player) && playerContacts[player] > 1)
+            {
+                playerContacts[player]--;
+            }
+            else
+            {
+                playerContacts.Remove(player);
+            }
         }
     }
 

@@ -47,6 +47,7 @@ public partial class Arena : PunBehaviour {
         gunPickupColliderDictionary.Clear();
         clothingPickupColliderDictionary.Clear();
         ammoPickupColliderDictionary.Clear();
+        healthPickupColliderDictionary.Clear();
         grenadePickupColliderDictionary.Clear();
         cratePickupColliderDictionary.Clear();
     }

@@ -418,11 +418,19 @@ public class Body : BodyPart {
 			}
 			percent += Time.deltaTime*rate;
 			yield return new WaitForEndOfFrame();
+			// UnBlueify has taken over the colour.
+			if(!isBlue)
+			{
+				yield break;
+			}
 		}
 		// The final pass sets the exact end colour, since percent can stop short of or past 1.
 		foreach(MeshRenderer renderer in renderers)
 		{
-			renderer.material.color = Color.cyan;
+			if(renderer!=null)
+			{
+				renderer.material.color = Color.cyan;
+			}
 		}
 	}
 
@@ -477,10 +485,18 @@ public class Body : BodyPart {
 			}
 			percent += Time.deltaTime*rate;
 			yield return new WaitForEndOfFrame();
+			// Blueify has taken over the colour.
+			if(isBlue)
+			{
+				yield break;
+			}
 		}
 		foreach(MeshRenderer renderer in renderers)
 		{
-			renderer.material.color = Color.white;
+			if(renderer!=null)
+			{
+				renderer.material.color = Color.white;
+			}
 		}
 	}
 

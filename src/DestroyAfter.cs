@@ -7,18 +7,12 @@ public class DestroyAfter : MonoBehaviour
     [SerializeField] private float after = 1f;
 
     /// <summary>
-    /// Destroys or returns to the pool after the set seconds, counted from Start.
+    /// Destroys or returns to the pool after the set seconds, counted from Start, running
+    /// PreDestroy just before.
     /// </summary>
     void Start()
     {
-        if(pooled)
-        {
-            ObjectPoolManager.DestroyPooled(gameObject, after);
-        }
-        else
-        {
-            Destroy(gameObject, after);
-        }
+        StartCoroutine(WaitThenDestroy(after));
     }
 
     IEnumerator WaitThenDestroy(float waitTime)

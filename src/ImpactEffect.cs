@@ -14,7 +14,7 @@ public class ImpactEffect : DestroyAfter {
 	}
 
 	/// <summary>Stops the particle systems before destroying.</summary>
-	protected virtual void PreDestroy() {
+	protected override void PreDestroy() {
 		// Passing true includes inactive children, so systems under hidden objects are stopped
 		// too.
 		ParticleSystem[] systems = GetComponentsInChildren<ParticleSystem>( true );

@@ -66,7 +66,7 @@ public class LaserPointer : MonoBehaviour
             {
                 lineRenderer.SetPositions(new Vector3[] {
                     lineRenderer.transform.position,
-                    lineRenderer.transform.position - lineRenderer.transform.up * laserHit.distance});
+                    laserHit.point});
             }
             else
             {

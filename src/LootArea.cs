@@ -38,9 +38,9 @@ public class LootArea : MonoBehaviour
             default: r = Util.WeightedChoice(new float[] { 1.0f, 2.5f, 6.0f }, new Rarity[] { Rarity.RARE, Rarity.UNCOMMON, Rarity.COMMON }); break;
         }
 
-        // The ammo loops below overwrite this hit with the raycast result. Later iterations then
-        // start from that new point instead of the original drop spot.
+        // The ammo loops below cast into edgeHit, so each ammo is placed around this hit.
         NavMeshHit hit;
+        NavMeshHit edgeHit;
 
         //Decide on spawning nearby consumables for a weapon or no nearby consumables
         int nearbyconsumables = Util.WeightedChoice(new float[] { 1.0f, 4.0f, 1.0f }, new int[] { 0, 1, 2 });
@@ -70,14 +70,12 @@ public class LootArea : MonoBehaviour
                         // From the center, get a new position near an offset position around the center
                         Vector3 r1 = hit.position + Quaternion.Euler(0.0f, UnityEngine.Random.Range(0.0f, 360.0f), 0.0f) * Vector3.forward * UnityEngine.Random.Range(0.7f, 1.5f);
 
-                        // This ammo is created before the raycast check, so it exists even when
-                        // that spawn is skipped.
-                        AmmoPickup ammo = AmmoPickup.Create(gun.GetGunType());
-
                         // Raycast to a navmesh if the position is close by due to the size of the cell size in the navmesh
                         // if it fails skip this spawn
-                        if (NavMesh.Raycast(hit.position, r1, out hit, -1))
+                        if (NavMesh.Raycast(hit.position, r1, out edgeHit, -1))
                             continue;
+
+                        AmmoPickup ammo = AmmoPickup.Create(gun.GetGunType());
 
                         // Ammo sits 0.25 above the ground, lower than the 0.5 used for guns and
                         // clothing.
@@ -129,14 +127,14 @@ public class LootArea : MonoBehaviour
                             // From the center, get a new position near an offset position around the center
                             Vector3 r1 = hit.position + Quaternion.Euler(0.0f, UnityEngine.Random.Range(0.0f, 360.0f), 0.0f) * Vector3.forward * UnityEngine.Random.Range(0.7f, 1.5f);
 
+                            // Raycast to a navmesh if the position is close by due to the size of the cell size in the navmesh
+                            // if it fails skip this spawn
+                            if (NavMesh.Raycast(hit.position, r1, out edgeHit, -1))
+                                continue;
+
                             AmmoPickup ammo = AmmoPickup.Create(ammoType);
                             if (ammo != null)
                             {
-                                // Raycast to a navmesh if the position is close by due to the size of the cell size in the navmesh
-                                // if it fails skip this spawn
-                                if (NavMesh.Raycast(hit.position, r1, out hit, -1))
-                                    continue;
-
                                 ammo.Drop(r1 + Vector3.up * 0.25f, Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0f, 360f)), false);
                             }
                         }

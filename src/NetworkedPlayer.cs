@@ -2145,7 +2145,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
     {
         if (photonView.isMine && AiPhotonViewId() < 0)
         {
-            MenuMatchOverMP.coinsCollected += 1;
+            MenuMatchOverMP.coinsCollected += numCoins;
         }
     }
 

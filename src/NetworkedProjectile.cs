@@ -108,7 +108,7 @@ public class NetworkedProjectile : Photon.MonoBehaviour
             // This stops the same player from triggering repeated hit checks from this projectile.
             Physics.IgnoreCollision(this.sphereCollider, c, true);
         }
-        else
+        else if (p == null)
         {
             photonView.RPC("Explode", PhotonTargets.All);
         }

@@ -164,6 +164,8 @@ public class Timeline<T>
 			timeline.Insert(0, E);
 		else if (E.t > timeline[timeline.Count-1].t) // after end of timeline
 			timeline.Add(E);
+		else // same time as the sole entry
+			timeline[0] = E;
 
 		Cull();
 	}

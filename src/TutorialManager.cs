@@ -667,14 +667,13 @@ public class TutorialManager : MatchManager
 							for (int j = 0; j < weaponAmmoDrop; j++)
 							{
 								Vector3 loc = (gunPickup.transform.position + Quaternion.Euler(0f, Random.Range(0f, 360f), 0f) * Vector3.forward * Random.Range(0.7f, 1.5f));
-								AmmoPickup ammoPickup = AmmoPickup.Create(gunPickup.GetGunType());
-
 								// Ammo is only placed where a straight NavMesh path from the gun
 								// is clear, so it never ends up behind a wall.
 								if (NavMesh.Raycast(gunPickup.transform.position, loc, out hit, NavMesh.AllAreas))
 								{
 									continue;
 								}
+								AmmoPickup ammoPickup = AmmoPickup.Create(gunPickup.GetGunType());
 
 								ammoPickup.Drop(loc + Vector3.up * 0.25f, Quaternion.Euler(Vector3.up * Random.Range(0f, 360f)));
 							}

@@ -212,7 +212,7 @@ public class WorldPickup : Photon.PunBehaviour
 		//We need to wait long enough for the player isKinematic to be set, else we can get jitters.
 		//We also wait for a some time we have security against desyncing issues if pickups are in wacky places.
 		yield return new WaitForSeconds( 3.0f );
-		if( !PhotonNetwork.isMasterClient )
+		if( PhotonNetwork.isMasterClient )
 		{
 			rigidbody.velocity = Vector3.zero;
 			rigidbody.angularVelocity = Vector3.zero;

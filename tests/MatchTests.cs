@@ -177,6 +177,45 @@ public class MatchTests
 	}
 
 	[Fact]
+	public void TheMasterClientsCoinGiftCountsEveryCoin()
+	{
+		StartMatch(1);
+		int before = MenuMatchOverMP.coinsCollected;
+		NetworkedPlayer.myPlayer.photonView.RPC("GiveCoins", PhotonNetwork.player, 3);
+		Assert.Equal(before + 3, MenuMatchOverMP.coinsCollected);
+	}
+
+	[Fact]
+	public void AProjectileFiredFromThePlayersPlaceFliesOnThroughItsShooter()
+	{
+		Game game = StartMatch(1);
+		NetworkedPlayer me = NetworkedPlayer.myPlayer;
+		NetworkedProjectile projectile = NetworkedProjectile.Create();
+		Vector3 start = me.transform.position + Vector3.up;
+		// Fired a moment ago, it is placed on its path at once.
+		projectile.Fire(start, Quaternion.identity, -0.01);
+		game.Run("wait 0.5");
+		Assert.True(projectile != null);
+		Assert.InRange(Vector3.Distance(start, projectile.transform.position), 1f, 2f);
+	}
+
+	[Fact]
+	public void ADroppedPickupIsFrozenWhereItIsThreeSecondsAfterTheDrop()
+	{
+		Game game = StartMatch(1);
+		GunPickup smg = GunPickup.CreateSMG();
+		// Dropped high above the player, it is still falling when the freeze comes.
+		smg.Drop(NetworkedPlayer.myPlayer.transform.position + Vector3.up * 60f, Quaternion.identity);
+		game.Run("wait 3.1");
+		Rigidbody body = smg.GetComponent<Rigidbody>();
+		float height = smg.transform.position.y;
+		Assert.Equal(Vector3.zero, body.velocity);
+		game.Run("wait 1");
+		Assert.Equal(height, smg.transform.position.y);
+		Assert.True(height > 10f);
+	}
+
+	[Fact]
 	public void ResultsScorePlaceKillsAndGearByTheDifficulty()
 	{
 		Game game = StartMatch(2);
