@@ -34,9 +34,9 @@ public class Arrow : MonoBehaviour
 
         //cache the screenspace details
         desiredScreenPoint = Camera.main.WorldToScreenPoint(transform.position);
-        // Two thirds of the camera distance is kept so FixScreenPositioning can put the arrow back
-        // at the same screen spot and depth after a resize.
-        desiredScreenDist = Vector3.Distance(Camera.main.transform.position, transform.position) * 0.67f;
+        // The camera distance is kept so FixScreenPositioning can put the arrow back at the same
+        // screen spot and depth after a resize.
+        desiredScreenDist = Vector3.Distance(Camera.main.transform.position, transform.position);
     }
     public static Arrow Instance()
     {

@@ -273,8 +273,15 @@ public class HealthBar : Photon.PunBehaviour
                 }
             }
 
-            // Once showAll is set it is never cleared, so culling and fading stop for the rest of
-            // the match.
+            if(Time.time >= nextArCullCheck)
+            {
+                // The culling test runs at random intervals of 0.1 to 0.4 seconds, so many bars do
+                // not all test on the same frame.
+                this.canvasGroup.alpha = PlayAreaWall.Instance().ArCullTest(this.transform.position) ? 1 : 0;
+                this.nextArCullCheck = Time.time + Random.Range(0.1f, 0.4f);
+            }
+
+            // Once showAll is set it is never cleared, so fading stops for the rest of the match.
             if (this.showAll)
                 return;
 
@@ -290,14 +297,6 @@ public class HealthBar : Photon.PunBehaviour
                     this.showAll = true;
                     return;
                 }
-            }
-
-            if(Time.time >= nextArCullCheck)
-            {
-                // The culling test runs at random intervals of 0.1 to 0.4 seconds, so many bars do
-                // not all test on the same frame.
-                this.canvasGroup.alpha = PlayAreaWall.Instance().ArCullTest(this.transform.position) ? 1 : 0;
-                this.nextArCullCheck = Time.time + Random.Range(0.1f, 0.4f);
             }
 
             if (this.proximityFade)

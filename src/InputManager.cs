@@ -48,9 +48,10 @@ public class InputManager : MonoBehaviour {
 		EasyTouch.On_TouchStart -= OnTouchStart;
 		EasyTouch.On_Swipe -= OnTouchMove;
 		EasyTouch.On_TouchUp -= OnTouchEnd;
-		// Clears the normalized values while unsubscribed, so a touch still held when disabled
-		// cannot leave stale stick input; finger indices are cleared only by Reset.
+		// Clears the normalized and screen values while unsubscribed, so a touch still held when
+		// disabled cannot leave stale stick input; finger indices are cleared only by Reset.
 		curAttack = attackStart = moveStart = curMove = Vector2.zero;
+		moveStart_screen = curMove_screen = attackStart_screen = curAttack_screen = Vector3.zero;
 	}
 	private void OnDestroy() {
 		EasyTouch.On_TouchStart -= OnTouchStart;

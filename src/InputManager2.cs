@@ -111,11 +111,11 @@ public class InputManager2 : MonoBehaviour {
 			leftThumbImage.transform.position = uiCanvas.worldCamera.ScreenToWorldPoint( new Vector3( curMove.x * uiCanvas.pixelRect.width, curMove.y * uiCanvas.pixelRect.height, leftThumbImage.transform.position.z ) );
 		} else if ( g.fingerIndex == attackIndex ) { //attack
 			curAttack = normalized;
-			float d = Vector2.Distance( moveStart, curMove );
+			float d = Vector2.Distance( attackStart, curAttack );
 			if ( d > maxDistance ) {
-				Vector2 curToStart = curMove - moveStart;
+				Vector2 curToStart = curAttack - attackStart;
 				curToStart *= maxDistance / d;
-				curMove = moveStart + curToStart;
+				curAttack = attackStart + curToStart;
 			}
 
 			rightThumbImage.transform.position = uiCanvas.worldCamera.ScreenToWorldPoint( new Vector3( curAttack.x * uiCanvas.pixelRect.width, curAttack.y * uiCanvas.pixelRect.height, leftThumbImage.transform.position.z ) );

@@ -175,6 +175,7 @@ public class PerkPrompt : MonoBehaviour {
 		
 		// Keeping world position preserves the centring done above.
 		bonusPrompt_weaponParentTransform.SetParent(bonusPrompt_scalerTransform, true);
+		bonusPrompt_scalerTransform.localScale = Vector3.one * objectScalar;
 
         Util.SetLayerRecursively(gun.gameObject, LayerMask.NameToLayer("UI"));
 		return true;

@@ -135,7 +135,8 @@ public class SoundManager : MonoBehaviour
             if (entry.gameSound == sound)
             {
                 soundManager.audioSource2D.loop = true;
-                soundManager.audioSource2D.PlayOneShot(entry.soundClip, vol);
+                soundManager.audioSource2D.clip = entry.soundClip;
+                soundManager.audioSource2D.Play();
                 return;
             }
         }
@@ -163,7 +164,8 @@ public class SoundManager : MonoBehaviour
 	public static void PlayMenuMusic()
 	{
 		// The clip is swapped even if music is already playing; Play is only called when the
-		// source is silent.
+		// source is silent. Cancels any fade in progress so the music is not stopped.
+		soundManager.fading = false;
 		soundManager.menuMusic.clip = soundManager.music;
 		// Music has to be playing.
 		if (!soundManager.menuMusic.isPlaying)

@@ -24,12 +24,14 @@ public class TeammateListEntry : MonoBehaviour
     private bool dead;
 
     /// <summary>
-    /// Resets dead so a reused entry can show a living teammate again.
+    /// Resets dead, the skull and the number so a reused entry can show a living teammate again.
     /// </summary>
     public void Populate(NetworkedPlayer teammate, Color iconColor, Color playerNameColor, Color deadColor)
     {
         this.teammate = teammate;
         dead = false;
+        number.SetActive(true);
+        skullIcon.SetActive(false);
         icon.color = iconColor;
         playerName.color = playerNameColor;
         playerName.text = teammate.name;

@@ -412,6 +412,7 @@ public class UIManager : Photon.PunBehaviour {
 		nextLevelText.text = xpLevel.ToString();
 	}
 	List<int> remainingTeams = new List<int>();
+	bool endingGame;
 	public void RefreshPlayerList( List<ScoreboardEntry> scores ) {
 		int maxPlayers = MatchManager.Instance().TotalPlayers();
 		int maxTeams = MatchManager.Instance().Totalteams();
@@ -432,7 +433,7 @@ public class UIManager : Photon.PunBehaviour {
 
 		if (MatchManager.Instance().MatchStarted()) {
 			if (MatchManager.Instance().gameType == GameType.SOLO) {
-				if (MatchManager.Instance().MatchStarted() && scoreCount <= 1) {
+				if (MatchManager.Instance().MatchStarted() && scoreCount <= 1 && !endingGame) {
 					if (scores.Count == 1) {
 						ScoreboardEntry onlyOne = scores[0];
 						if (onlyOne.player == PhotonNetwork.player) {
@@ -452,6 +453,7 @@ public class UIManager : Photon.PunBehaviour {
 					}
 
 					if (!MatchManager.Instance().GameHasEnded()) {
+						endingGame = true;
 						StartCoroutine(WaitThenEndGame(3f));
 					}
 				}
@@ -466,10 +468,9 @@ public class UIManager : Photon.PunBehaviour {
 				}
 
 				// With zero teams left this also ends the match, as a loss for the local player.
-				// RefreshPlayerList can run again while the delay is waiting. GameHasEnded is only
-				// checked at the moment the call happens, so several end coroutines can be
-				// started.
-				if (remainingTeams.Count <= 1) {
+				// RefreshPlayerList can run again while the delay is waiting; endingGame keeps the
+				// results and the end coroutine to the first call.
+				if (remainingTeams.Count <= 1 && !endingGame) {
 					if (NetworkedPlayer.myTeam >= 0 && remainingTeams.Contains(NetworkedPlayer.myTeam)) {
 						MenuMatchOverMP.Instance().Populate(1, maxTeams);
 					} else {
@@ -477,6 +478,7 @@ public class UIManager : Photon.PunBehaviour {
 					}
 
 					if (!MatchManager.Instance().GameHasEnded()) {
+						endingGame = true;
 						StartCoroutine(WaitThenEndGame(3f));
 					}
 				}

@@ -250,7 +250,7 @@ public class WeaponSlot : MonoBehaviour
 
 	/// <summary>
 	/// Shows a ground weapon next to the held one. A null pickup or descriptor clears the
-	/// comparison and turns the animations off; the given pickup is stored either way.
+	/// comparison and turns the animations off; the given pickup is stored only when shown.
 	/// </summary>
 	public void SetComparison( GunPickup forPickup )
 	{
@@ -344,8 +344,8 @@ public class WeaponSlot : MonoBehaviour
 
 
 			//Compare the weapon's bounds to our limit transforms to scale it correctly to fit in our slot views.
-			float width = rightLimit.position.x - leftLimit.position.x;
-			float height = topLimit.position.y - bottomLimit.position.y;
+			float width = comparisonRightLimit.position.x - comparisonLeftLimit.position.x;
+			float height = comparisonTopLimit.position.y - comparisonBottomLimit.position.y;
 
 			float scale = 1.0f;
 			if( bounds.size.x > width )
@@ -379,7 +379,7 @@ public class WeaponSlot : MonoBehaviour
 				anim.SetBool( "Active", false );
 			}
 		}
-		currentComparisonPickup = forPickup;
+		currentComparisonPickup = gun != null ? forPickup : null;
 	}
 
 	/// <summary>

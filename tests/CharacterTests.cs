@@ -134,6 +134,25 @@ public class CharacterTests
 	}
 
 	[Fact]
+	public void ThePrizeCratesRatchetLoopsUntilThePrizeShows()
+	{
+		Game game = CharacterMenu();
+		SoundManager sounds = UnityEngine.Object.FindObjectOfType<SoundManager>();
+		SoundManager.GameSoundEntry ratchet = new SoundManager.GameSoundEntry();
+		ratchet.gameSound = GameSound.PerkSelect_Ratchet;
+		ratchet.soundClip = AudioClip.Create("ratchet", 44100, 1, 44100, false);
+		Wiring.Get<System.Collections.Generic.List<SoundManager.GameSoundEntry>>(sounds, "soundDict").Add(ratchet);
+		AudioSource source = Wiring.Get<AudioSource>(sounds, "audioSource2D");
+		GameController.GetCoins(110);
+
+		// The one-second clip still plays two seconds into the spin and stops with the prize.
+		game.Run("PrizePanel.OpenPrizeCrate", "wait 2");
+		Assert.True(source.isPlaying);
+		game.Run("wait 2");
+		Assert.False(source.isPlaying);
+	}
+
+	[Fact]
 	public void PrizeCrateWithoutHundredCoinsSpendsNothing()
 	{
 		Game game = CharacterMenu();

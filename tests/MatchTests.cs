@@ -234,4 +234,21 @@ public class MatchTests
 		Assert.False(PhotonNetwork.inRoom);
 		Assert.Empty(Object.FindObjectsOfType<NetworkedPlayer>());
 	}
+
+	[Fact]
+	public void AStickHeldWhenTheMatchIsLeftGivesNoInputInTheNextMatch()
+	{
+		Game game = StartMatch(1);
+		game.Run("touch start 200 960", "touch move 300 960", "wait 0.5");
+		Assert.NotEqual(Vector2.zero, InputManager.MoveInput());
+
+		// The finger is still down when the match is left and the next one starts.
+		game.Run("UIManager.EndGameButtonClicked", "wait 8", "MenuMatchOverMP.PlayAgain null", "wait 1", "touch start 540 960", "touch up 540 960 1", "wait 9");
+		NetworkedPlayer me = NetworkedPlayer.myPlayer;
+		Assert.True(me.IsAlive());
+		Vector3 place = me.transform.position;
+		game.Run("wait 2");
+		Assert.Equal(Vector2.zero, InputManager.MoveInput());
+		Assert.Equal(place, me.transform.position);
+	}
 }

@@ -226,4 +226,36 @@ public class OnlineTests : IDisposable
 		Assert.Equal("bobs room", PhotonNetwork.room.Name);
 		Assert.Equal("battleMap2", Scene());
 	}
+
+	[Fact]
+	public void AfterDeathsTheTeamHudShowsTheLivingAsLiving()
+	{
+		GoOnline();
+		game.Run("TutBut.OnPressed false", "GameModeSelect.SelectGameMode 2", "wait 1", "touch start 540 960", "touch up 540 960", "wait 20");
+		NetworkedPlayer me = NetworkedPlayer.myPlayer;
+		List<NetworkedPlayer> mates = Wiring.Get<List<NetworkedPlayer>>(me, "teammates");
+		AIPlayer enemy = Object.FindObjectsOfType<AIPlayer>().First(b => b.IsAlive() && !b.IsTeammate(me));
+		Action<NetworkedPlayer> kill = p => p.photonView.RPC("HitCheck", PhotonNetwork.masterClient, 5f, p.transform.position, Vector3.forward, enemy.photonView.viewID, enemy.AiPhotonViewId(), 0.0, PhotonNetwork.time);
+
+		// A teammate dies; its entry, filled again with a living teammate, shows that one's number.
+		NetworkedPlayer fallen = mates[1];
+		kill(fallen);
+		TeammateListEntry entry = Wiring.Get<TeammateListEntry[]>(TeammateList.Instance, "entries")[1];
+		game.Run("wait 0.5");
+		Assert.True(Wiring.Get<GameObject>(entry, "skullIcon").activeSelf);
+		UIManager.Instance().PopulateTeammateUI(new List<NetworkedPlayer> { mates[0], mates[2], mates[3], fallen });
+		game.Run("wait 0.5");
+		Assert.True(mates[2].IsAlive());
+		Assert.True(Wiring.Get<GameObject>(entry, "number").activeSelf);
+		Assert.False(Wiring.Get<GameObject>(entry, "skullIcon").activeSelf);
+
+		// The local player dies as an enemy's bar is hidden; that living enemy's bar shows again.
+		HealthBar bar = enemy.GetComponentInChildren<HealthBar>();
+		kill(me);
+		bar.Hide();
+		game.Run("wait 1");
+		Assert.True(me.isDead);
+		Assert.True(enemy.IsAlive());
+		Assert.Equal(1f, Wiring.Get<CanvasGroup>(bar, "canvasGroup").alpha);
+	}
 }
