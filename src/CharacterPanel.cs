@@ -74,8 +74,8 @@ public class CharacterPanel : MonoBehaviour
             if (string.Equals(Head.SelectedHeadId(), headEntries[i].id))
                 currentIndex = i;
 
-            // With a single head this divides zero by zero, giving NaN rather than a full bar.
-            loadingBar.fillAmount = (float)i/(float)(headEntries.Length - 1);
+            // With a single head the bar is full at once.
+            loadingBar.fillAmount = headEntries.Length > 1 ? (float)i/(float)(headEntries.Length - 1) : 1f;
 
             // Every 2 characters, we do this!
             if (i%2 == 0)
@@ -112,7 +112,8 @@ public class CharacterPanel : MonoBehaviour
 
     public void Depopulate()
     {
-        if (populated)
+        // A job still running is stopped too, and its partial entries removed.
+        if (populated || populateJob != null)
         {
             if (populateJob != null)
                 populateJob.Kill();

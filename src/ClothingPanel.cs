@@ -122,11 +122,11 @@ public class ClothingPanel : MonoBehaviour {
     }
 
     /// <summary>
-    /// Clears only when populated. The prototype and the remove button share the entry parent and
-    /// are kept.
+    /// Clears when populated or while the population job still runs. The prototype and the remove
+    /// button share the entry parent and are kept.
     /// </summary>
     public void Depopulate() {
-        if (populated) {
+        if (populated || populateJob != null) {
             if (populateJob != null) {
                 populateJob.Kill();
             }

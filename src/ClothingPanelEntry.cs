@@ -116,6 +116,10 @@ public class ClothingPanelEntry : MonoBehaviour {
             GameObject.Destroy(gameObject);
             return;
         }
+        // A repeated Populate (after Unlock) replaces the model copy made before.
+        foreach (Transform oldImage in clothingParentTransform) {
+            GameObject.Destroy(oldImage.gameObject);
+        }
         GameObject goImage = GameObject.Instantiate(clothing.worldModel);
         // The scaler is reset under the centre, and the model's parent is placed beside it. This
         // keeps the bounds measured next unscaled.

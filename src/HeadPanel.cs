@@ -51,7 +51,7 @@ public class HeadPanel : MonoBehaviour {
       if (string.Equals(Head.SelectedHeadId(), entries[i].id))
         selectedIndex = i;
 
-      loadingBar.fillAmount = (float)i / (entries.Length - 1);
+      loadingBar.fillAmount = entries.Length > 1 ? (float)i / (entries.Length - 1) : 1f;
       if (i % 2 == 0)
         yield return new WaitForEndOfFrame();
     }
@@ -80,7 +80,8 @@ public class HeadPanel : MonoBehaviour {
   }
 
   public void Depopulate() {
-    if (populated) {
+    // A job still running is stopped too, and its partial entries removed.
+    if (populated || populateJob != null) {
       if (populateJob != null)
         populateJob.Kill();
       populateJob = null;

@@ -231,8 +231,7 @@ public class JoinGamePromptController : Photon.PunBehaviour
             PromptInfo promptInfo = queuedFriendPrompts.Dequeue();
             if (promptInfo != null && !promptInfo.Expired())
             {
-                Prompt(promptInfo);
-                prompting = true;
+                prompting = Prompt(promptInfo);
             }
         }
         else if (queuedPrompts.Count > 0)
@@ -240,25 +239,27 @@ public class JoinGamePromptController : Photon.PunBehaviour
             PromptInfo promptInfo = queuedPrompts.Dequeue();
             if (promptInfo != null && !promptInfo.Expired())
             {
-                Prompt(promptInfo);
-                prompting = true;
+                prompting = Prompt(promptInfo);
             }
         }
     }
 
-    void Prompt(PromptInfo promptInfo)
+    /// <summary>
+    /// Returns false when the offer is skipped, so the next queued offer is tried.
+    /// </summary>
+    bool Prompt(PromptInfo promptInfo)
     {
         // Skips expired offers, hidden rooms and offers with neither a room nor a lobby id.
         if (promptInfo == null || promptInfo.Expired() ||
             ((promptInfo.roomInfo != null && !promptInfo.roomInfo.IsVisible) || string.IsNullOrEmpty(promptInfo.lobbyId) && promptInfo.roomInfo == null))
         {
-            return;
+            return false;
         }
         // Never offers a room this player created, matched by player name against the "creator"
         // property.
         if (promptInfo.roomInfo != null && promptInfo.roomInfo.CustomProperties != null && string.Equals(PhotonNetwork.playerName, (string)promptInfo.roomInfo.CustomProperties["creator"]))
         {
-            return;
+            return false;
         }
         // In OFF mode nothing is shown, but prompting is still set by the caller.
         switch (displayMode)
@@ -275,6 +276,7 @@ public class JoinGamePromptController : Photon.PunBehaviour
             default:
                 break;
         }
+        return true;
     }
 
     public void DonePrompting()

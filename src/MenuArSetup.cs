@@ -126,6 +126,9 @@ public class MenuArSetup : Menu
                 }
             }
             isOpen = false;
+            // No step runs while closed, so the frame is not raycast or moved; OpenMenu starts
+            // again at SCAN.
+            setupStep = ArSetupStep.COUNT;
         }
 
         // Touch handlers come off even when AR is unsupported; removing a handler that was never

@@ -82,11 +82,11 @@ public class MenuFriends : Menu
             {
                 return 1;
             }
-            else if (string.Equals(s1.displayName, "unknown"))
+            else if (string.Equals(s1.displayName, "unknown") && !string.Equals(s2.displayName, "unknown"))
             {
                 return 1;
             }
-            else if (string.Equals(s2.displayName, "unknown"))
+            else if (string.Equals(s2.displayName, "unknown") && !string.Equals(s1.displayName, "unknown"))
             {
                 return -1;
             }
@@ -94,6 +94,11 @@ public class MenuFriends : Menu
                 && !string.Equals(s2.gameVersion, NetworkManagerWiz.Instance().GameVersion()))
             {
                 return -1;
+            }
+            else if (!string.Equals(s1.gameVersion, NetworkManagerWiz.Instance().GameVersion())
+                && string.Equals(s2.gameVersion, NetworkManagerWiz.Instance().GameVersion()))
+            {
+                return 1;
             }
             else if (string.Compare(s1.gameVersion, s2.gameVersion) < 0)
             {

@@ -209,8 +209,8 @@ public class MenuMatchOverMP : Menu {
     else
     {
       killCountValueText.text = string.Format("{0}", kills.ToString());
-      // If there are no descriptors at all, maxGearScore is 0 and this divides 0 by 0 in float.
-      gearValueText.text = string.Format("{0}%", Mathf.CeilToInt((float)gearScore/(float)maxGearScore * 100));
+      // With no descriptors at all, maxGearScore is 0 and the gear shows as 0%.
+      gearValueText.text = string.Format("{0}%", maxGearScore > 0 ? Mathf.CeilToInt((float)gearScore/(float)maxGearScore * 100) : 0);
     }
 
     // Set before the stats and rewards below, so a repeated call cannot count them twice.
@@ -459,9 +459,12 @@ public class MenuMatchOverMP : Menu {
     }
     CurrencyUI.Instance().Show(true);
 
-    // Show interstitial for game over
-    AndroidJavaClass jc = new AndroidJavaClass("com.crazy.craft.Ads");
-    jc.CallStatic("showInterstitial", "intervalgameclear");
+    // Show interstitial for game over, unless the player bought no ads
+    if (AdController.noAds == 0)
+    {
+      AndroidJavaClass jc = new AndroidJavaClass("com.crazy.craft.Ads");
+      jc.CallStatic("showInterstitial", "intervalgameclear");
+    }
   }
 
   private int localMatchesRun;

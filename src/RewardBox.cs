@@ -64,7 +64,7 @@ public class RewardBox : MonoBehaviour
 			this.anim.SetBool("Ready", false);
 			this.availableAnim.SetBool("Ready", false);
 			this.prizeButton.gameObject.SetActive(false);
-			this.timeButton.gameObject.SetActive(true);
+			this.timeButton.gameObject.SetActive(Time.time >= this.timeShownUntil);
 			return;
 		}
 		else
@@ -139,8 +139,10 @@ public class RewardBox : MonoBehaviour
 
 	public void CheckTime()
 	{
-		// Hidden while the countdown shows, so repeated presses cannot stack display coroutines.
+		// Hidden while the countdown shows (ShowTime's 2.75 s), so repeated presses cannot stack
+		// display coroutines.
 		this.timeButton.gameObject.SetActive(false);
+		this.timeShownUntil = Time.time + 2.75f;
 		base.StartCoroutine(this.ShowTime());
 	}
 
@@ -197,6 +199,8 @@ public class RewardBox : MonoBehaviour
 	private Text coinPrizeText;
 
 	private int num;
+
+	private float timeShownUntil;
 
 	private bool startMenu;
 

@@ -574,8 +574,9 @@ public class ServerSideSettings : MonoBehaviour
 			int dismissedAlertId = PlayerPrefs.GetInt ("dismissedAlertId", -1);
 			foreach (Social.Alert a in nuAlerts)
 			{
-				// Only alerts with an id above the last dismissed one are shown, one at a time.
-				if (a.id > dismissedAlertId)
+				// Only alerts with an id above the last dismissed one are shown, one at a time, and
+				// only on the game versions an alert lists (every version when it lists none).
+				if (a.id > dismissedAlertId && (a.gameVersions == null || a.gameVersions.Length == 0 || Array.IndexOf (a.gameVersions, NetworkManagerWiz.Instance ().GameVersion ()) >= 0))
 				{
 					currentAlertId = a.id;
 

@@ -10,7 +10,7 @@ public class TextSwitcher : MonoBehaviour
 	float nextSwitch;
 	int ind;
 
-	string originalString = string.Empty;
+	string originalString = null;
 
 	void Update ()
 	{
@@ -23,7 +23,7 @@ public class TextSwitcher : MonoBehaviour
 		{
 			// Captures the label's starting text once; the suffixes are appended to it, not to
 			// each other.
-			if (originalString.Equals(string.Empty))
+			if (originalString == null)
 			{
 				originalString = text.text;
 			}

@@ -227,6 +227,10 @@ public class CharacterTests
 		Assert.False(Clothing.IsIdUnlocked("clothing_hat_01"));
 		Engine.Broadcast("OnApplicationFocus", true);
 		Assert.True(Clothing.IsIdUnlocked("clothing_hat_01"));
+		// The unlocked cell is built again around one model copy, not a second beside the first.
+		Engine.Frame();
+		ClothingPanelEntry hat = UnityEngine.Object.FindObjectsOfType<ClothingPanelEntry>().First(e => e.isActiveAndEnabled && e.id == "clothing_hat_01");
+		Assert.Equal(1, Wiring.Get<RectTransform>(hat, "clothingParentTransform").childCount);
 		GameObject window = Wiring.Get<GameObject>(ConfirmationWindow.Instance(), "window");
 		Assert.True(window.activeSelf);
 		window.SetActive(false);

@@ -103,6 +103,30 @@ public class LobbyTests : IDisposable
 	}
 
 	[Fact]
+	public void FriendsListPutsNamedThenCurrentVersionFirst()
+	{
+		game.Run("NetworkManagerWiz.ExitOfflineMode", "wait 1", "MenusManager.OpenMenu FRIENDS", "wait 1");
+		NetworkManagerWiz net = NetworkManagerWiz.Instance();
+		string current = net.GameVersion();
+		// All online, two on an older version; two have not reported a name yet.
+		string[][] friends = { new[] { "b1", "Bob", current }, new[] { "a1", "Amy", "gr0.9" }, new[] { "c1", "", "gr0.9" }, new[] { "d1", "", current } };
+		foreach (string[] f in friends)
+		{
+			net.AddFriend(f[0], f[1]);
+		}
+		game.Run("wait 1");
+		foreach (string[] f in friends)
+		{
+			NetworkManagerWiz.FriendStatus status = new NetworkManagerWiz.FriendStatus(true, f[0], f[1], f[2], null, false, string.Empty);
+			net.OnStatusUpdate(f[0], ChatUserStatus.Online, true, JsonUtility.ToJson(status));
+		}
+		game.Run("wait 0.5");
+		string[] order = Wiring.Get<Transform>(MenuFriends.Instance(), "content").GetComponentsInChildren<FriendEntry>()
+			.Select(e => Wiring.Get<NetworkManagerWiz.FriendStatus>(e, "friendStatus").friendId).ToArray();
+		Assert.Equal(new[] { "b1", "a1", "d1", "c1" }, order);
+	}
+
+	[Fact]
 	public void NamedPrivateGameLaunched()
 	{
 		game.Run("NetworkManagerWiz.ExitOfflineMode", "wait 1");

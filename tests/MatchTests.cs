@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -217,6 +218,31 @@ public class MatchTests
 		game.Run("MenuMatchOverMP.TrophyPrizeAccepted", "wait 5");
 		Assert.Equal(coins, GameController.numCoins);
 		Assert.Equal(1, PlayerPrefs.GetInt("matchesRun"));
+	}
+
+	[Fact]
+	public void ResultsAfterTheNoAdsPurchaseShowNoGameOverAd()
+	{
+		Game game = StartMatch(1);
+		BillingStore.SetPaying(true);
+		try
+		{
+			game.Run("Purchaser.BuyNoAds");
+			Assert.Equal(1, AdController.noAds);
+			MenuMatchOverMP results = MenuMatchOverMP.Instance();
+			results.Populate(3, 16);
+			TextWriter console = System.Console.Out;
+			StringWriter log = new StringWriter();
+			System.Console.SetOut(log);
+			try { results.OpenMenu(); } finally { System.Console.SetOut(console); }
+			Assert.Contains("panel: MenuMatchOverMP", game.Run("screen"));
+			Assert.DoesNotContain("showInterstitial", log.ToString());
+		}
+		finally
+		{
+			BillingStore.SetPaying(false);
+			AdController.noAds = 0;
+		}
 	}
 
 	[Fact]

@@ -226,4 +226,18 @@ public class OnlineTests : IDisposable
 		Assert.Equal("bobs room", PhotonNetwork.room.Name);
 		Assert.Equal("battleMap2", Scene());
 	}
+
+	[Fact]
+	public void AnOfferSkippedForTheirOwnRoomLeavesTheNextNewRoomOffered()
+	{
+		GoOnline();
+		// A new room whose creator has this player's name is not offered; the next new room is.
+		Hashtable properties = new Hashtable { { "gameType", (int)GameType.SOLO }, { "level", 1 }, { "platform", "android" }, { "creator", PhotonNetwork.playerName }, { "creatorFriendId", "" } };
+		rooms.Add(PhotonCloud.AddRoom("same name room", new RoomOptions { MaxPlayers = 16, CustomRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "creator", "creatorFriendId", "gameType", "platform" } }, 1));
+		Assert.DoesNotContain("text messageText:", game.Run("wait 1", "screen"));
+		OthersRoom("new room", GameType.SOLO, 1);
+		string screen = game.Run("wait 1", "screen");
+		Assert.Contains("text messageText: Started a new match", screen);
+		Assert.Contains("text playerName: someone", screen);
+	}
 }

@@ -98,6 +98,14 @@ public class StartMenuTests
 	}
 
 	[Fact]
+	public void AnAlertForOtherGameVersionsIsNotShown()
+	{
+		string screen = Launch(Serve("socialUrl", "\"gr1.0\"", "\"gr0.9\"")).Run("ServerSideSettings.DismissUpdatePrompt false", "wait 1", "screen");
+		Assert.DoesNotContain("panel: updateWindow", screen);
+		Assert.DoesNotContain("panel: alertWindow", screen);
+	}
+
+	[Fact]
 	public void ServedSettingsReplaceTheDefaultsAndAnEmptyFolderKeepsThem()
 	{
 		Launch(Serve("settingsUrl", "\"maxPlayers\": 14", "\"maxPlayers\": 20"));
