@@ -58,6 +58,7 @@ public class MenuCharacter : Menu
 
         AndroidJavaClass jc = new AndroidJavaClass ("com.crazy.craft.Ads");
             jc.CallStatic("showInterstitial", new object[] {"intervalequipment"});
+            jc.Dispose();
     }
 
     public override void CloseMenu()

@@ -464,6 +464,7 @@ public class MenuMatchOverMP : Menu {
     {
       AndroidJavaClass jc = new AndroidJavaClass("com.crazy.craft.Ads");
       jc.CallStatic("showInterstitial", "intervalgameclear");
+      jc.Dispose();
     }
   }
 

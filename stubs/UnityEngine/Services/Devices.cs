@@ -39,7 +39,7 @@ namespace UnityEngine
 {
 	public delegate void AndroidJavaRunnable();
 
-	public class AndroidJavaObject
+	public class AndroidJavaObject : System.IDisposable
 	{
 		protected readonly string className;
 
@@ -67,6 +67,11 @@ namespace UnityEngine
 		public T GetStatic<T>(string fieldName)
 		{
 			return default(T);
+		}
+
+		/// <summary>Frees the Java reference; there is none here.</summary>
+		public void Dispose()
+		{
 		}
 	}
 
