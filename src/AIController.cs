@@ -193,7 +193,7 @@ public class AIController : SimpleFSM
                     {
                         state = fleeState;
                     }
-                    else if (aiPlayer.health > 0.4f)
+                    else if (aiPlayer.health > 0.4f * aiPlayer.maxHealth)
                     {
                         if (state != attackState)
                         {
@@ -339,7 +339,7 @@ public class AIController : SimpleFSM
 				{
 					if (Time.time < nextFlee)
 					{
-						if (aiPlayer != null && aiPlayer.health < 0.4f)
+						if (aiPlayer != null && aiPlayer.health < 0.4f * aiPlayer.maxHealth)
 						{
 							state = retreatState;
 						}
@@ -571,6 +571,9 @@ public class AIController : SimpleFSM
         }
 		else if (stateEntered == this.lootState)
 		{
+			// A loot job killed during its pickup waits leaves the flag set, so each loot starts clear.
+			pickingUp = false;
+
 			//start a job to go to target (and maybe refine path to target)
 			state.AddJob(new Job(this.Loot(), true));
 
@@ -1058,7 +1061,7 @@ public class AIController : SimpleFSM
         }
 
         //walk up to the pickup
-        while (this != null && Vector3.SqrMagnitude(transform.position - targetPickup.transform.position) > 1)
+        while (this != null && targetPickup != null && Vector3.SqrMagnitude(transform.position - targetPickup.transform.position) > 1)
         {
             if (targetPickup == null || targetPickup.IsHidden() || !PlayAreaWall.IsInArea(targetPickup.transform.position, false))
             {

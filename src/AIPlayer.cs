@@ -255,8 +255,7 @@ public class AIPlayer : NetworkedPlayer
 		Hide();
 
 		pickupsNavMask = ~0;
-		// Pickups area is excluded from the regular mask. GetPickups flips bit 3 with XOR, so
-		// calling it twice with true turns that area back off.
+		// Pickups area is excluded from the regular mask. GetPickups sets one mask or the other.
 		regularNavMask = pickupsNavMask & ~(1 << NavMesh.GetAreaFromName("Pickups"));
 	}
 
@@ -565,7 +564,11 @@ public class AIPlayer : NetworkedPlayer
 
 		if (allow)
 		{
-			navAgent.areaMask ^= 1 << 3;
+			navAgent.areaMask = pickupsNavMask;
+		}
+		else
+		{
+			navAgent.areaMask = regularNavMask;
 		}
 	}
 

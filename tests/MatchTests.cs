@@ -234,4 +234,53 @@ public class MatchTests
 		Assert.False(PhotonNetwork.inRoom);
 		Assert.Empty(Object.FindObjectsOfType<NetworkedPlayer>());
 	}
+
+	static string StateOf(AIPlayer bot)
+	{
+		return Field<State>(Field<AIController>(bot, "aiController"), "currentState").name;
+	}
+
+	static void WaitFor(Game game, System.Func<bool> done)
+	{
+		for (int i = 0; i < 300 && !done(); i++)
+		{
+			game.Run("wait 0.1");
+		}
+		Assert.True(done());
+	}
+
+	[Fact]
+	public void ABotHitWhileTakingLootStillSeesEnemiesWhenItLootsAgain()
+	{
+		Game game = StartMatch(1);
+		NetworkedPlayer me = NetworkedPlayer.myPlayer;
+		AIPlayer bot = Bot();
+		AIController controller = Field<AIController>(bot, "aiController");
+		Vector3 spot = me.transform.position + new Vector3(40f, 0f, 0f);
+		bot.navAgent.Warp(spot);
+		GunPickup.CreateSMG().Drop(spot + new Vector3(1.5f, 0.5f, 0f), Quaternion.identity);
+		WaitFor(game, () => !bot.NeedsGun() && StateOf(bot) == "wander");
+
+		// Four quick hits while it bends for a piece of clothing send it off to fight.
+		ClothingPickup.CreateRandom().Drop(bot.transform.position + new Vector3(0f, 0.5f, 1.5f), Quaternion.identity);
+		WaitFor(game, () => Field<bool>(controller, "pickingUp"));
+		for (int i = 0; i < 4; i++)
+		{
+			bot.photonView.RPC("HitCheck", PhotonNetwork.masterClient, 0.01f, bot.transform.position, Vector3.forward, me.photonView.viewID, -1, 0.0, PhotonNetwork.time);
+		}
+		Assert.NotEqual("looting", StateOf(bot));
+		WaitFor(game, () => StateOf(bot) == "wander");
+
+		// Looting again, it turns on an enemy that comes near.
+		spot = me.transform.position - new Vector3(40f, 0f, 0f);
+		bot.navAgent.Warp(spot);
+		ClothingPickup.CreateRandom().Drop(spot + new Vector3(0f, 0.5f, 6f), Quaternion.identity);
+		WaitFor(game, () => StateOf(bot) == "looting");
+		bot.navAgent.Warp(me.transform.position + new Vector3(5f, 0f, 0f));
+		for (int i = 0; i < 20 && StateOf(bot) == "looting"; i++)
+		{
+			game.Run("wait 0.1");
+		}
+		Assert.Contains(StateOf(bot), new[] { "attacking", "retreating" });
+	}
 }
