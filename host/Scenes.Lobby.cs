@@ -135,6 +135,13 @@ public static partial class Scenes
 			Wiring.Set(p, "messageText", message);
 			Wiring.Set(p, "hideObjs", new GameObject[0]);
 			PressButton("dismissButton", p.transform, p.Dismiss);
+			// Its clips: an offer slides on and stays until the timeout or Dismiss resets it; the
+			// slide off ends in End, which frees the controller for the next offer; a quick clear
+			// takes it off at once.
+			string slide = name == "bottomPrompt" ? "BottomMessage" : "SideMessage";
+			Clip.Add(p.gameObject, "NewGame", float.PositiveInfinity, null, slide + "_SlideOn", slide + "_Idle");
+			Clip.Add(p.gameObject, "Reset", 0.5f, "End", slide + "_SlideOff", slide + "_Idle");
+			Clip.Add(p.gameObject, "QuickClear", 0f, null, slide + "_Idle", slide + "_Idle");
 			if (name != "deathPrompt")
 			{
 				Wiring.SetNone(p, "deathMenu");

@@ -91,12 +91,14 @@ public class JoinGamePrompt : MonoBehaviour
     }
 
     /// <summary>
-    /// Clears only when the shown offer is for this room, so a friend leaving one room does not
-    /// remove an unrelated offer.
+    /// Clears only when the shown offer is for this room and still on screen, so a friend leaving
+    /// one room does not remove an unrelated offer.
     /// </summary>
     public void Clear(string roomName)
     {
-        if (promptInfo != null && promptInfo.roomInfo != null && string.Equals(promptInfo.roomInfo.Name, roomName))
+        if (promptInfo != null && promptInfo.roomInfo != null && string.Equals(promptInfo.roomInfo.Name, roomName) &&
+            (animator.GetCurrentAnimatorStateInfo(0).IsName("SideMessage_SlideOn") ||
+            animator.GetCurrentAnimatorStateInfo(0).IsName("BottomMessage_SlideOn")))
         {
             Clear();
         }

@@ -260,7 +260,7 @@ public class OnlineTests : IDisposable
 	}
 
 	[Fact]
-	public void AnOfferSkippedForTheirOwnRoomLeavesTheNextNewRoomOffered()
+	public void AnOfferSkippedForTheirOwnRoomOrTimedOutMakesWayForTheNextNewRoom()
 	{
 		GoOnline();
 		// A new room whose creator has this player's name is not offered; the next new room is.
@@ -271,5 +271,12 @@ public class OnlineTests : IDisposable
 		string screen = game.Run("wait 1", "screen");
 		Assert.Contains("text messageText: Started a new match", screen);
 		Assert.Contains("text playerName: someone", screen);
+
+		// The offer slides off after its time, and the next new room is offered.
+		game.Run("wait 8");
+		OthersRoom("newer room", GameType.SOLO, 1);
+		game.Run("wait 1");
+		JoinGamePrompt shown = Wiring.Get<JoinGamePrompt>(JoinGamePromptController.Instance(), "startPrompt");
+		Assert.Equal("newer room", Wiring.Get<JoinGamePromptController.PromptInfo>(shown, "promptInfo").roomInfo.Name);
 	}
 }
