@@ -26,6 +26,17 @@ public static partial class Scenes
 		Wiring.Set(watchAgain, "priceText", Wiring.Add<Text>("priceText", bg.transform));
 		Wiring.Set(watchAgain, "freeGemsButtons", new[] { Wiring.Child("freeGemsButton", start) });
 
+		// The bonus offer fits its gun between four limits around the prompt's centre.
+		PerkPrompt perk = canvas.GetComponentInChildren<PerkPrompt>(true);
+		string[] limits = { "bonusPrompt_leftLimit", "bonusPrompt_rightLimit", "bonusPrompt_bottomLimit", "bonusPrompt_topLimit" };
+		Vector3[] places = { new Vector3(-0.1f, 0f, 0f), new Vector3(0.1f, 0f, 0f), new Vector3(0f, -0.05f, 0f), new Vector3(0f, 0.05f, 0f) };
+		for (int i = 0; i < limits.Length; i++)
+		{
+			RectTransform limit = Wiring.Add<RectTransform>(limits[i], perk.transform);
+			limit.localPosition = places[i];
+			Wiring.Set(perk, limits[i], limit);
+		}
+
 		// The rewards fly in from the screen that gave them: the menus (0), the results' trophy prize
 		// (1) and the coins collected in the match (2).
 		CurrencyUI currency = canvas.GetComponentInChildren<CurrencyUI>(true);

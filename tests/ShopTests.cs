@@ -59,17 +59,11 @@ public class ShopTests : IDisposable
 		Assert.False(Wiring.Get<GameObject[]>(Find<WatchAgainMenu>(), "freeGemsButtons")[0].activeSelf);
 
 		// The bonus gun prompt comes up within three tries; its video saves the offered gun.
-		string[] limits = { "bonusPrompt_leftLimit", "bonusPrompt_rightLimit", "bonusPrompt_bottomLimit", "bonusPrompt_topLimit" };
-		Vector3[] places = { new Vector3(-0.1f, 0f, 0f), new Vector3(0.1f, 0f, 0f), new Vector3(0f, -0.05f, 0f), new Vector3(0f, 0.05f, 0f) };
-		for (int i = 0; i < limits.Length; i++)
-		{
-			Wiring.Get<RectTransform>(PerkPrompt.Instance(), limits[i]).position = places[i];
-		}
 		for (int i = 0; i < 3 && !Wiring.Get<GameObject>(PerkPrompt.Instance(), "bonusPrompt").activeSelf; i++)
 		{
 			game.Run("PerkPrompt.TryShowPerk 0");
 		}
-		// The offered gun is shrunk to fit between the prompt's limits.
+		// The offered gun is shrunk to fit between the prompt's limits, 0.2 wide and 0.1 tall.
 		Transform weapon = Wiring.Get<RectTransform>(PerkPrompt.Instance(), "bonusPrompt_weaponParentTransform");
 		Bounds model = weapon.GetComponentsInChildren<MeshRenderer>().Select(r => r.bounds).Aggregate((a, b) => { a.Encapsulate(b); return a; });
 		Assert.InRange(model.size.x, 0.01f, 0.2001f);
