@@ -38,9 +38,9 @@ public class OnlineTests : IDisposable
 	}
 
 	// A room that other players hold, listed as the game lists its own rooms.
-	Room OthersRoom(string name, GameType type, int players, string creatorFriendId = "")
+	Room OthersRoom(string name, GameType type, int players, string creatorFriendId = "", string creator = "someone")
 	{
-		Hashtable properties = new Hashtable { { "gameType", (int)type }, { "level", 1 }, { "platform", "android" }, { "creator", "someone" }, { "creatorFriendId", creatorFriendId } };
+		Hashtable properties = new Hashtable { { "gameType", (int)type }, { "level", 1 }, { "platform", "android" }, { "creator", creator }, { "creatorFriendId", creatorFriendId } };
 		rooms.Add(PhotonCloud.AddRoom(name, new RoomOptions { MaxPlayers = 16, CustomRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "creator", "creatorFriendId", "gameType", "platform" } }, players));
 		return rooms.Last();
 	}
@@ -264,8 +264,7 @@ public class OnlineTests : IDisposable
 	{
 		GoOnline();
 		// A new room whose creator has this player's name is not offered; the next new room is.
-		Hashtable properties = new Hashtable { { "gameType", (int)GameType.SOLO }, { "level", 1 }, { "platform", "android" }, { "creator", PhotonNetwork.playerName }, { "creatorFriendId", "" } };
-		rooms.Add(PhotonCloud.AddRoom("same name room", new RoomOptions { MaxPlayers = 16, CustomRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "creator", "creatorFriendId", "gameType", "platform" } }, 1));
+		OthersRoom("same name room", GameType.SOLO, 1, "", PhotonNetwork.playerName);
 		Assert.DoesNotContain("text messageText:", game.Run("wait 1", "screen"));
 		OthersRoom("new room", GameType.SOLO, 1);
 		string screen = game.Run("wait 1", "screen");
