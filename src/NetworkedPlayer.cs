@@ -367,7 +367,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
             string descriptorString = PlayerPrefs.GetString("StartBonusDescriptor");
             if (!string.IsNullOrEmpty(descriptorString))
             {
-                Arena.Current().photonView.RPC("GiveBonusGun", PhotonTargets.MasterClient, new object[] { descriptorString, np.photonView.viewID as object });
+                Arena.Current().photonView.RPC("GiveBonusGun", PhotonTargets.MasterClient, new object[] { descriptorString, np.photonView.viewID });
                 np.StartCoroutine(np.GuaranteeBonusGun());
 
             }
@@ -388,7 +388,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
             string descriptorString = PlayerPrefs.GetString("StartBonusDescriptor");
             if (!string.IsNullOrEmpty(descriptorString))
             {
-                Arena.Current().photonView.RPC("GiveBonusGun", PhotonTargets.MasterClient, new object[] { descriptorString, photonView.viewID as object });
+                Arena.Current().photonView.RPC("GiveBonusGun", PhotonTargets.MasterClient, new object[] { descriptorString, photonView.viewID });
             }
 
             yield return new WaitForSeconds(3.0f);
@@ -2060,7 +2060,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
                         grenadePickupIds.Remove(grenadeId);
                     }
 
-                    Arena.Current().photonView.RPC("DropCratePickup", PhotonTargets.All, new object[] { (object)(transform.position + Vector3.up * 0.5f), (object)Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), cratePickup.photonView.viewID });
+                    Arena.Current().photonView.RPC("DropCratePickup", PhotonTargets.All, new object[] { transform.position + Vector3.up * 0.5f, Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), cratePickup.photonView.viewID });
                 }
             }
         }
@@ -2249,7 +2249,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
 
         if (spawnEffect != null)
         {
-            GameObject g = (GameObject)UnityEngine.Object.Instantiate(spawnEffect, transform.position, transform.rotation);
+            GameObject g = UnityEngine.Object.Instantiate(spawnEffect, transform.position, transform.rotation);
             g.transform.parent = transform;
         }
 
@@ -2348,7 +2348,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
 
             if (spawnEffect != null)
             {
-                GameObject spawnBlast = (GameObject)UnityEngine.Object.Instantiate(spawnEffect, transform.position, transform.rotation);
+                GameObject spawnBlast = UnityEngine.Object.Instantiate(spawnEffect, transform.position, transform.rotation);
                 spawnBlast.transform.parent = transform;
             }
 
@@ -2763,7 +2763,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
         if (droppingDescriptor != null)
         {
             // NOTE: this descriptor may be null for some players but not others...which may make the "drop old descriptor" RPC fail if the users gets out of sync with this instance
-            Arena.Current().photonView.RPC("DropClothingPickup", PhotonTargets.MasterClient, new object[] { (object)(transform.position + Vector3.up * 0.5f), (object)transform.rotation, (object)droppingDescriptor.worldCounterpartId });
+            Arena.Current().photonView.RPC("DropClothingPickup", PhotonTargets.MasterClient, new object[] { transform.position + Vector3.up * 0.5f, transform.rotation, droppingDescriptor.worldCounterpartId });
         }
 
         // place new clothes
@@ -2846,7 +2846,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
             if (!alreadyCarrying && descriptorToDrop != null)
             {
                 // NOTE: this descriptor may be null for some players but not others...which may make the "drop old descriptor" RPC fail if the users gets out of sync with this instance
-                Arena.Current().photonView.RPC("DropGunPickup", PhotonTargets.MasterClient, new object[] { (object)(transform.position + Vector3.up * 0.5f), (object)transform.rotation, (object)descriptorToDrop.worldCounterpartId });
+                Arena.Current().photonView.RPC("DropGunPickup", PhotonTargets.MasterClient, new object[] { transform.position + Vector3.up * 0.5f, transform.rotation, descriptorToDrop.worldCounterpartId });
             }
 
             if (alreadyCarrying || currentGunDescriptor == null || currentGunDescriptor.type == descriptor.type)
@@ -3568,7 +3568,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
         while (amount >= AmmoPickup.AmmoAmount(ofType) && ammoPickupIds.Count > 0)
         {
             int ammoId = ammoPickupIds[0];
-            Arena.Current().photonView.RPC("DropAmmoPickup", PhotonTargets.MasterClient, new object[] { (object)(transform.position + Vector3.up * 0.5f), (object)Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), ammoId });
+            Arena.Current().photonView.RPC("DropAmmoPickup", PhotonTargets.MasterClient, new object[] { transform.position + Vector3.up * 0.5f, Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), ammoId });
 
             ammoPickupIds.Remove(ammoId);
             amount -= AmmoPickup.AmmoAmount(ofType);
