@@ -790,7 +790,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
 
             Vector3 testPos = transform.position + ((body != null && body.bodyPivot != null) ? body.bodyPivot.forward * 3f : Vector3.zero);
 
-            List<NetworkedPlayer> checked_bps = new List<NetworkedPlayer>();
+            List<NetworkedPlayer> checkedPlayers = new List<NetworkedPlayer>();
             NetworkedPlayer target = null;
             float mindistance = Mathf.Infinity;
             if (!(this is AIPlayer))
@@ -807,17 +807,17 @@ public class NetworkedPlayer : Photon.PunBehaviour
                     if (!cdm.TryGet(grenadeOverlapColliders[i], out np_found))
                         continue;
 
-                    if (np_found != null && np_found != NetworkedPlayer.myPlayer && !checked_bps.Contains(np_found) && !IsTeammate(np_found))
+                    if (np_found != null && np_found != NetworkedPlayer.myPlayer && !checkedPlayers.Contains(np_found) && !IsTeammate(np_found))
                     {
 
-                        Vector3 tempvect = new Vector3(np_found.transform.position.x - transform.position.x, 0, np_found.transform.position.z - transform.position.z);
-                        float tempfloat = tempvect.magnitude;
-                        if (tempfloat < mindistance)
+                        Vector3 flatOffset = new Vector3(np_found.transform.position.x - transform.position.x, 0, np_found.transform.position.z - transform.position.z);
+                        float flatDistance = flatOffset.magnitude;
+                        if (flatDistance < mindistance)
                         {
                             target = np_found;
-                            mindistance = tempfloat;
+                            mindistance = flatDistance;
                         }
-                        checked_bps.Add(np_found);
+                        checkedPlayers.Add(np_found);
                     }
                 }
             }
