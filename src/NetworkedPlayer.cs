@@ -2904,14 +2904,14 @@ public class NetworkedPlayer : Photon.PunBehaviour
         grabbedAmmoPickups.Clear();
         for (int i = 0; i < numColliders; i++)
         {
-            AmmoPickup rp;
-            if (!Arena.TryGetAmmoPickupFromCollider(ammoColliders[i], out rp))
+            AmmoPickup ammoPickup;
+            if (!Arena.TryGetAmmoPickupFromCollider(ammoColliders[i], out ammoPickup))
                 continue;
 
-            if (rp != null && !grabbedAmmoPickups.Contains(rp))
+            if (ammoPickup != null && !grabbedAmmoPickups.Contains(ammoPickup))
             {
-                TryGetAmmo(rp);
-                grabbedAmmoPickups.Add(rp);
+                TryGetAmmo(ammoPickup);
+                grabbedAmmoPickups.Add(ammoPickup);
             }
         }
     }
@@ -3466,26 +3466,26 @@ public class NetworkedPlayer : Photon.PunBehaviour
             newRifleCapacity = rifleDescriptor.capacity;
         }
 
-        float capacityMultiplier = 0f;
+        float capacityStatSum = 0f;
         if (bodyDescriptor != null)
         {
-            capacityMultiplier += bodyDescriptor.capacityStat;
+            capacityStatSum += bodyDescriptor.capacityStat;
         }
         if (legsDescriptor != null)
         {
-            capacityMultiplier += legsDescriptor.capacityStat;
+            capacityStatSum += legsDescriptor.capacityStat;
         }
         if (backpackDescriptor != null)
         {
-            capacityMultiplier += backpackDescriptor.capacityStat;
+            capacityStatSum += backpackDescriptor.capacityStat;
         }
 
         if (photonView.isMine && AiPhotonViewId() < 0)
         {
-            capacityMultiplier += Clothing.CapacityBonus(GameController.ammoLevel);
+            capacityStatSum += Clothing.CapacityBonus(GameController.ammoLevel);
         }
 
-        Gun.ActualCapacityBonuses(capacityMultiplier, out actualSmgBonus, out actualShotgunBonus, out actualRifleBonus);
+        Gun.ActualCapacityBonuses(capacityStatSum, out actualSmgBonus, out actualShotgunBonus, out actualRifleBonus);
 
         if (smgDescriptor == null)
         {
@@ -3720,10 +3720,10 @@ public class NetworkedPlayer : Photon.PunBehaviour
             return;
         }
 
-        Gun.Type progressionType = (Gun.Type)ammoType;
+        Gun.Type gunType = (Gun.Type)ammoType;
         int formerAmount;
         int actualChange = ammoAmount;
-        switch (progressionType)
+        switch (gunType)
         {
             case Gun.Type.SMG:
                 formerAmount = smgAmmo;
