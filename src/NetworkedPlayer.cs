@@ -401,10 +401,10 @@ public class NetworkedPlayer : Photon.PunBehaviour
     protected void RegisterCrate(int crateId)
     {
         this.crateId = crateId;
-        PhotonView photonView = PhotonView.Find(crateId);
-        if (photonView != null)
+        PhotonView crateView = PhotonView.Find(crateId);
+        if (crateView != null)
         {
-            CratePickup crate = photonView.GetComponent<CratePickup>();
+            CratePickup crate = crateView.GetComponent<CratePickup>();
             if (crate != null)
             {
                 this.crate = crate;
@@ -420,10 +420,10 @@ public class NetworkedPlayer : Photon.PunBehaviour
         }
         if (crateId != -1)
         {
-            PhotonView photonView = PhotonView.Find(crateId);
-            if (photonView != null)
+            PhotonView crateView = PhotonView.Find(crateId);
+            if (crateView != null)
             {
-                CratePickup crate = photonView.GetComponent<CratePickup>();
+                CratePickup crate = crateView.GetComponent<CratePickup>();
                 if (crate != null)
                 {
                     this.crate = crate;
