@@ -2682,19 +2682,19 @@ public class NetworkedPlayer : Photon.PunBehaviour
 
         if (rifleDescriptor != null && rifleAmmo > 0)
         {
-            UIManager.Instance().GunButtonPressed(2);
+            UIManager.Instance().GunButtonPressed((int)Gun.Type.RIFLE);
         }
         else if (shotgunDescriptor != null && shotgunAmmo > 0)
         {
-            UIManager.Instance().GunButtonPressed(3);
+            UIManager.Instance().GunButtonPressed((int)Gun.Type.SHOTGUN);
         }
         else if (smgDescriptor != null && smgAmmo > 0)
         {
-            UIManager.Instance().GunButtonPressed(1);
+            UIManager.Instance().GunButtonPressed((int)Gun.Type.SMG);
         }
         else
         {
-            UIManager.Instance().GunButtonPressed(0);
+            UIManager.Instance().GunButtonPressed((int)Gun.Type.PISTOL);
         }
     }
 
