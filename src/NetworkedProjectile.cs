@@ -18,8 +18,7 @@ public class NetworkedProjectile : Photon.MonoBehaviour
                            Quaternion.identity,
                            0);
 
-        NetworkedProjectile gun = go.GetComponent<NetworkedProjectile>();
-        return gun;
+        return go.GetComponent<NetworkedProjectile>();
     }
 
     public void Fire(Vector3 position, Quaternion rotation, double fireTime)
