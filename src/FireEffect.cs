@@ -168,10 +168,9 @@ public class FireEffect : MonoBehaviour
 		Quaternion rotation = transform.rotation;
 		if(descriptor.type != Gun.Type.SHOTGUN)
 		{
-			BulletTracer bt = tracer_standard;
 			// Spread grows over the first 2 s of holding fire: after 1 s the random yaw is within
 			// ±half of _actualAngle.
-			GameObject tracer = ObjectPoolManager.CreatePooled(bt.gameObject, attackOrigin.position, rotation * Quaternion.Euler(0.0f, Random.Range(-1.0f, 1.0f) * (descriptor._actualAngle * Mathf.Clamp01(Mathf.InverseLerp(0.0f, 2.0f, Time.time - shootStartTime))), 0));
+			GameObject tracer = ObjectPoolManager.CreatePooled(tracer_standard.gameObject, attackOrigin.position, rotation * Quaternion.Euler(0.0f, Random.Range(-1.0f, 1.0f) * (descriptor._actualAngle * Mathf.Clamp01(Mathf.InverseLerp(0.0f, 2.0f, Time.time - shootStartTime))), 0));
 			BulletTracer tr = tracer.GetComponent<BulletTracer>();
 			if(tr != null)
 			{
@@ -188,10 +187,9 @@ public class FireEffect : MonoBehaviour
 		{
 			for(int i = 0; i < 5; i++)
 			{
-				BulletTracer bt = tracer_standard;
 				// Five pellets sit evenly between -_actualAngle and +_actualAngle; with 10° they
 				// are at -10, -5, 0, 5, 10.
-				GameObject tracer = ObjectPoolManager.CreatePooled(bt.gameObject, attackOrigin.position, rotation * Quaternion.Euler(0.0f, (((float)i / 4.0f) - 0.5f) * descriptor._actualAngle * 2.0f, 0));
+				GameObject tracer = ObjectPoolManager.CreatePooled(tracer_standard.gameObject, attackOrigin.position, rotation * Quaternion.Euler(0.0f, ((i / 4.0f) - 0.5f) * descriptor._actualAngle * 2.0f, 0));
 				BulletTracer tr = tracer.GetComponent<BulletTracer>();
 				if(tr != null)
 				{
