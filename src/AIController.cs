@@ -853,7 +853,7 @@ public class AIController : SimpleFSM
     {
         // The berzerk target is captured at entry, and the state ends as soon as the target
         // changes or dies.
-        NetworkedPlayer biggestOfferer = target;
+        NetworkedPlayer berzerkTarget = target;
 
         //throw a grenade first
         if (aiPlayer != null && aiPlayer.UseGrenade())
@@ -864,7 +864,7 @@ public class AIController : SimpleFSM
 
         state.AddJob(new Job(this.BerzerkDistance(), true));
 
-        while (biggestOfferer != null && (biggestOfferer == target && biggestOfferer.IsAlive()))
+        while (berzerkTarget != null && (berzerkTarget == target && berzerkTarget.IsAlive()))
         {
             yield return new WaitForEndOfFrame();
         }
@@ -1313,14 +1313,14 @@ public class AIController : SimpleFSM
             //potential enemies, go the opposite direction
             if (numOfPotentialEnemies > 0)
             {
-                NavMeshHit navHitAllocatedRandomosityMagikSense;
+                NavMeshHit escapeHit;
                 // The point 20 units directly away from the averaged threats is clamped inside the
                 // play area and then snapped to the nav mesh.
-                if (NavMesh.SamplePosition(FilteredPosition(transform.position - avgFromThreat.normalized*20, false), out navHitAllocatedRandomosityMagikSense, float.PositiveInfinity,NavMesh.AllAreas))
+                if (NavMesh.SamplePosition(FilteredPosition(transform.position - avgFromThreat.normalized*20, false), out escapeHit, float.PositiveInfinity,NavMesh.AllAreas))
                 {
                     // When the nearest nav mesh point lands more than 15 units from the ideal
                     // escape point, the bot runs in a random direction instead.
-                    if (Vector3.Distance(transform.position - avgFromThreat.normalized * 20,navHitAllocatedRandomosityMagikSense.position) > 15)
+                    if (Vector3.Distance(transform.position - avgFromThreat.normalized * 20,escapeHit.position) > 15)
                     {
                         aiPlayer.SetDestination(FilteredPosition(transform.position + Quaternion.Euler(0, UnityEngine.Random.Range(0f,360f), 0) * avgFromThreat.normalized * 20, false));
                     }
