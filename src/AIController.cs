@@ -494,9 +494,7 @@ public class AIController : SimpleFSM
 			{
 				// This is a coin flip every 2 to 5 seconds: wander, or attack again if a target
 				// still exists.
-				int result = UnityEngine.Random.Range(0, 2);
-
-				if (result == 0)
+				if (UnityEngine.Random.Range(0, 2) == 0)
 				{
 					state = this.wanderState;
 				}
@@ -894,8 +892,7 @@ public class AIController : SimpleFSM
         {
             // The check interval depends on difficulty, from 2 to 6s on EASY and MEDIUM down to
             // exactly 1s on PRO. Any other value loops with no wait.
-            Difficulty diff = GameController.difficulty;
-            switch (diff)
+            switch (GameController.difficulty)
             {
                 case Difficulty.EASY:
                 case Difficulty.MEDIUM:
