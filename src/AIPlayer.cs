@@ -67,17 +67,17 @@ public class AIPlayer : NetworkedPlayer
 			return null;
 		}
 
-		Vector3 randomPoint = Vector3.zero;
+		Vector3 instantiatePosition = Vector3.zero;
 		NavMeshHit navMeshHit;
 
 		// Samples the whole NavMesh (infinite radius, all areas) nearest the origin so the
 		// instantiate position is walkable; if nothing is found the origin is used as is.
-		if(NavMesh.SamplePosition(randomPoint, out navMeshHit, float.PositiveInfinity, -1))
+		if(NavMesh.SamplePosition(instantiatePosition, out navMeshHit, float.PositiveInfinity, -1))
 		{
-			randomPoint = navMeshHit.position;
+			instantiatePosition = navMeshHit.position;
 		}
 
-		GameObject aiPlayerGO = PhotonNetwork.InstantiateSceneObject(prefabPath, randomPoint, Quaternion.identity, 0, new object[] { });
+		GameObject aiPlayerGO = PhotonNetwork.InstantiateSceneObject(prefabPath, instantiatePosition, Quaternion.identity, 0, new object[] { });
 
 		AIPlayer aiPlayer = aiPlayerGO.GetComponent<AIPlayer>();
 		// Stays false until the AI actually spawns; CleanupLoop removes the AI through Die if the
@@ -239,10 +239,10 @@ public class AIPlayer : NetworkedPlayer
 		if (aiController != null)
 		{
 			PhotonView shooterPhotonView = PhotonView.Find(shooterId);
-			NetworkedPlayer aiShooter;
-			if (shooterPhotonView != null && NetworkedPlayer.TryGetFromPhotonView(shooterPhotonView, out aiShooter) && aiShooter != null)
+			NetworkedPlayer shooter;
+			if (shooterPhotonView != null && NetworkedPlayer.TryGetFromPhotonView(shooterPhotonView, out shooter) && shooter != null)
 			{
-				aiController.Hit(aiShooter);
+				aiController.Hit(shooter);
 			}
 		}
 	}
