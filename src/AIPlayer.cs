@@ -72,7 +72,7 @@ public class AIPlayer : NetworkedPlayer
 
 		// Samples the whole NavMesh (infinite radius, all areas) nearest the origin so the
 		// instantiate position is walkable; if nothing is found the origin is used as is.
-		if(NavMesh.SamplePosition(instantiatePosition, out navMeshHit, float.PositiveInfinity, -1))
+		if(NavMesh.SamplePosition(instantiatePosition, out navMeshHit, float.PositiveInfinity, NavMesh.AllAreas))
 		{
 			instantiatePosition = navMeshHit.position;
 		}
@@ -690,7 +690,7 @@ public class AIPlayer : NetworkedPlayer
 		if(Time.time > nextSurfaceCheck){
 			// Footstep surface follows the NavMesh area under the agent; the body is updated only
 			// when the area changes.
-			if (NavMesh.SamplePosition(navAgent.nextPosition, out surfaceHit, 0.5f, -1))
+			if (NavMesh.SamplePosition(navAgent.nextPosition, out surfaceHit, 0.5f, NavMesh.AllAreas))
 			{
 				if (surfaceHit.mask != lastArea)
 				{
