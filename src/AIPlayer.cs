@@ -885,8 +885,7 @@ public class AIPlayer : NetworkedPlayer
 		{
 			if(cancelOffMeshLink)
 			{
-				Vector3 reposition = transform.position;
-				navAgent.Warp(reposition);
+				navAgent.Warp(transform.position);
 				cancelOffMeshLink = false;
 			}
 			else
