@@ -494,9 +494,7 @@ public class AIController : SimpleFSM
 			{
 				// This is a coin flip every 2 to 5 seconds: wander, or attack again if a target
 				// still exists.
-				int result = UnityEngine.Random.Range(0, 2);
-
-				if (result == 0)
+				if (UnityEngine.Random.Range(0, 2) == 0)
 				{
 					state = this.wanderState;
 				}
@@ -853,7 +851,7 @@ public class AIController : SimpleFSM
     {
         // The berzerk target is captured at entry, and the state ends as soon as the target
         // changes or dies.
-        NetworkedPlayer biggestOfferer = target;
+        NetworkedPlayer berzerkTarget = target;
 
         //throw a grenade first
         if (aiPlayer != null && aiPlayer.UseGrenade())
@@ -864,7 +862,7 @@ public class AIController : SimpleFSM
 
         state.AddJob(new Job(this.BerzerkDistance(), true));
 
-        while (biggestOfferer != null && (biggestOfferer == target && biggestOfferer.IsAlive()))
+        while (berzerkTarget != null && (berzerkTarget == target && berzerkTarget.IsAlive()))
         {
             yield return new WaitForEndOfFrame();
         }
@@ -894,8 +892,7 @@ public class AIController : SimpleFSM
         {
             // The check interval depends on difficulty, from 2 to 6s on EASY and MEDIUM down to
             // exactly 1s on PRO. Any other value loops with no wait.
-            Difficulty diff = GameController.difficulty;
-            switch (diff)
+            switch (GameController.difficulty)
             {
                 case Difficulty.EASY:
                 case Difficulty.MEDIUM:
@@ -1313,14 +1310,14 @@ public class AIController : SimpleFSM
             //potential enemies, go the opposite direction
             if (numOfPotentialEnemies > 0)
             {
-                NavMeshHit navHitAllocatedRandomosityMagikSense;
+                NavMeshHit escapeHit;
                 // The point 20 units directly away from the averaged threats is clamped inside the
                 // play area and then snapped to the nav mesh.
-                if (NavMesh.SamplePosition(FilteredPosition(transform.position - avgFromThreat.normalized*20, false), out navHitAllocatedRandomosityMagikSense, float.PositiveInfinity,NavMesh.AllAreas))
+                if (NavMesh.SamplePosition(FilteredPosition(transform.position - avgFromThreat.normalized*20, false), out escapeHit, float.PositiveInfinity,NavMesh.AllAreas))
                 {
                     // When the nearest nav mesh point lands more than 15 units from the ideal
                     // escape point, the bot runs in a random direction instead.
-                    if (Vector3.Distance(transform.position - avgFromThreat.normalized * 20,navHitAllocatedRandomosityMagikSense.position) > 15)
+                    if (Vector3.Distance(transform.position - avgFromThreat.normalized * 20,escapeHit.position) > 15)
                     {
                         aiPlayer.SetDestination(FilteredPosition(transform.position + Quaternion.Euler(0, UnityEngine.Random.Range(0f,360f), 0) * avgFromThreat.normalized * 20, false));
                     }
