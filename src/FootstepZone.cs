@@ -1,5 +1,5 @@
 using UnityEngine;
-using AI;
+using UnityEngine.AI;
 
 public class FootstepZone : MonoBehaviour 
 {

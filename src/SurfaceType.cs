@@ -15,8 +15,3 @@ public enum SurfaceType
 	Metal,
 	CARPET
 }
-
-// FootstepZone.cs reads its surface types through "using AI;"; the types themselves are global.
-namespace AI
-{
-}
