@@ -35,10 +35,9 @@ public class Util
 	public static T WeightedChoice<T>(float[] weights, params T[] choices)
 	{
 		float weightTotal = 0.0f;
-		foreach (float i in weights)
+		foreach (float weight in weights)
 		{
-			float val = (float)i;
-			weightTotal += val;
+			weightTotal += weight;
 		}
 
 		// Both ends are inclusive, so a roll of exactly 0 can pick a leading zero-weight entry.
