@@ -24,7 +24,7 @@ public class ObjectPool : MonoBehaviour
         GameObject go;
         if (pool.Count < 1)
         {
-            go = (GameObject)Instantiate(prefab, position, rotation);
+            go = Instantiate(prefab, position, rotation);
         }
         else
         {
