@@ -159,7 +159,7 @@ public class AmmoPickup : WorldPickup
 	protected override void Update ()
 	{
         // A crateId of -1 means the pickup is not in a crate.
-        isCrated = crateId != -1;
+        isCrated = crateId != NOCRATE;
         // Physics runs only on the owner while the pickup is loose and visible. Crated or remote
         // copies stay kinematic so they hold the synced pose.
         if (!isCrated && !isHidden && photonView.isMine && rigidbody.isKinematic)

@@ -124,7 +124,7 @@ public class ClothingPickup : WorldPickup {
         if (!PhotonNetwork.isMasterClient) {
             return;
         }
-        if (isHidden && crateId == -1) {
+        if (isHidden && crateId == NOCRATE) {
             return;
         }
         PhotonView playerView = PhotonView.Find(pickerId);

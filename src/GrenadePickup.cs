@@ -40,7 +40,7 @@ public class GrenadePickup : WorldPickup {
             return;
 
         // This refuses to give out a hidden pickup unless it came from a crate.
-        if (isHidden && crateId == -1)
+        if (isHidden && crateId == NOCRATE)
             return;
 
         PhotonView pickerView = PhotonView.Find(pickerId);

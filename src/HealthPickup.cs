@@ -68,7 +68,7 @@ public class HealthPickup : WorldPickup
         }
 
         // A hidden pickup is refused unless it belongs to a crate.
-        if(this.isHidden && this.crateId == -1)
+        if(this.isHidden && this.crateId == NOCRATE)
         {
             return;
         }
