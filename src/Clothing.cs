@@ -245,7 +245,7 @@ public class Clothing : MonoBehaviour {
     /// 10 gives 0.6. A summed stat of 15 gives 0.75, and anything below -10 goes negative.
     /// </summary>
     public static float ActualArmor(float armorStat) {
-        return Mathf.LerpUnclamped(0.0f, maxArmor, (armorStat + 10.0f) / 20.0f);
+        return Mathf.LerpUnclamped(minArmor, maxArmor, (armorStat + 10.0f) / 20.0f);
     }
 
     /// <summary>
