@@ -135,8 +135,8 @@ public partial class Arena : PunBehaviour {
     public Vector2 WorldPositionToNormalizedPosition(Vector3 worldPosition)
     {
         float x, y;
-        Vector3 normalizedPosition = worldPosition - origin.position;
-        normalizedPosition.y = 0; // flatten
+        Vector3 offset = worldPosition - origin.position;
+        offset.y = 0; // flatten
 
         if (originToRight == Vector3.zero)
         {
@@ -156,10 +156,9 @@ public partial class Arena : PunBehaviour {
             depth = originToForward.magnitude;
         }
 
-        Vector3 worldX = Vector3.Project(normalizedPosition, originToRight);
-        x = worldX.magnitude / width;
-        y = Vector3.Project(normalizedPosition, originToForward).magnitude / depth;
-        return (Vector2)(new Vector3(x, y));
+        x = Vector3.Project(offset, originToRight).magnitude / width;
+        y = Vector3.Project(offset, originToForward).magnitude / depth;
+        return new Vector2(x, y);
     }
 
     public bool SpawnAreaLoot(int index)
