@@ -590,7 +590,7 @@ public partial class Arena : PunBehaviour {
         {
             for (int z = 0; z <= 150; z++)
             {
-                walkablePosition = NormalizedPositionToWalkablePosition(new Vector2((float)x / 150f, (float)z / 150f), out normalizedPosition);
+                walkablePosition = NormalizedPositionToWalkablePosition(new Vector2(x / 150f, z / 150f), out normalizedPosition);
                 
                 if (!NavMesh.CalculatePath(walkablePosition, target, -1, path))
                 {
