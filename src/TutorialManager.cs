@@ -356,9 +356,9 @@ public class TutorialManager : MatchManager
 			case 9:
 				{
 					//remove loot
-					WorldPickup[] pickups2 = FindObjectsOfType<WorldPickup>();
+					WorldPickup[] pickups = FindObjectsOfType<WorldPickup>();
 
-					foreach (WorldPickup pickup in pickups2)
+					foreach (WorldPickup pickup in pickups)
 					{
 						if (!pickup.IsHidden())
 						{
