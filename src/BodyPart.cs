@@ -24,9 +24,7 @@ public class BodyPart : MonoBehaviour
     // Create a random body
     public static BodyPart CreateRandom()
     {
-        BodyPart bodyPart = null;
-
-        bodyPart = Head.Create(PrefabFactory.Instance().RandomHeadPrefabId());
+        BodyPart bodyPart = Head.Create(PrefabFactory.Instance().RandomHeadPrefabId());
 
         // Shadows are turned off because the random head is shown on the UI layer, not in the lit
         // game world.
