@@ -66,9 +66,9 @@ public class SpawnSelector : MonoBehaviour, IPointerClickHandler
         AdController.Instance().HideBannerAd();
     }
 
-    public void SetMainMarkerColor(Color Color, string myName)
+    public void SetMainMarkerColor(Color color, string myName)
     {
-        marker.GetComponent<SpawnMarker>().Colorize(Color, myName);
+        marker.GetComponent<SpawnMarker>().Colorize(color, myName);
     }
 
     public void HideMarker(int index)
