@@ -101,9 +101,9 @@ public class ClothingPickup : WorldPickup {
             clothingParent.position = clothingParent.position + diff;
 
             // Convex mesh colliders on the pickup's own layer make the model itself hittable.
-            foreach (MeshFilter mr in clothingParent.GetComponentsInChildren<MeshFilter>()) {
-                MeshCollider mc = mr.gameObject.AddComponent<MeshCollider>();
-                mc.sharedMesh = mr.sharedMesh;
+            foreach (MeshFilter mf in clothingParent.GetComponentsInChildren<MeshFilter>()) {
+                MeshCollider mc = mf.gameObject.AddComponent<MeshCollider>();
+                mc.sharedMesh = mf.sharedMesh;
                 mc.convex = true;
                 mc.gameObject.layer = this.gameObject.layer;
             }
