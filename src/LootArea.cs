@@ -68,18 +68,18 @@ public class LootArea : MonoBehaviour
                     for (int i = 0; i < nearbyconsumables; ++i)
                     {
                         // From the center, get a new position near an offset position around the center
-                        Vector3 r1 = hit.position + Quaternion.Euler(0.0f, UnityEngine.Random.Range(0.0f, 360.0f), 0.0f) * Vector3.forward * UnityEngine.Random.Range(0.7f, 1.5f);
+                        Vector3 ammoPosition = hit.position + Quaternion.Euler(0.0f, UnityEngine.Random.Range(0.0f, 360.0f), 0.0f) * Vector3.forward * UnityEngine.Random.Range(0.7f, 1.5f);
 
                         // Raycast to a navmesh if the position is close by due to the size of the cell size in the navmesh
                         // if it fails skip this spawn
-                        if (NavMesh.Raycast(hit.position, r1, out edgeHit, -1))
+                        if (NavMesh.Raycast(hit.position, ammoPosition, out edgeHit, -1))
                             continue;
 
                         AmmoPickup ammo = AmmoPickup.Create(gun.GetGunType());
 
                         // Ammo sits 0.25 above the ground, lower than the 0.5 used for guns and
                         // clothing.
-                        ammo.Drop(r1 + Vector3.up * 0.25f, Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0f, 360f)), false);
+                        ammo.Drop(ammoPosition + Vector3.up * 0.25f, Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0f, 360f)), false);
                     }
                 break;
             }
@@ -125,17 +125,17 @@ public class LootArea : MonoBehaviour
                         for (int i = 0; i < nearbyconsumables; ++i)
                         {
                             // From the center, get a new position near an offset position around the center
-                            Vector3 r1 = hit.position + Quaternion.Euler(0.0f, UnityEngine.Random.Range(0.0f, 360.0f), 0.0f) * Vector3.forward * UnityEngine.Random.Range(0.7f, 1.5f);
+                            Vector3 ammoPosition = hit.position + Quaternion.Euler(0.0f, UnityEngine.Random.Range(0.0f, 360.0f), 0.0f) * Vector3.forward * UnityEngine.Random.Range(0.7f, 1.5f);
 
                             // Raycast to a navmesh if the position is close by due to the size of the cell size in the navmesh
                             // if it fails skip this spawn
-                            if (NavMesh.Raycast(hit.position, r1, out edgeHit, -1))
+                            if (NavMesh.Raycast(hit.position, ammoPosition, out edgeHit, -1))
                                 continue;
 
                             AmmoPickup ammo = AmmoPickup.Create(ammoType);
                             if (ammo != null)
                             {
-                                ammo.Drop(r1 + Vector3.up * 0.25f, Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0f, 360f)), false);
+                                ammo.Drop(ammoPosition + Vector3.up * 0.25f, Quaternion.Euler(Vector3.up * UnityEngine.Random.Range(0f, 360f)), false);
                             }
                         }
                         break;
