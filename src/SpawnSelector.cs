@@ -92,7 +92,7 @@ public class SpawnSelector : MonoBehaviour, IPointerClickHandler
         }
 
 		// Normalized means 0..1 along origin→right for x and origin→top for y.
-		var normalizedPosition = (Vector2)Arena.Current().WorldPositionToNormalizedPosition(worldPosition);
+		var normalizedPosition = Arena.Current().WorldPositionToNormalizedPosition(worldPosition);
 
 		markers[index].Colorize(color, playerName);
 
