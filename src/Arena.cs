@@ -135,8 +135,8 @@ public partial class Arena : PunBehaviour {
     public Vector2 WorldPositionToNormalizedPosition(Vector3 worldPosition)
     {
         float x, y;
-        Vector3 normalizedPosition = worldPosition - origin.position;
-        normalizedPosition.y = 0; // flatten
+        Vector3 offset = worldPosition - origin.position;
+        offset.y = 0; // flatten
 
         if (originToRight == Vector3.zero)
         {
@@ -156,10 +156,9 @@ public partial class Arena : PunBehaviour {
             depth = originToForward.magnitude;
         }
 
-        Vector3 worldX = Vector3.Project(normalizedPosition, originToRight);
-        x = worldX.magnitude / width;
-        y = Vector3.Project(normalizedPosition, originToForward).magnitude / depth;
-        return (Vector2)(new Vector3(x, y));
+        x = Vector3.Project(offset, originToRight).magnitude / width;
+        y = Vector3.Project(offset, originToForward).magnitude / depth;
+        return new Vector2(x, y);
     }
 
     public bool SpawnAreaLoot(int index)
@@ -591,7 +590,7 @@ public partial class Arena : PunBehaviour {
         {
             for (int z = 0; z <= 150; z++)
             {
-                walkablePosition = NormalizedPositionToWalkablePosition(new Vector2((float)x / 150f, (float)z / 150f), out normalizedPosition);
+                walkablePosition = NormalizedPositionToWalkablePosition(new Vector2(x / 150f, z / 150f), out normalizedPosition);
                 
                 if (!NavMesh.CalculatePath(walkablePosition, target, -1, path))
                 {
