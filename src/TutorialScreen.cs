@@ -34,13 +34,11 @@ public class TutorialScreen : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = false;
-		flag = (leftButton.isPressed && rightButton.isPressed);
-        if (flag)
+        if (leftButton.isPressed && rightButton.isPressed)
 		{
-			int num = (int)timeToHold;
+			int secondsBefore = (int)timeToHold;
 			timeToHold -= Time.deltaTime;
-			int num2 = (int)timeToHold;
+			int secondsAfter = (int)timeToHold;
 			if (timeToHold <= 1f)
 			{
 				SoundManager.PlaySound2D(GameSound.Tutorial_LongBeep, 1f);
@@ -50,7 +48,7 @@ public class TutorialScreen : MonoBehaviour
 			else
 			{
 				// Beeps each time the whole-second value drops, e.g. going from 3.02 to 2.98.
-				if (num2 != num)
+				if (secondsAfter != secondsBefore)
 				{
 					SoundManager.PlaySound2D(GameSound.Tutorial_ShortBeep, 1f);
 				}
