@@ -40,19 +40,19 @@ public class PerkPrompt : MonoBehaviour {
     public void TryShowPerk(bool inDeathMenu = false) {
         inDM = inDeathMenu;
 
-        bool b;
+        bool shown;
         // An offer needs the countdown at zero or below and a ready video. Afterwards the
         // countdown resets to 1 to 3 calls.
         if (offerInt <= 0 && AdController.Instance().IsRewardedVideoAvailable()) {
-            b = PresentStartBonusPrompt();
+            shown = PresentStartBonusPrompt();
             offerInt = UnityEngine.Random.Range(1, 4);
         } else {
             --offerInt;
-            b = false;
+            shown = false;
         }
 
         // Starts right away when no prompt appears, including when a bonus is already stored.
-        if (!b)
+        if (!shown)
         {
             StartGame();
         }
