@@ -103,8 +103,8 @@ public class ClothingSlot : MonoBehaviour
         // Parts whose prefab has no Clothing component are skipped and add nothing to the bounds.
         foreach (Clothing.ClothingDescriptor part in withDescriptor.clothingParts)
         {
-            var temp = PrefabFactory.Instance().CreateClothingPrefab(part.id);
-            Clothing c = temp.GetComponent<Clothing>();
+            var clothingObject = PrefabFactory.Instance().CreateClothingPrefab(part.id);
+            Clothing c = clothingObject.GetComponent<Clothing>();
             if (c != null)
             {
                 c.transform.SetParent(clothingParentTransform);
@@ -277,8 +277,8 @@ public class ClothingSlot : MonoBehaviour
 
             foreach (Clothing.ClothingDescriptor part in forPickup.descriptor.clothingParts)
             {
-                var temp = PrefabFactory.Instance().CreateClothingPrefab(part.id);
-                Clothing c = temp.GetComponent<Clothing>();
+                var clothingObject = PrefabFactory.Instance().CreateClothingPrefab(part.id);
+                Clothing c = clothingObject.GetComponent<Clothing>();
                 if (c != null)
                 {
                     c.transform.SetParent(comparisonClothingParentTransform);
