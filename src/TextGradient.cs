@@ -53,14 +53,14 @@ public class TextGradient : BaseMeshEffect
 		}
 		
 		// Zero height (all vertices on one line) gives a zero divisor here.
-		float yPos = topY - bottomY;
+		float height = topY - bottomY;
 						
 		for (int i = 0; i < vertexList.Count; i++) 
 		{
 			UIVertex vertex = vertexList[i];
 			// Example: bottom 0, top 20, a vertex at 5 gets 25% of the way from bottomColor to
 			// topColor.
-			vertex.color = Color32.Lerp(bottomColor, topColor, (vertex.position.y - bottomY) / yPos);
+			vertex.color = Color32.Lerp(bottomColor, topColor, (vertex.position.y - bottomY) / height);
 			vertexList[i] = vertex;
 		}
 	}
