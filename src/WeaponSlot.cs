@@ -212,9 +212,9 @@ public class WeaponSlot : MonoBehaviour
 			meshes.Clear();
 
 			//Get our bounds relative to the center position.
-			Vector3 boundsCenter = centerTransform.position - bounds.center;
+			Vector3 centeringOffset = centerTransform.position - bounds.center;
 			//Move the gun's parent so that the bounds are at the center.
-			weaponParentTransform.position = weaponParentTransform.position + boundsCenter;
+			weaponParentTransform.position = weaponParentTransform.position + centeringOffset;
 
 
 
@@ -337,9 +337,9 @@ public class WeaponSlot : MonoBehaviour
 			meshes.Clear();
 
 			//Get our bounds relative to the center position.
-			Vector3 boundsCenter = comparisonCenterTransform.position - bounds.center;
+			Vector3 centeringOffset = comparisonCenterTransform.position - bounds.center;
 			//Move the gun's parent so that the bounds are at the center.
-			comparisonGunParentTransform.position = comparisonGunParentTransform.position + boundsCenter;
+			comparisonGunParentTransform.position = comparisonGunParentTransform.position + centeringOffset;
 
 
 
