@@ -46,10 +46,7 @@ public class ArSupportWrapper : MonoBehaviour
         }
         else
         {
-            bool supportsAR = true;
-            
-                
-            supportsAR = false;
+            bool supportsAR = false;
             
             didCacheSupportResult = true;
             cachedSupportResult = supportsAR;
