@@ -23,9 +23,9 @@ public class FollowPlayer : MonoBehaviour
         }
 	}
 
-    public void SetPlayer(NetworkedPlayer po)
+    public void SetPlayer(NetworkedPlayer newPlayer)
     {
-    	player = po;
+    	player = newPlayer;
 		transform.position = new Vector3(player.transform.position.x, transform.position.y, player.transform.position.z);
 		offset = playersOffset = Vector3.zero;
 
@@ -50,10 +50,10 @@ public class FollowPlayer : MonoBehaviour
 		if(player == null){
             return;
         }
-		Vector3 po = player.CameraOffset();
+		Vector3 targetOffset = player.CameraOffset();
 		// Speed scales with the squared distance, so a big offset change is covered fast and small
 		// changes ease in slowly.
-		offset = Vector3.MoveTowards(offset, po, Time.deltaTime * (po - offset).sqrMagnitude * 0.5f);
+		offset = Vector3.MoveTowards(offset, targetOffset, Time.deltaTime * (targetOffset - offset).sqrMagnitude * 0.5f);
 		transform.position = new Vector3(player.transform.position.x, player.transform.position.y, player.transform.position.z) + offset;
         if (GameController.arMode)
         {
