@@ -218,7 +218,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 NetworkManagerWiz.Instance().JoinGame(msg.gameName, false, true, this);
                 return;
             }
-            bool flag = false;
+            bool changed = false;
             // A remove message only drops the entry; capacity, type and flags from it still apply
             // below.
             if (msg.playerInfo.remove)
@@ -227,20 +227,20 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 {
                     this.players.Remove(msg.playerInfo.id);
                 }
-                flag = true;
+                changed = true;
             }
             else
             {
                 if (this.capacity != msg.capacity)
                 {
                     this.capacity = msg.capacity;
-                    flag = true;
+                    changed = true;
                 }
                 if (!this.players.ContainsKey(msg.playerInfo.id))
                 {
                     msg.playerInfo.Touch();
                     this.players.Add(msg.playerInfo.id, msg.playerInfo);
-                    flag = true;
+                    changed = true;
                 }
                 else
                 {
@@ -252,7 +252,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                     {
                         msg.playerInfo.Touch();
                         this.players[msg.playerInfo.id] = msg.playerInfo;
-                        flag = true;
+                        changed = true;
                     }
                     else
                     {
@@ -263,19 +263,19 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             // Matchmaking runs when at least one present player is ready. It is "fast" only when
             // no present player is unready; away players count for neither. For example, one ready
             // and one away gives fast; one ready and one idle gives slow.
-            bool flag2 = false;
+            bool anyReady = false;
             this.fastMatchmake = true;
             foreach (LobbyManager.PlayerInfo current in this.players.Values)
             {
                 if (current.ready && !current.away)
                 {
-                    flag2 = true;
+                    anyReady = true;
                 }
                 else if (!current.ready && !current.away)
                 {
                     this.fastMatchmake = false;
                 }
-                if (flag2 && !this.fastMatchmake)
+                if (anyReady && !this.fastMatchmake)
                 {
                     break;
                 }
@@ -284,30 +284,30 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             // ready player.
             if (this.players.Count == 0 || this.connecting)
             {
-                flag2 = false;
+                anyReady = false;
             }
-            this.matchmaking = flag2;
+            this.matchmaking = anyReady;
             // The first message applies inviteOnly and botsOnly whatever it says; after that only
             // messages with the set flag change them, so the periodic updates from other members
             // can't undo a toggle.
             if (msg.setInviteOnly || !this.inviteOnlySet)
             {
                 this.inviteOnly = msg.inviteOnly;
-                flag = true;
+                changed = true;
                 this.inviteOnlySet = true;
             }
             if (msg.setBotsOnly || !this.botsOnlySet)
             {
                 this.botsOnly = msg.botsOnly;
-                flag = true;
+                changed = true;
                 this.botsOnlySet = true;
             }
             if (msg.gameType != GameType.COUNT && msg.gameType != this.gameType)
             {
                 this.gameType = msg.gameType;
-                flag = true;
+                changed = true;
             }
-            if (flag)
+            if (changed)
             {
                 // The player name stays null here because the entry describes the lobby, not a
                 // friend.
@@ -337,7 +337,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 return;
             }
             string playerName = null;
-            bool friend = false;
+            bool fromSelf = false;
             // Chat from a sender not in the players dictionary is dropped, as is chat from a
             // player with an empty name.
             using (Dictionary<string, LobbyManager.PlayerInfo>.ValueCollection.Enumerator enumerator = this.players.Values.GetEnumerator())
@@ -350,7 +350,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                         playerName = current.name;
                         if (string.Equals(current.id, this.friendId))
                         {
-                            friend = true;
+                            fromSelf = true;
                         }
                         break;
                     }
@@ -358,7 +358,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             }
             if (!string.IsNullOrEmpty(playerName))
             {
-                this.gameLobbyMenu.OnGameLobbyChatMessage(playerName, msg, friend);
+                this.gameLobbyMenu.OnGameLobbyChatMessage(playerName, msg, fromSelf);
             }
         }
 
@@ -416,22 +416,22 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             }
             else if (!this.wasJoining)
             {
-                string a = this.friendId;
-                List<string> list = new List<string>();
+                string lowerId = this.friendId;
+                List<string> otherIds = new List<string>();
                 foreach (string current in this.players.Keys)
                 {
                     if (string.Compare(this.friendId, current) > 0)
                     {
-                        a = current;
+                        lowerId = current;
                     }
                     if (!string.Equals(this.friendId, current))
                     {
-                        list.Add(current);
+                        otherIds.Add(current);
                     }
                 }
-                if (string.Equals(a, this.friendId))
+                if (string.Equals(lowerId, this.friendId))
                 {
-                    LobbyManager.SetExpectedUsers(list.ToArray());
+                    LobbyManager.SetExpectedUsers(otherIds.ToArray());
                     // Once the room is joined, the leader publishes the room name so the other
                     // members follow it.
                     LobbyManager.SetOnJoinedGameAction(delegate
@@ -484,18 +484,18 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
         /// </summary>
         private void CullPlayers()
         {
-            string text = string.Empty;
+            string expiredId = string.Empty;
             foreach (KeyValuePair<string, LobbyManager.PlayerInfo> current in this.players)
             {
                 if (current.Key != null && current.Value.Expired())
                 {
-                    text = current.Key;
+                    expiredId = current.Key;
                     break;
                 }
             }
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(expiredId))
             {
-                this.players.Remove(text);
+                this.players.Remove(expiredId);
                 LobbyManager.GameLobbyInfo status = new LobbyManager.GameLobbyInfo(null, this.id, this.gameType, this.capacity, this.players.Count, this.inviteOnly, this.botsOnly);
                 NetworkManagerWiz.Instance().UpdateStatus(status);
                 if (this.gameLobbyMenu != null && !this.connecting)
@@ -1057,9 +1057,9 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
     {
         if (this.currentGameLobby != null)
         {
-            foreach (string text in channels)
+            foreach (string channel in channels)
             {
-                if (string.Equals(text, this.currentGameLobby.id))
+                if (string.Equals(channel, this.currentGameLobby.id))
                 {
                     this.currentGameLobby = null;
                 }
