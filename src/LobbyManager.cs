@@ -504,7 +504,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 }
             }
             // The next cull check is pushed back even when nothing was removed.
-            this.nextPlayerCull = Time.time + 1f;
+            this.nextPlayerCull = Time.time + cullPeriod;
         }
 
         /// <summary>
@@ -536,7 +536,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             // sends move the heartbeat timer.
             if (Thread.CurrentThread == LobbyManager.mainThread)
             {
-                this.nextPeriodicUpdate = Time.time + 1f;
+                this.nextPeriodicUpdate = Time.time + updatePeriod;
             }
             return NetworkManagerWiz.Instance().PublishMessage(this.id, JsonUtility.ToJson(this.status));
         }
@@ -866,15 +866,15 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
     public string CreateGameLobbyId()
     {
         string text = string.Empty;
-        for (int i = 0; i < 7; i++)
+        for (int i = 0; i < idLength; i++)
         {
             if (i == 2 || i == 6)
             {
-                text += "23456789"[UnityEngine.Random.Range(0, "23456789".Length)];
+                text += idNumbers[UnityEngine.Random.Range(0, idNumbers.Length)];
             }
             else
             {
-                text += "ABCDEFGHJKLMNPQRSTUVWXYZ"[UnityEngine.Random.Range(0, "ABCDEFGHJKLMNPQRSTUVWXYZ".Length)];
+                text += idLetters[UnityEngine.Random.Range(0, idLetters.Length)];
             }
         }
         return text;
@@ -882,11 +882,11 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
 
     public char FilterGameLobbyIdInput(char inputChar)
     {
-        if ("ABCDEFGHJKLMNPQRSTUVWXYZ".Contains(char.ToUpper(inputChar).ToString()))
+        if (idLetters.Contains(char.ToUpper(inputChar).ToString()))
         {
             return char.ToUpper(inputChar);
         }
-        if ("23456789".Contains(inputChar.ToString()))
+        if (idNumbers.Contains(inputChar.ToString()))
         {
             return inputChar;
         }
@@ -897,20 +897,20 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
 
     public bool IsValidGameLobbyId(string id)
     {
-        if (string.IsNullOrEmpty(id) || id.Length != 7)
+        if (string.IsNullOrEmpty(id) || id.Length != idLength)
         {
             return false;
         }
-        for (int i = 0; i < 7; i++)
+        for (int i = 0; i < idLength; i++)
         {
             if (i == 2 || i == 6)
             {
-                if (!"23456789".Contains(id[i].ToString()))
+                if (!idNumbers.Contains(id[i].ToString()))
                 {
                     return false;
                 }
             }
-            else if (!"ABCDEFGHJKLMNPQRSTUVWXYZ".Contains(id[i].ToString()))
+            else if (!idLetters.Contains(id[i].ToString()))
             {
                 return false;
             }
