@@ -865,19 +865,19 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
 
     public string CreateGameLobbyId()
     {
-        string text = string.Empty;
+        string id = string.Empty;
         for (int i = 0; i < idLength; i++)
         {
             if (i == 2 || i == 6)
             {
-                text += idNumbers[UnityEngine.Random.Range(0, idNumbers.Length)];
+                id += idNumbers[UnityEngine.Random.Range(0, idNumbers.Length)];
             }
             else
             {
-                text += idLetters[UnityEngine.Random.Range(0, idLetters.Length)];
+                id += idLetters[UnityEngine.Random.Range(0, idLetters.Length)];
             }
         }
-        return text;
+        return id;
     }
 
     public char FilterGameLobbyIdInput(char inputChar)
