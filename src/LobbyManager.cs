@@ -311,8 +311,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             {
                 // The player name stays null here because the entry describes the lobby, not a
                 // friend.
-                LobbyManager.GameLobbyInfo status = new LobbyManager.GameLobbyInfo(null, this.id, this.gameType, this.capacity, this.players.Count, this.inviteOnly, this.botsOnly);
-                NetworkManagerWiz.Instance().UpdateStatus(status);
+                NetworkManagerWiz.Instance().UpdateStatus(new LobbyManager.GameLobbyInfo(null, this.id, this.gameType, this.capacity, this.players.Count, this.inviteOnly, this.botsOnly));
                 // Listeners are not told while connecting; the connect step tells them once it
                 // finishes.
                 if (this.gameLobbyMenu != null && !this.connecting)
@@ -340,20 +339,16 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             bool fromSelf = false;
             // Chat from a sender not in the players dictionary is dropped, as is chat from a
             // player with an empty name.
-            using (Dictionary<string, LobbyManager.PlayerInfo>.ValueCollection.Enumerator enumerator = this.players.Values.GetEnumerator())
+            foreach (LobbyManager.PlayerInfo current in this.players.Values)
             {
-                while (enumerator.MoveNext())
+                if (string.Equals(current.id, sender))
                 {
-                    LobbyManager.PlayerInfo current = enumerator.Current;
-                    if (string.Equals(current.id, sender))
+                    playerName = current.name;
+                    if (string.Equals(current.id, this.friendId))
                     {
-                        playerName = current.name;
-                        if (string.Equals(current.id, this.friendId))
-                        {
-                            fromSelf = true;
-                        }
-                        break;
+                        fromSelf = true;
                     }
+                    break;
                 }
             }
             if (!string.IsNullOrEmpty(playerName))
@@ -496,8 +491,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             if (!string.IsNullOrEmpty(expiredId))
             {
                 this.players.Remove(expiredId);
-                LobbyManager.GameLobbyInfo status = new LobbyManager.GameLobbyInfo(null, this.id, this.gameType, this.capacity, this.players.Count, this.inviteOnly, this.botsOnly);
-                NetworkManagerWiz.Instance().UpdateStatus(status);
+                NetworkManagerWiz.Instance().UpdateStatus(new LobbyManager.GameLobbyInfo(null, this.id, this.gameType, this.capacity, this.players.Count, this.inviteOnly, this.botsOnly));
                 if (this.gameLobbyMenu != null && !this.connecting)
                 {
                     this.gameLobbyMenu.OnGameLobbyStateChanged(this);
@@ -615,7 +609,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
 
     public bool InMyLobby(NetworkManagerWiz.FriendStatus friendStatus)
     {
-        return !(this.currentGameLobby == null) && friendStatus != null && friendStatus.gameLobbyInfo != null && friendStatus.isOnline && string.Equals(this.currentGameLobby.id, friendStatus.gameLobbyInfo.id);
+        return this.currentGameLobby != null && friendStatus != null && friendStatus.gameLobbyInfo != null && friendStatus.isOnline && string.Equals(this.currentGameLobby.id, friendStatus.gameLobbyInfo.id);
     }
 
     public static void SetOnJoinedGameAction(Action action)
@@ -713,7 +707,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 else
                 {
                     this.onConnected = null;
-                    this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_297", false, new string[0]));
+                    this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_297"));
                 }
             }));
         }
@@ -805,7 +799,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 this.currentGameLobby = new LobbyManager.GameLobby(lobbyId, gameType, this.gameLobbyMenu);
                 this.currentGameLobby.friendId = PlayerPrefs.GetString("friendId");
                 this.currentGameLobby.headId = PlayerPrefs.GetString("selectedHead");
-                string[] clothingIds = new string[]
+                this.currentGameLobby.clothingIds = new string[]
                 {
                     PlayerPrefs.GetString("selectedClothing_Head", string.Empty),
                     PlayerPrefs.GetString("selectedClothing_Face", string.Empty),
@@ -813,7 +807,6 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                     PlayerPrefs.GetString("selectedClothing_Legs", string.Empty),
                     PlayerPrefs.GetString("selectedClothing_Feet", string.Empty)
                 };
-                this.currentGameLobby.clothingIds = clothingIds;
                 // For 2 seconds after subscribing, the lobby must stay non-full, checking every
                 // 0.5 seconds. Other members' updates arrive in this time, so a lobby already at
                 // capacity is rejected before this player announces itself.
@@ -824,7 +817,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                         NetworkManagerWiz.Instance().LeaveAllGameLobbies();
                         GameController.SelectedGameType = GameType.SOLO;
                         this.currentGameLobby = null;
-                        this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_298", false, new string[0]));
+                        this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_298"));
                         return false;
                     }
                     return true;
@@ -839,7 +832,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                             NetworkManagerWiz.Instance().LeaveAllGameLobbies();
                             this.currentGameLobby = null;
                             GameController.SelectedGameType = GameType.SOLO;
-                            this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_299", false, new string[0]));
+                            this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_299"));
                         }
                         else
                         {
@@ -920,7 +913,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
 
     public bool InviteOnly()
     {
-        return !(this.currentGameLobby == null) && this.currentGameLobby.inviteOnly;
+        return this.currentGameLobby != null && this.currentGameLobby.inviteOnly;
     }
 
     public void InviteFriend(string friendId)
@@ -1035,7 +1028,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
         NetworkManagerWiz.Instance().LeaveAllGameLobbies();
         // Shows the timeout text only if background updates gave up after 30 seconds; otherwise
         // shows the generic failure.
-        this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String((!this.timedOut) ? "gr_297" : "gr_300", false, new string[0]));
+        this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String((!this.timedOut) ? "gr_297" : "gr_300"));
         this.timedOut = false;
     }
 
