@@ -615,7 +615,7 @@ public class MissionsManager : MonoBehaviour
             totalWeight += constraint.weight;
         }
 
-        int goalInt = UnityEngine.Random.Range(0, totalWeight);
+        int roll = UnityEngine.Random.Range(0, totalWeight);
 
         totalWeight = 0;
         // Serves as a fallback if the roll matches no entry. Since the roll is below the total
@@ -624,7 +624,7 @@ public class MissionsManager : MonoBehaviour
         foreach (var constraint in filteredConstraints)
         {
             totalWeight += constraint.weight;
-            if (goalInt < totalWeight)
+            if (roll < totalWeight)
             {
                 chosen = constraint;
                 break;
