@@ -217,11 +217,7 @@ public class MissionsManager : MonoBehaviour
         /// </summary>
         public bool TimeIsUp()
         {
-            if (UnbiasedTime.Instance.Now() > _endDate)
-            {
-                return true;
-            }
-            return false;
+            return UnbiasedTime.Instance.Now() > _endDate;
         }
 
         /// <summary>
@@ -230,11 +226,7 @@ public class MissionsManager : MonoBehaviour
         /// </summary>
         public bool Claim()
         {
-            bool give = false;
-            if (!claimed)
-            {
-                give = true;
-            }
+            bool give = !claimed;
             claimed = true;
             Instance().SaveMissions();
             return give;
@@ -246,8 +238,7 @@ public class MissionsManager : MonoBehaviour
         public string Marshal()
         {
             endDate = _endDate.ToFileTime();
-            string json = JsonUtility.ToJson(this);
-            return json;
+            return JsonUtility.ToJson(this);
         }
 
         public static Mission UnMarshal(string jsonStr)
@@ -401,19 +392,13 @@ public class MissionsManager : MonoBehaviour
                             break;
                     }
                 }
-                str = Localizer.String(localeCode, false, new string[]
-                {
-                    goalAmount.ToString(),
-                });
+                str = Localizer.String(localeCode, false, goalAmount.ToString());
             }
             // Match-scope text is wrapped in the gr_255 template. It is localized with the
             // "_nest_" placeholder, which is then swapped for the goal text.
             if (scope == MissionScope.MATCH)
             {
-                var matchStr = Localizer.String("gr_255", false, new string[]
-                {
-                    "_nest_",
-                });
+                var matchStr = Localizer.String("gr_255", false, "_nest_");
                 if(!String.IsNullOrEmpty(matchStr))
                 {
                     str = matchStr.Replace("_nest_", str);
@@ -574,9 +559,7 @@ public class MissionsManager : MonoBehaviour
         }
         if (slot == 1 && !PlayerPrefs.HasKey("activeMission" + slot.ToString()))
         {
-            {
-                mission = new Mission(slot, MissionGoal.OPEN_LOOT, MissionScope.GLOBAL, 1);
-            }
+            mission = new Mission(slot, MissionGoal.OPEN_LOOT, MissionScope.GLOBAL, 1);
             mission.isRewardGems = false;
             mission.rewardValue = 30;
             mission.goalAmount = 1;
@@ -742,8 +725,7 @@ public class MissionsManager : MonoBehaviour
             long fileTime;
             if (long.TryParse(PlayerPrefs.GetString(prefsKey), out fileTime))
             {
-                var parsedEnd = DateTime.FromFileTime(fileTime);
-                end = parsedEnd;
+                end = DateTime.FromFileTime(fileTime);
             }
         }
         var newEnd = end.AddHours(23);
