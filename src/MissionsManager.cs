@@ -422,7 +422,7 @@ public class MissionsManager : MonoBehaviour
     private void Start()
     {
         DateTime now = UnbiasedTime.Instance.Now();
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < activeMissions.Length; i++)
         {
             var prefsKey = string.Format("lastMissionEndTime{0}", i);
             if (!PlayerPrefs.HasKey(prefsKey))
