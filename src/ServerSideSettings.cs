@@ -176,11 +176,11 @@ public class ServerSideSettings : MonoBehaviour
 			{
 				// Rounds down to a multiple of the team size, so whole teams fit; 15 gives 14 for
 				// duo and 12 for squad.
-				max = Mathf.FloorToInt ((float)max / 2f) * 2;
+				max = Mathf.FloorToInt (max / 2f) * 2;
 			}
 			else if (andGameType == GameType.SQUAD)
 			{
-				max = Mathf.FloorToInt ((float)max / 4f) * 4;
+				max = Mathf.FloorToInt (max / 4f) * 4;
 			}
 			return max;
 		}
@@ -315,8 +315,7 @@ public class ServerSideSettings : MonoBehaviour
 				}
 			}
 
-			string json = JsonUtility.ToJson(this, true);
-			return json;
+			return JsonUtility.ToJson(this, true);
 		}
 
 		public static Social FromJson(string json)
