@@ -154,18 +154,18 @@ public class GameController : MonoBehaviour
 	/// </summary>
 	public void StoreSaveState()
 	{
-		DBRestoreResponse.i item = new DBRestoreResponse.i();
-		item.clothingList = new DBRestoreResponse.i.StringSet { SS = Array.FindAll(PrefabFactory.Instance().ClothingIds(), Clothing.IsIdUnlocked) };
-		item.friendsList = new DBRestoreResponse.i.StringSet { SS = PlayerPrefs.GetString("friends").Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries) };
-		item.ammoLevel = new DBRestoreResponse.i.Integer { N = ammoLevel.ToString() };
-		item.armorLevel = new DBRestoreResponse.i.Integer { N = armorLevel.ToString() };
-		item.coinMultLevel = new DBRestoreResponse.i.Integer { N = coinMultLevel.ToString() };
-		item.speedLevel = new DBRestoreResponse.i.Integer { N = speedLevel.ToString() };
-		item.coins = new DBRestoreResponse.i.Integer { N = numCoins.ToString() };
-		item.gems = new DBRestoreResponse.i.Integer { N = numGems.ToString() };
-		item.xp = new DBRestoreResponse.i.Integer { N = PlayerPrefs.GetInt("highScore").ToString() };
-		item.trophyUnlocked = new DBRestoreResponse.i.Integer { N = TrophiesManager.trophyUnlocked.ToString() };
-		item.friendId = new DBRestoreResponse.i.String { S = PlayerPrefs.GetString("friendId") };
+		DBRestoreResponse.ItemData item = new DBRestoreResponse.ItemData();
+		item.clothingList = new DBRestoreResponse.ItemData.StringSet { SS = Array.FindAll(PrefabFactory.Instance().ClothingIds(), Clothing.IsIdUnlocked) };
+		item.friendsList = new DBRestoreResponse.ItemData.StringSet { SS = PlayerPrefs.GetString("friends").Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries) };
+		item.ammoLevel = new DBRestoreResponse.ItemData.Integer { N = ammoLevel.ToString() };
+		item.armorLevel = new DBRestoreResponse.ItemData.Integer { N = armorLevel.ToString() };
+		item.coinMultLevel = new DBRestoreResponse.ItemData.Integer { N = coinMultLevel.ToString() };
+		item.speedLevel = new DBRestoreResponse.ItemData.Integer { N = speedLevel.ToString() };
+		item.coins = new DBRestoreResponse.ItemData.Integer { N = numCoins.ToString() };
+		item.gems = new DBRestoreResponse.ItemData.Integer { N = numGems.ToString() };
+		item.xp = new DBRestoreResponse.ItemData.Integer { N = PlayerPrefs.GetInt("highScore").ToString() };
+		item.trophyUnlocked = new DBRestoreResponse.ItemData.Integer { N = TrophiesManager.trophyUnlocked.ToString() };
+		item.friendId = new DBRestoreResponse.ItemData.String { S = PlayerPrefs.GetString("friendId") };
 		string record = JsonUtility.ToJson(new DBRestoreResponse { Item = item });
 		StartCoroutine(AwaitSaveState(new WWW(backupUrl + Social.localUser.id, Encoding.UTF8.GetBytes(record)), OnSaveStateStored));
 	}
@@ -384,7 +384,7 @@ public class GameController : MonoBehaviour
 	public class DBRestoreResponse
 	{
 		[Serializable]
-		public class i
+		public class ItemData
 		{
 			[Serializable]
 			public class StringSet
@@ -415,7 +415,7 @@ public class GameController : MonoBehaviour
 
 			public String friendId;
 		}
-		public i Item;
+		public ItemData Item;
 	}
 
 	public static Difficulty difficulty		= Difficulty.MEDIUM;
