@@ -594,8 +594,8 @@ public class GameController : MonoBehaviour
 		// Rough device score: memory figures in MB mixed 60/40 with graphics memory, then mixed
 		// 30/70 with clock speed times core count.
 		int ramRating = Mathf.RoundToInt(Mathf.Lerp(SystemInfo.systemMemorySize, SystemInfo.graphicsMemorySize, 0.4f));
-		int cpuCores = SystemInfo.processorFrequency * SystemInfo.processorCount;
-		performanceRating = Mathf.RoundToInt(Mathf.Lerp(ramRating, cpuCores, 0.7f));
+		int cpuRating = SystemInfo.processorFrequency * SystemInfo.processorCount;
+		performanceRating = Mathf.RoundToInt(Mathf.Lerp(ramRating, cpuRating, 0.7f));
 		// With no stored stats JsonUtility gets an empty string; the null check then makes fresh
 		// stats.
 		Stats s = JsonUtility.FromJson<Stats>(PlayerPrefs.GetString("playerStats", string.Empty));
