@@ -170,7 +170,7 @@ public class GameLobbyMenu : MonoBehaviour, IGameLobbyListener {
         readyText.text = Localizer.String("gr_282", false,
                     string.Format("{0}/{1}", readyCount, gameLobby.capacity));
         // Any gameType value outside the three known modes leaves the mode label blank.
-        switch ((GameType)gameLobby.gameType) {
+        switch (gameLobby.gameType) {
             case GameType.SOLO:
                 gameTypeText.text = Localizer.String("gr_310", true); break;
             case GameType.DUO:
