@@ -218,7 +218,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 NetworkManagerWiz.Instance().JoinGame(msg.gameName, false, true, this);
                 return;
             }
-            bool flag = false;
+            bool changed = false;
             // A remove message only drops the entry; capacity, type and flags from it still apply
             // below.
             if (msg.playerInfo.remove)
@@ -227,20 +227,20 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 {
                     this.players.Remove(msg.playerInfo.id);
                 }
-                flag = true;
+                changed = true;
             }
             else
             {
                 if (this.capacity != msg.capacity)
                 {
                     this.capacity = msg.capacity;
-                    flag = true;
+                    changed = true;
                 }
                 if (!this.players.ContainsKey(msg.playerInfo.id))
                 {
                     msg.playerInfo.Touch();
                     this.players.Add(msg.playerInfo.id, msg.playerInfo);
-                    flag = true;
+                    changed = true;
                 }
                 else
                 {
@@ -252,7 +252,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                     {
                         msg.playerInfo.Touch();
                         this.players[msg.playerInfo.id] = msg.playerInfo;
-                        flag = true;
+                        changed = true;
                     }
                     else
                     {
@@ -263,19 +263,19 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             // Matchmaking runs when at least one present player is ready. It is "fast" only when
             // no present player is unready; away players count for neither. For example, one ready
             // and one away gives fast; one ready and one idle gives slow.
-            bool flag2 = false;
+            bool anyReady = false;
             this.fastMatchmake = true;
             foreach (LobbyManager.PlayerInfo current in this.players.Values)
             {
                 if (current.ready && !current.away)
                 {
-                    flag2 = true;
+                    anyReady = true;
                 }
                 else if (!current.ready && !current.away)
                 {
                     this.fastMatchmake = false;
                 }
-                if (flag2 && !this.fastMatchmake)
+                if (anyReady && !this.fastMatchmake)
                 {
                     break;
                 }
@@ -284,35 +284,34 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             // ready player.
             if (this.players.Count == 0 || this.connecting)
             {
-                flag2 = false;
+                anyReady = false;
             }
-            this.matchmaking = flag2;
+            this.matchmaking = anyReady;
             // The first message applies inviteOnly and botsOnly whatever it says; after that only
             // messages with the set flag change them, so the periodic updates from other members
             // can't undo a toggle.
             if (msg.setInviteOnly || !this.inviteOnlySet)
             {
                 this.inviteOnly = msg.inviteOnly;
-                flag = true;
+                changed = true;
                 this.inviteOnlySet = true;
             }
             if (msg.setBotsOnly || !this.botsOnlySet)
             {
                 this.botsOnly = msg.botsOnly;
-                flag = true;
+                changed = true;
                 this.botsOnlySet = true;
             }
             if (msg.gameType != GameType.COUNT && msg.gameType != this.gameType)
             {
                 this.gameType = msg.gameType;
-                flag = true;
+                changed = true;
             }
-            if (flag)
+            if (changed)
             {
                 // The player name stays null here because the entry describes the lobby, not a
                 // friend.
-                LobbyManager.GameLobbyInfo status = new LobbyManager.GameLobbyInfo(null, this.id, this.gameType, this.capacity, this.players.Count, this.inviteOnly, this.botsOnly);
-                NetworkManagerWiz.Instance().UpdateStatus(status);
+                NetworkManagerWiz.Instance().UpdateStatus(new LobbyManager.GameLobbyInfo(null, this.id, this.gameType, this.capacity, this.players.Count, this.inviteOnly, this.botsOnly));
                 // Listeners are not told while connecting; the connect step tells them once it
                 // finishes.
                 if (this.gameLobbyMenu != null && !this.connecting)
@@ -337,28 +336,24 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 return;
             }
             string playerName = null;
-            bool friend = false;
+            bool fromSelf = false;
             // Chat from a sender not in the players dictionary is dropped, as is chat from a
             // player with an empty name.
-            using (Dictionary<string, LobbyManager.PlayerInfo>.ValueCollection.Enumerator enumerator = this.players.Values.GetEnumerator())
+            foreach (LobbyManager.PlayerInfo current in this.players.Values)
             {
-                while (enumerator.MoveNext())
+                if (string.Equals(current.id, sender))
                 {
-                    LobbyManager.PlayerInfo current = enumerator.Current;
-                    if (string.Equals(current.id, sender))
+                    playerName = current.name;
+                    if (string.Equals(current.id, this.friendId))
                     {
-                        playerName = current.name;
-                        if (string.Equals(current.id, this.friendId))
-                        {
-                            friend = true;
-                        }
-                        break;
+                        fromSelf = true;
                     }
+                    break;
                 }
             }
             if (!string.IsNullOrEmpty(playerName))
             {
-                this.gameLobbyMenu.OnGameLobbyChatMessage(playerName, msg, friend);
+                this.gameLobbyMenu.OnGameLobbyChatMessage(playerName, msg, fromSelf);
             }
         }
 
@@ -416,22 +411,22 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             }
             else if (!this.wasJoining)
             {
-                string a = this.friendId;
-                List<string> list = new List<string>();
+                string lowerId = this.friendId;
+                List<string> otherIds = new List<string>();
                 foreach (string current in this.players.Keys)
                 {
                     if (string.Compare(this.friendId, current) > 0)
                     {
-                        a = current;
+                        lowerId = current;
                     }
                     if (!string.Equals(this.friendId, current))
                     {
-                        list.Add(current);
+                        otherIds.Add(current);
                     }
                 }
-                if (string.Equals(a, this.friendId))
+                if (string.Equals(lowerId, this.friendId))
                 {
-                    LobbyManager.SetExpectedUsers(list.ToArray());
+                    LobbyManager.SetExpectedUsers(otherIds.ToArray());
                     // Once the room is joined, the leader publishes the room name so the other
                     // members follow it.
                     LobbyManager.SetOnJoinedGameAction(delegate
@@ -484,27 +479,26 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
         /// </summary>
         private void CullPlayers()
         {
-            string text = string.Empty;
+            string expiredId = string.Empty;
             foreach (KeyValuePair<string, LobbyManager.PlayerInfo> current in this.players)
             {
                 if (current.Key != null && current.Value.Expired())
                 {
-                    text = current.Key;
+                    expiredId = current.Key;
                     break;
                 }
             }
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(expiredId))
             {
-                this.players.Remove(text);
-                LobbyManager.GameLobbyInfo status = new LobbyManager.GameLobbyInfo(null, this.id, this.gameType, this.capacity, this.players.Count, this.inviteOnly, this.botsOnly);
-                NetworkManagerWiz.Instance().UpdateStatus(status);
+                this.players.Remove(expiredId);
+                NetworkManagerWiz.Instance().UpdateStatus(new LobbyManager.GameLobbyInfo(null, this.id, this.gameType, this.capacity, this.players.Count, this.inviteOnly, this.botsOnly));
                 if (this.gameLobbyMenu != null && !this.connecting)
                 {
                     this.gameLobbyMenu.OnGameLobbyStateChanged(this);
                 }
             }
             // The next cull check is pushed back even when nothing was removed.
-            this.nextPlayerCull = Time.time + 1f;
+            this.nextPlayerCull = Time.time + cullPeriod;
         }
 
         /// <summary>
@@ -536,7 +530,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
             // sends move the heartbeat timer.
             if (Thread.CurrentThread == LobbyManager.mainThread)
             {
-                this.nextPeriodicUpdate = Time.time + 1f;
+                this.nextPeriodicUpdate = Time.time + updatePeriod;
             }
             return NetworkManagerWiz.Instance().PublishMessage(this.id, JsonUtility.ToJson(this.status));
         }
@@ -615,7 +609,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
 
     public bool InMyLobby(NetworkManagerWiz.FriendStatus friendStatus)
     {
-        return !(this.currentGameLobby == null) && friendStatus != null && friendStatus.gameLobbyInfo != null && friendStatus.isOnline && string.Equals(this.currentGameLobby.id, friendStatus.gameLobbyInfo.id);
+        return this.currentGameLobby != null && friendStatus != null && friendStatus.gameLobbyInfo != null && friendStatus.isOnline && string.Equals(this.currentGameLobby.id, friendStatus.gameLobbyInfo.id);
     }
 
     public static void SetOnJoinedGameAction(Action action)
@@ -713,7 +707,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 else
                 {
                     this.onConnected = null;
-                    this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_297", false, new string[0]));
+                    this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_297"));
                 }
             }));
         }
@@ -805,7 +799,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                 this.currentGameLobby = new LobbyManager.GameLobby(lobbyId, gameType, this.gameLobbyMenu);
                 this.currentGameLobby.friendId = PlayerPrefs.GetString("friendId");
                 this.currentGameLobby.headId = PlayerPrefs.GetString("selectedHead");
-                string[] clothingIds = new string[]
+                this.currentGameLobby.clothingIds = new string[]
                 {
                     PlayerPrefs.GetString("selectedClothing_Head", string.Empty),
                     PlayerPrefs.GetString("selectedClothing_Face", string.Empty),
@@ -813,7 +807,6 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                     PlayerPrefs.GetString("selectedClothing_Legs", string.Empty),
                     PlayerPrefs.GetString("selectedClothing_Feet", string.Empty)
                 };
-                this.currentGameLobby.clothingIds = clothingIds;
                 // For 2 seconds after subscribing, the lobby must stay non-full, checking every
                 // 0.5 seconds. Other members' updates arrive in this time, so a lobby already at
                 // capacity is rejected before this player announces itself.
@@ -824,7 +817,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                         NetworkManagerWiz.Instance().LeaveAllGameLobbies();
                         GameController.SelectedGameType = GameType.SOLO;
                         this.currentGameLobby = null;
-                        this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_298", false, new string[0]));
+                        this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_298"));
                         return false;
                     }
                     return true;
@@ -839,7 +832,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
                             NetworkManagerWiz.Instance().LeaveAllGameLobbies();
                             this.currentGameLobby = null;
                             GameController.SelectedGameType = GameType.SOLO;
-                            this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_299", false, new string[0]));
+                            this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String("gr_299"));
                         }
                         else
                         {
@@ -865,28 +858,28 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
 
     public string CreateGameLobbyId()
     {
-        string text = string.Empty;
-        for (int i = 0; i < 7; i++)
+        string id = string.Empty;
+        for (int i = 0; i < idLength; i++)
         {
             if (i == 2 || i == 6)
             {
-                text += "23456789"[UnityEngine.Random.Range(0, "23456789".Length)];
+                id += idNumbers[UnityEngine.Random.Range(0, idNumbers.Length)];
             }
             else
             {
-                text += "ABCDEFGHJKLMNPQRSTUVWXYZ"[UnityEngine.Random.Range(0, "ABCDEFGHJKLMNPQRSTUVWXYZ".Length)];
+                id += idLetters[UnityEngine.Random.Range(0, idLetters.Length)];
             }
         }
-        return text;
+        return id;
     }
 
     public char FilterGameLobbyIdInput(char inputChar)
     {
-        if ("ABCDEFGHJKLMNPQRSTUVWXYZ".Contains(char.ToUpper(inputChar).ToString()))
+        if (idLetters.Contains(char.ToUpper(inputChar).ToString()))
         {
             return char.ToUpper(inputChar);
         }
-        if ("23456789".Contains(inputChar.ToString()))
+        if (idNumbers.Contains(inputChar.ToString()))
         {
             return inputChar;
         }
@@ -897,20 +890,20 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
 
     public bool IsValidGameLobbyId(string id)
     {
-        if (string.IsNullOrEmpty(id) || id.Length != 7)
+        if (string.IsNullOrEmpty(id) || id.Length != idLength)
         {
             return false;
         }
-        for (int i = 0; i < 7; i++)
+        for (int i = 0; i < idLength; i++)
         {
             if (i == 2 || i == 6)
             {
-                if (!"23456789".Contains(id[i].ToString()))
+                if (!idNumbers.Contains(id[i].ToString()))
                 {
                     return false;
                 }
             }
-            else if (!"ABCDEFGHJKLMNPQRSTUVWXYZ".Contains(id[i].ToString()))
+            else if (!idLetters.Contains(id[i].ToString()))
             {
                 return false;
             }
@@ -920,7 +913,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
 
     public bool InviteOnly()
     {
-        return !(this.currentGameLobby == null) && this.currentGameLobby.inviteOnly;
+        return this.currentGameLobby != null && this.currentGameLobby.inviteOnly;
     }
 
     public void InviteFriend(string friendId)
@@ -1035,7 +1028,7 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
         NetworkManagerWiz.Instance().LeaveAllGameLobbies();
         // Shows the timeout text only if background updates gave up after 30 seconds; otherwise
         // shows the generic failure.
-        this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String((!this.timedOut) ? "gr_297" : "gr_300", false, new string[0]));
+        this.gameLobbyMenu.OnGameLobbyFailed(Localizer.String((!this.timedOut) ? "gr_297" : "gr_300"));
         this.timedOut = false;
     }
 
@@ -1057,9 +1050,9 @@ public class LobbyManager : Photon.PunBehaviour, IChatClientListener
     {
         if (this.currentGameLobby != null)
         {
-            foreach (string text in channels)
+            foreach (string channel in channels)
             {
-                if (string.Equals(text, this.currentGameLobby.id))
+                if (string.Equals(channel, this.currentGameLobby.id))
                 {
                     this.currentGameLobby = null;
                 }
