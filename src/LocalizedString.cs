@@ -15,13 +15,13 @@ public class LocalizedString : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        Text component = base.GetComponent<Text>();
-        if (component != null)
+        Text label = base.GetComponent<Text>();
+        if (label != null)
         {
             string text = Localizer.String(this.id, this.allCaps, new string[0]);
             if (!string.IsNullOrEmpty(text))
             {
-                component.text = text;
+                label.text = text;
             }
         }
     }
