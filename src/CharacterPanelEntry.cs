@@ -60,21 +60,21 @@ public class CharacterPanelEntry : MonoBehaviour
         body.transform.localRotation = Quaternion.Euler(0, -15, 0);
         body.transform.localScale = Vector3.one;
 
-        var pp = GetComponentsInChildren<MeshRenderer>();
-        foreach (var itt in pp)
+        var meshRenderers = GetComponentsInChildren<MeshRenderer>();
+        foreach (var meshRenderer in meshRenderers)
         {
-            itt.receiveShadows = false;
-            itt.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+            meshRenderer.receiveShadows = false;
+            meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         }
 
         // Moves the model onto the UI layer so the camera that renders the menu draws it.
         Util.SetLayerRecursively(body.gameObject, LayerMask.NameToLayer("UI"));
 
         var animators = body.GetComponentsInChildren<Animator>();
-        foreach (var itt in animators)
+        foreach (var animator in animators)
         {
             // Animators are disabled to keep the figures frozen in one pose.
-            itt.enabled = false;
+            animator.enabled = false;
         }
 
         if (head.IsUnlocked())
@@ -120,9 +120,9 @@ public class CharacterPanelEntry : MonoBehaviour
             // Runs after the panel is deactivated, so inactive children are excluded and this
             // deselect loop finds no entries.
             var entries = characterPanel.GetComponentsInChildren<CharacterPanelEntry>();
-            foreach (var itt in entries)
+            foreach (var entry in entries)
             {
-                itt.Deselect();
+                entry.Deselect();
             }
 
             Select();
