@@ -75,7 +75,7 @@ public class CharacterPanel : MonoBehaviour
                 currentIndex = i;
 
             // With a single head the bar is full at once.
-            loadingBar.fillAmount = headEntries.Length > 1 ? (float)i/(float)(headEntries.Length - 1) : 1f;
+            loadingBar.fillAmount = headEntries.Length > 1 ? (float)i/(headEntries.Length - 1) : 1f;
 
             // Every 2 characters, we do this!
             if (i%2 == 0)
@@ -119,9 +119,8 @@ public class CharacterPanel : MonoBehaviour
                 populateJob.Kill();
             populateJob = null;
 
-            foreach (var entry in entryParent)
+            foreach (Transform t in entryParent)
             {
-                var t = (Transform)entry;
                 // Iterating a Transform yields only its children, so the parent check never
                 // matches.
                 if (t != entryProto.transform && t != entryParent)
