@@ -80,7 +80,7 @@ public class BestScoresUI : MonoBehaviour
             curXPText.text = curXP.ToString() + " / " + curTargetXP.ToString();
             // The fill is best score over target, e.g. 450 / 600 gives 0.75; it is not clamped
             // here.
-            killsFill.fillAmount = (float)curXP / (float)curTargetXP;
+            killsFill.fillAmount = (float)curXP / curTargetXP;
         }
 
         highScore.text = Localizer.String("gr_13",true,new string[1] {PlayerPrefs.GetInt("highScore",0).ToString()});

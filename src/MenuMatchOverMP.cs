@@ -210,7 +210,7 @@ public class MenuMatchOverMP : Menu {
     {
       killCountValueText.text = string.Format("{0}", kills.ToString());
       // With no descriptors at all, maxGearScore is 0 and the gear shows as 0%.
-      gearValueText.text = string.Format("{0}%", maxGearScore > 0 ? Mathf.CeilToInt((float)gearScore/(float)maxGearScore * 100) : 0);
+      gearValueText.text = string.Format("{0}%", maxGearScore > 0 ? Mathf.CeilToInt((float)gearScore/maxGearScore * 100) : 0);
     }
 
     // Set before the stats and rewards below, so a repeated call cannot count them twice.
