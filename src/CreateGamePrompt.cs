@@ -25,7 +25,7 @@ public class CreateGamePrompt : MonoBehaviour
     public void SetGameName(string name)
     {
         // Empty input falls back to a random name.
-        if(name == string.Empty || name == string.Empty)
+        if(name == string.Empty)
         {
             SetRandomName();
         }
