@@ -52,10 +52,10 @@ public class TrophiesManager : MonoBehaviour
         TrophiesManager.trophyUnlocked = PlayerPrefs.GetInt("trophyUnlocked", -1);
     }
 
-    void OnApplicationPause(bool hasFocus)
+    void OnApplicationPause(bool paused)
     {
         // Progress is saved only when this is called with false.
-        if (hasFocus){
+        if (paused){
             return;
         }
         this.Save();
