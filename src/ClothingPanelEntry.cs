@@ -168,7 +168,7 @@ public class ClothingPanelEntry : MonoBehaviour {
             mr.shadowCastingMode = ShadowCastingMode.Off;
         }
 
-        Util.SetLayerRecursively(goImage.gameObject, LayerMask.NameToLayer("UI"));
+        Util.SetLayerRecursively(goImage, LayerMask.NameToLayer("UI"));
 
         // A locked entry shows exactly one hint. All hints are turned off first, then the one
         // matching unlockType is shown, or the generic lock icon for any other type.

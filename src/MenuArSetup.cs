@@ -398,7 +398,7 @@ public class MenuArSetup : Menu
         {
             // Accepting is ignored unless a frame is placed; e.g. a frame turned to yaw 90 stores
             // 90.
-            GameController.arTwistAngle = arFrameTransform.transform.rotation.eulerAngles.y;
+            GameController.arTwistAngle = arFrameTransform.rotation.eulerAngles.y;
             completeTime = Time.time;
             setupStep = ArSetupStep.COMPLETE;
         }
