@@ -92,8 +92,8 @@ public class RewardBox : MonoBehaviour
 		this.coinAmount.SetTrigger("Open");
 		SoundManager.PlaySound2D(GameSound.Menu_DailyPrize, 1f);
 		// The upper bound is exclusive, so the prize is 20 to 32 coins.
-		this.num = UnityEngine.Random.Range(20, 33);
-		this.coinPrizeText.text = "+" + this.num.ToString(CultureInfo.InvariantCulture);
+		this.coinPrize = UnityEngine.Random.Range(20, 33);
+		this.coinPrizeText.text = "+" + this.coinPrize.ToString(CultureInfo.InvariantCulture);
 		this.opening = true;
 		base.StartCoroutine(this.GiveCoins());
 	}
@@ -102,7 +102,7 @@ public class RewardBox : MonoBehaviour
 	{
 		// Coins are credited only after the opening animation has had time to play.
 		yield return new WaitForSeconds(1.75f);
-		GameController.GetCoins(this.num);
+		GameController.GetCoins(this.coinPrize);
 		// The count is saved before the next wait is chosen, because the count selects it.
 		this.prizeNum++;
 		PlayerPrefs.SetInt("prizeNum", this.prizeNum);
@@ -198,7 +198,7 @@ public class RewardBox : MonoBehaviour
 	[SerializeField]
 	private Text coinPrizeText;
 
-	private int num;
+	private int coinPrize;
 
 	private float timeShownUntil;
 
